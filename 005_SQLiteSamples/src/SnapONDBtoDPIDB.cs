@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Data;
-using System.Data.Common;
 using System.Data.SQLite;
 using System.Data.OleDb;
 using System.Collections.Generic;
@@ -46,10 +45,10 @@ namespace SQLiteSamples
         public void Initialize()
         {
            // The Access file path is derived from the SQLite path by swapping the trailing
-           // Database\MVSnapOnDB.db for FlowCalFactor.mdb, so the Access file is expected one
-           // folder above the SQLite file. If the path does not contain that text, the string is
-           // unchanged and Jet is pointed at the SQLite file itself.
-           string mvFilterPath = m_SnapOndbPath.Replace(@"Database\MVSnapOnDB.db", "FlowCalFactor.mdb");
+           // Database\MVSnapOnDB.db (or Database/MVSnapOnDB.db) for FlowCalFactor.mdb, so the Access
+           // file is expected one folder above the SQLite file. If the path does not contain that
+           // text, the string is unchanged and Jet is pointed at the SQLite file itself.
+           string mvFilterPath = m_SnapOndbPath.Replace(@"Database\MVSnapOnDB.db", "FlowCalFactor.mdb").Replace("Database/MVSnapOnDB.db", "FlowCalFactor.mdb");
             
             // When the SQLite file does not exist, nothing happens and no log file is written.
             if (File.Exists(m_SnapOndbPath))
@@ -95,7 +94,7 @@ namespace SQLiteSamples
                 DicItemListName.Add("dfpDensityFactor", "DensityFactor");
                 DicItemListName.Add("dfpVolFactor", "VolumeRateFactor");
                 DicItemListName.Add("dfpDensityDamping", "DensityInternalDamping");
-                DicItemListName.Add("idFCFStatus", "FCFStatus");
+                DicItemListName.Add("idFCFStatus", "FCFVDatalog_Status");
                 DicItemListName.Add("idSource", "SourceType");
                 DicItemListName.Add("txtTransRev", "TransmitterRevision");
                 DicItemListName.Add("txtCPHartDeviceID", "HartDevID_700");
@@ -140,7 +139,7 @@ namespace SQLiteSamples
                 DicItemListName.Add("bPressureCompEnabled", "EnableCoriolisPressureComp");
                 DicItemListName.Add("bConfigChanged", "ConfigChanged");
                 DicItemListName.Add("bZeroChanged", "ZeroChanged");
-                DicItemListName.Add("bMVState", "Result");
+                DicItemListName.Add("bMVState", "MVState");
                 DicItemListName.Add("idStiffnessOutOfLimitsLPO", "StiffnessOutOfLimitsLPO");
                 DicItemListName.Add("idStiffnessOutOfLimitsRPO", "StiffnessOutOfLimitsRPO");
                 DicItemListName.Add("dfpStiffnessLPO_0", "StiffnessLPO_0");
@@ -270,7 +269,7 @@ namespace SQLiteSamples
                 DicItemListName.Add("dfpLPONormalizedData", "FCFVDatalog_LPONormalizedData");
                 DicItemListName.Add("idTimeInitiated", "FCFVDatalog_TimeInitiated");
                 DicItemListName.Add("idAbortCode", "AbortCode");
-                DicItemListName.Add("idAbortStatus", "StateAtAbort");
+                DicItemListName.Add("idAbortStatus", "AbortStatus");
                 DicItemListName.Add("dfpToneSpaceMultiplier", "FCFVToneSpacingMultiplier");
                 DicItemListName.Add("dfpFreqDriftLimit", "FCFVFrequencyDriftLimit");
                 DicItemListName.Add("dfpMaxSensorCurrent", "FCFVMaxSensorCurrent");
@@ -301,8 +300,7 @@ namespace SQLiteSamples
                     "MVDeviceOutput"
                 };
 
-                // IsOffline has no entry in the name map, so no source column ever fills it and it
-                // keeps the empty string set for each row.
+                // IsOffline has no entry in the name map: every legacy Access run is an offline run.
                 List<string> lstMVReport = new List<string>
                 { 
                     "DateTime",
@@ -311,7 +309,7 @@ namespace SQLiteSamples
                     "HartDevID_700",
                     "SensorSerialNumber",
                     "MVRunNumber",
-                    "Result",
+                    "MVState",
                     "SourceType",
                     "IsOffline"
                 };
@@ -356,7 +354,7 @@ namespace SQLiteSamples
                 MVDeviceInfoCmd.CommandText = "INSERT INTO MVDeviceInfo(TransmitterRevision,ReportID,Tag,TransmitterModel,TransmitterSerialNumber,SensorModel, Manufacturer, Protocol) VALUES(@RTransmitterRevision,@RID,@RFieldbusTag_Str32,@RTransmitterModel,@RFinalAssemblyNumber,@RSensorType_Str16,@RManufacturer,@RProtocol)";
 
                 SQLiteCommand MVReportMVDeviceInfoCmd = MVconn.CreateCommand();
-                MVReportMVDeviceInfoCmd.CommandText = "INSERT INTO MVReport(ID, Result,DateTime,CPHartUniqueID,SensorSerialNumber,RunNumber,SourceType,IsOffline,AMSTag,TaskGroupName) VALUES(@RID,@RResult,@RDateTime,@RHartDevID_700,@RSensorSerialNumber,@RMVRunNumber,@RSourceType,@RIsOffline,@RAMSTag,@RTaskGroupName)";
+                MVReportMVDeviceInfoCmd.CommandText = "INSERT INTO MVReport(ID, Result,DateTime,CPHartUniqueID,SensorSerialNumber,RunNumber,SourceType,IsOffline,AMSTag,TaskGroupName) VALUES(@RID,@RMVState,@RDateTime,@RHartDevID_700,@RSensorSerialNumber,@RMVRunNumber,@RSourceType,@RIsOffline,@RAMSTag,@RTaskGroupName)";
 
                 OleDbConnection MSConn = new OleDbConnection(constringBuilder.ConnectionString);
                 // Every row of tblTestInfo_SI becomes one report. All of its columns are read, and
@@ -404,13 +402,13 @@ namespace SQLiteSamples
                         MVDeviceInfoCmd.Parameters.AddWithValue("@RProtocol", "");
 
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RID", "");
-                        MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RResult", "");
+                        MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RMVState", "");
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RDateTime", "");
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RHartDevID_700", "");
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RSensorSerialNumber", "");
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RMVRunNumber", "");
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RSourceType", "");
-                        MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RIsOffline", "");
+                        MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RIsOffline", 1);
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RAMSTag", "");
                         MVReportMVDeviceInfoCmd.Parameters.AddWithValue("@RTaskGroupName", "");
 
@@ -451,12 +449,13 @@ namespace SQLiteSamples
                                 if (lstMVReport.Contains(DPIKey))
                                 {
                                     //the result information need to be converted as 1 or 0 and datetime value need to be converted as yyyy-MM-dd format.
-                                    if (DPIKey == "Result")
+                                    if (DPIKey == "MVState")
                                     {
                                         // Convert.ToBoolean throws on DBNull, so a null result
                                         // column stops the migration. Access booleans become 1 or
-                                        // 0.
+                                        // 0 in the Result column, and True or False in MVData.
                                         MVReportMVDeviceInfoCmd.Parameters["@R" + DPIKey].Value = Convert.ToBoolean(value) ? 1 : 0;
+                                        value = Convert.ToBoolean(value).ToString();
                                     }
                                     else if (DPIKey == "DateTime")
                                     {
