@@ -1,7 +1,9 @@
 // Stand-in for System.Data.OleDb.OleDbDataReader (MS Access through Jet/OleDb), which Mono does not
 // implement. Reads the CSV that mdb-export prints: a header row of column names, then one line per
-// record. Text fields are quoted (a doubled quote inside), so an empty unquoted field is NULL
-// (DBNull); every other value is given as the text mdb-export printed.
+// record. Text and date fields are quoted (a doubled quote inside); mdb-export prints NULL (and a
+// zero-length text) as an empty unquoted field, read here as DBNull. Every other value is given as
+// the text mdb-export printed: numbers in invariant form, booleans as TRUE/FALSE, dates as
+// yyyy-MM-dd HH:mm:ss.
 using System.Collections.Generic;
 using System.Text;
 

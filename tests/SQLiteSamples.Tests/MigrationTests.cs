@@ -53,10 +53,10 @@ namespace SQLiteSamples.Tests
         {
             Assert.Equal(0, Run(_db));
 
-            var reports = Query("SELECT ID, Result, DateTime, CPHartUniqueID, SensorSerialNumber, RunNumber, SourceType, IsOffline, AMSTag FROM MVReport ORDER BY RunNumber");
+            var reports = Query("SELECT ID, +Result, DateTime, CPHartUniqueID, SensorSerialNumber, RunNumber, SourceType, +IsOffline, AMSTag FROM MVReport ORDER BY RunNumber");
             Assert.Equal(2, reports.Count);
-            Assert.Equal(new object[] { true, new DateTime(2019, 5, 2, 10, 42, 0), "CP-0001", "S123", 1L, 1L, true, "AMS-101" }, reports[0].GetRange(1, 8).ToArray());
-            Assert.Equal(false, reports[1][1]);
+            Assert.Equal(new object[] { 1L, new DateTime(2019, 5, 2, 10, 42, 0), "CP-0001", "S123", 1L, 1L, 1L, "AMS-101" }, reports[0].GetRange(1, 8).ToArray());
+            Assert.Equal(0L, reports[1][1]);
             string first = (string)reports[0][0];
 
             var testInfo = Query("SELECT Company, Note, MVDeviceOutput FROM MVTestInfo WHERE ReportID = '" + first + "'");
