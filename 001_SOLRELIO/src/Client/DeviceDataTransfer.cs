@@ -4,9 +4,9 @@ using System.Threading;
 using System.Xml.Serialization;
 using System.IO;
 using SOLRELIO.Data;
-using DPI.Common;
-using DPI.Localization;
-using DPI.Network;
+using SOLRELIO.Common;
+using SOLRELIO.Localization;
+using SOLRELIO.Network;
 using System.Xml.Schema;
 
 namespace SOLRELIO.Client

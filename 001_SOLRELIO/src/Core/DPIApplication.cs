@@ -1,11 +1,11 @@
 using System;
 
-using DPI.Network;
-using DPI.Common;
+using SOLRELIO.Network;
+using SOLRELIO.Common;
 using SOLRELIO.Util;
-using DPI.UI;
-using DPI;
-using DPI.Localization;
+using SOLRELIO.UI;
+using SOLRELIO;
+using SOLRELIO.Localization;
 
 namespace SOLRELIO.Core
 {
@@ -39,7 +39,7 @@ namespace SOLRELIO.Core
             _LanguageID = languageID;
             // The provider and the registry both take the package built on the line before, so it
             // must be created first.
-            _ResourceProvider = new ResourceProvider { Package = _Package };
+            _ResourceProvider = new ResourceProvider { Package = _Package, LanguageID = _LanguageID };
             _DeviceRegistry = new DeviceRegistry(_Package);
 
             Container.RegisterInstanceWithLifetimeManager<IDPIApplication>(this);

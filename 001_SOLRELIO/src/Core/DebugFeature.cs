@@ -1,4 +1,3 @@
-using SOLRELIO.Device;
 using SOLRELIO.Feature;
 using SOLRELIO.Network;
 

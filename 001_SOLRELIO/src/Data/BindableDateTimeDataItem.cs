@@ -6,8 +6,8 @@ using System.Dynamic;
 
 using NLog;
 using SOLRELIO.Client;
-using DPI.Network;
-using DPI.Localization;
+using SOLRELIO.Network;
+using SOLRELIO.Localization;
 
 #endregion
 
@@ -32,7 +32,7 @@ namespace SOLRELIO.Data
         /// <param name="dataItemDefinition">definition of data item</param>
         /// <param name="device">FDADevice</param>
         /// <param name="stringProvider">resource provider reference</param>
-        public BindableDateTimeDataItem(DPI.Common.VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
+        public BindableDateTimeDataItem(SOLRELIO.Common.VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
             : base(dataItemDefinition, device, stringProvider)
         {
             _Format = dataItemDefinition.FormatString;

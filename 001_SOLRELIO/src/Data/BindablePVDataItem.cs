@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 
 using SOLRELIO.Client;
-using DPI.Common;
-using DPI.Network;
-using DPI.Localization;
+using SOLRELIO.Common;
+using SOLRELIO.Network;
+using SOLRELIO.Localization;
 using SOLRELIO.Util;
 
 namespace SOLRELIO.Data

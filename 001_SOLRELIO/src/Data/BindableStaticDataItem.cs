@@ -4,8 +4,8 @@ using System;
 using System.Text;
 using NLog;
 using SOLRELIO.Util;
-using DPI.Network;
-using DPI.Localization;
+using SOLRELIO.Network;
+using SOLRELIO.Localization;
 using System.ComponentModel;
 using System.Dynamic;
 
@@ -26,7 +26,7 @@ namespace SOLRELIO.Data
         /// <param name="dataItemDefinition">definition of data item</param>
         /// <param name="device">FDADevice</param>
         /// <param name="stringProvider">resource provider reference</param>
-        public BindableStaticDataItem(DPI.Common.VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
+        public BindableStaticDataItem(SOLRELIO.Common.VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
             : base(dataItemDefinition, device, stringProvider)
         {
             // For String items the definition value is used as a resource key and replaced by the

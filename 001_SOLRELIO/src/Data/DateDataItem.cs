@@ -4,8 +4,8 @@ using System;
 
 using NLog;
 using SOLRELIO.Client;
-using DPI.Network;
-using DPI.Localization;
+using SOLRELIO.Network;
+using SOLRELIO.Localization;
 
 #endregion
 
@@ -32,7 +32,7 @@ namespace SOLRELIO.Data
         /// <param name="device">FDADevice</param>
         /// <param name="stringProvider">resource provider reference</param>
         public DateDataItem
-            (DPI.Common.VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
+            (SOLRELIO.Common.VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
             : base(dataItemDefinition, device, stringProvider)
         {
             _Format = dataItemDefinition.FormatString;

@@ -1,6 +1,5 @@
 using SOLRELIO.Client;
 using SOLRELIO.Configuration;
-using SOLRELIO.Device;
 using SOLRELIO.Network;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,7 @@ namespace SOLRELIO.Feature
 	/// <summary>
 	/// Abstract base class for creating feature objects, that can be used to enable and disable various UI elements in a device controller
 	/// </summary>
-	public abstract class FeatureBase
+	public abstract class FeatureBase : IFeature
 	{
 		#region Fields
 		/// <summary>
@@ -123,6 +122,14 @@ namespace SOLRELIO.Feature
 		/// </summary>
 		public virtual void InitializeFeature()
 		{
+		}
+
+		/// <summary>
+		/// Whether the name is in the current feature set; derived features decide for themselves.
+		/// </summary>
+		public virtual bool IsFeatureEnabled(string name)
+		{
+			return _CurrentFeatureSet.Contains(name);
 		}
 
 		/// <summary>

@@ -9,11 +9,10 @@ namespace SOLRELIO.Util
 	///</summary>
 	public class HiPerfTimer
 	{
-		#region DLL import
-		[DllImport("Kernel32.dll", EntryPoint = "QueryPerformanceCounter")]
-		private static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
-		[DllImport("Kernel32.dll", EntryPoint = "QueryPerformanceFrequency")]
-		private static extern bool QueryPerformanceFrequency(out long lpFrequency);
+		#region Performance counter
+		// The counter is Stopwatch's: kernel32 is not there under Mono.
+		private static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
+		private static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
 		#endregion
 
 		#region Constructor

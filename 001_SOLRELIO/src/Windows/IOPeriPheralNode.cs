@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 
-using DPI.Common;
+using SOLRELIO.Common;
 
 namespace SOLRELIO.Windows
 {
@@ -39,9 +39,9 @@ namespace SOLRELIO.Windows
             this.Type = NodeTypes.ComPort;
             // Application.Current is null outside a running WPF application, so the icon is then
             // left unset.
-            if (Application.Current != null)
+            if (System.Windows.Application.Current != null)
             {
-                this.Icon = Application.Current.FindResource("PlaceHolderIcon") as ImageSource;
+                this.Icon = System.Windows.Application.Current.FindResource("PlaceHolderIcon") as ImageSource;
             }
             _ConnectionProperties = new NamedProperties();
         }

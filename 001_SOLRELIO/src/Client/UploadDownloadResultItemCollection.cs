@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace SOLRELIO.Client
+{
+	public class UploadDownloadResultItemCollection : List<UploadDownloadResultItem>
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace SOLRELIO.Configuration
+{
+	/// <summary>
+	/// The definition of a "And" expression; its operands are its children.
+	/// </summary>
+	[Serializable]
+	public class AndExprDefinition : ExpressionDefinition
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace SOLRELIO.Configuration
+{
+	/// <summary>
+	/// The definition of a "Not" expression; its operands are its children.
+	/// </summary>
+	[Serializable]
+	public class NotExprDefinition : ExpressionDefinition
+	{
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace SOLRELIO.Data
+{
+	/// <summary>
+	/// Names an item of a data source, with the handles a client or server attaches to it.
+	/// </summary>
+	[Serializable]
+	public class ItemIdentifier
+	{
+		public ItemIdentifier()
+		{
+		}
+
+		public ItemIdentifier(string name)
+		{
+			Name = name;
+		}
+
+		public ItemIdentifier(ItemIdentifier itemIdentifier)
+		{
+			if (itemIdentifier != null)
+			{
+				Name = itemIdentifier.Name;
+				ClientHandle = itemIdentifier.ClientHandle;
+				ServerHandle = itemIdentifier.ServerHandle;
+			}
+		}
+
+		public string Name { get; set; }
+
+		public object ClientHandle { get; set; }
+
+		public object ServerHandle { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace SOLRELIO.Data
+{
+	[Serializable]
+	public class ItemValueCollection : ItemIdentifierCollection<ItemValue>
+	{
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace SOLRELIO.DataAccess
+{
+	/// <summary>
+	/// The response half of a channel transaction as recorded: its bytes, time and whether it was valid.
+	/// </summary>
+	[Serializable]
+	public class Response
+	{
+		public Response()
+		{
+			IsValid = true;
+		}
+
+		public object Data { get; set; }
+
+		public DateTime TimeStamp { get; set; }
+
+		public bool IsValid { get; set; }
+	}
+}

@@ -1,0 +1,4 @@
+namespace SOLRELIO.Feature
+{
+	public delegate void FeatureChangedDelegate(object sender, FeatureChangedEventArgs e);
+}

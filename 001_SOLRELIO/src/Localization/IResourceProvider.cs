@@ -1,0 +1,10 @@
+namespace SOLRELIO.Localization
+{
+	/// <summary>
+	/// Localized strings by key.
+	/// </summary>
+	public interface IResourceProvider
+	{
+		string GetString(string key);
+	}
+}
