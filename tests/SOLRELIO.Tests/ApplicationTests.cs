@@ -3,6 +3,7 @@ using System.IO;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Localization;
+using SOLRELIO.Network;
 using SOLRELIO.UI;
 using Xunit;
 
@@ -25,6 +26,7 @@ namespace SOLRELIO.Tests
   </deviceSection>
   <channelSection class='SOLRELIO.Common.ChannelDefinition, SOLRELIO'>
     <channel name='dpi.SnapOn.Hart' type='Hart.Provider'/>
+    <channel name='test.linkless' type='SOLRELIO.Tests.ApplicationTests+LinklessChannel, SOLRELIO.Tests'/>
   </channelSection>
 </configuration>";
 
@@ -38,6 +40,10 @@ namespace SOLRELIO.Tests
             {
                 return false;
             }
+        }
+
+        public class LinklessChannel : ChannelBase
+        {
         }
 
         private readonly string _Directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -78,6 +84,30 @@ namespace SOLRELIO.Tests
                 Assert.Equal(50, device.GetDataSource("dpi.SnapOn.Hart").RetryDelay);
                 Assert.Null(device.GetDataSource("dpi.SnapOn.Fieldbus"));
                 Assert.Equal("Hart.Provider", registry.GetChannelDefinition("dpi.SnapOn.Hart").Type);
+            }
+        }
+    
+        [Fact]
+        public void ChannelFactorySharesOneChannelPerConnectionTypeAndPort()
+        {
+            using (Application application = new Application(_Directory, 1033))
+            {
+                NamedProperties com1 = new NamedProperties { { "CONNECTION_TYPE", "test.linkless" }, { "PORT", "COM1" } };
+                NamedProperties com2 = new NamedProperties { { "CONNECTION_TYPE", "test.linkless" }, { "PORT", "COM2" } };
+                DiagnosticInfo info;
+                IChannel channel = ChannelFactory.GetChannel(new OperationContext(), com1, application, out info);
+                Assert.IsType<LinklessChannel>(channel);
+                Assert.Same(com1, channel.ConnectionProperties);
+                Assert.Same(channel, ChannelFactory.GetChannel(new OperationContext(), new NamedProperties(com1), application, out info));
+                Assert.NotSame(channel, ChannelFactory.GetChannel(new OperationContext(), com2, application, out info));
+
+                // The base worker has no link: it answers Bad.
+                IChannelResponse response = channel.ExecuteQuerySync(new ChannelQuery { Data = new byte[] { 0x82 } });
+                Assert.True(StatusCode.IsError(response.StatusCode));
+
+                NamedProperties unknown = new NamedProperties { { "CONNECTION_TYPE", "test.none" } };
+                Assert.Null(ChannelFactory.GetChannel(new OperationContext(), unknown, application, out info));
+                Assert.True(StatusCode.IsError(info.StatusCode));
             }
         }
     }
