@@ -16,6 +16,7 @@ namespace SOLRELIO.Network
 	{
 		protected IChannel _Channel;
 		protected int _CommunicationStatus;
+		protected List<SOLRELIOTask> _Tasks = new List<SOLRELIOTask>();
 		private IDPIApplication _SOLRELIOApplication;
 
 		public DataSource()
@@ -91,6 +92,37 @@ namespace SOLRELIO.Network
 		public virtual List<IOBuffer> GetChannelTrafficData(int position, int count)
 		{
 			return _Channel != null ? _Channel.GetChannelTrafficData(position, count) : new List<IOBuffer>();
+		}
+
+		/// <summary>
+		/// Starts the task of the name; this base runs none and answers Bad.
+		/// </summary>
+		public virtual DiagnosticInfo ExecuteTask(string taskName)
+		{
+			return new DiagnosticInfo(StatusCode.BadCode);
+		}
+
+		public virtual SOLRELIOTask GetTask(string taskID)
+		{
+			return _Tasks.Find(task => task.ID == taskID);
+		}
+
+		public virtual object GetData(string taskID)
+		{
+			SOLRELIOTask task = GetTask(taskID);
+			return task != null ? task.GetData() : null;
+		}
+
+		public virtual SOLRELIOTaskStatus GetTaskStatus(string taskID)
+		{
+			SOLRELIOTask task = GetTask(taskID);
+			return task != null ? task.GetTaskStatus() : SOLRELIOTaskStatus.None;
+		}
+
+		public virtual bool CloseTask(string taskID)
+		{
+			SOLRELIOTask task = GetTask(taskID);
+			return task != null && task.Stop();
 		}
 
 		public abstract StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResult[] values, out DiagnosticInfo[] diagnosticInfos);

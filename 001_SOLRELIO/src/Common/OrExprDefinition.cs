@@ -1,6 +1,6 @@
 using System;
 
-namespace SOLRELIO.Configuration
+namespace SOLRELIO.Common
 {
 	/// <summary>
 	/// The definition of a "Or" expression; its operands are its children.

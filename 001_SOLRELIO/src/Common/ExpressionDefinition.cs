@@ -1,6 +1,7 @@
 using System;
+using SOLRELIO.Configuration;
 
-namespace SOLRELIO.Configuration
+namespace SOLRELIO.Common
 {
 	/// <summary>
 	/// Base of the logical expression definitions.
