@@ -19,7 +19,7 @@ namespace ModbusSlaveSimulator
         /// </summary>
         private const int SilenceTimeout = 30;
 
-        private readonly ModbusSlaveSimulator _Slave;
+        private readonly SimulatedModbusSlave _Slave;
         private readonly int _Fd;
         private readonly ModbusSerialMode _Mode;
         private readonly IDisposable _Terminal;
@@ -27,7 +27,7 @@ namespace ModbusSlaveSimulator
         private readonly List<byte> _Buffer = new List<byte>();
         private volatile bool _Stopping;
 
-        public ModbusSerialSlaveServer(ModbusSlaveSimulator slave, int fd, ModbusSerialMode mode, IDisposable terminal)
+        public ModbusSerialSlaveServer(SimulatedModbusSlave slave, int fd, ModbusSerialMode mode, IDisposable terminal)
         {
             _Slave = slave;
             _Fd = fd;

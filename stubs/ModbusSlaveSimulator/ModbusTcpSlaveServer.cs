@@ -13,13 +13,13 @@ namespace ModbusSlaveSimulator
 {
     internal class ModbusTcpSlaveServer : IDisposable
     {
-        private readonly ModbusSlaveSimulator _Slave;
+        private readonly SimulatedModbusSlave _Slave;
         private readonly TcpListener _Listener;
         private readonly Thread _AcceptThread;
         private readonly List<TcpClient> _Clients = new List<TcpClient>();
         private volatile bool _Stopping;
 
-        public ModbusTcpSlaveServer(ModbusSlaveSimulator slave)
+        public ModbusTcpSlaveServer(SimulatedModbusSlave slave)
         {
             _Slave = slave;
             _Listener = new TcpListener(IPAddress.Loopback, 0);

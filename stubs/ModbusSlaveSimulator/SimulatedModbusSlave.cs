@@ -22,7 +22,7 @@ namespace ModbusSlaveSimulator
     /// <summary>
     /// A simulated Modbus slave with its own register and coil tables.
     /// </summary>
-    public class ModbusSlaveSimulator : IDisposable
+    public class SimulatedModbusSlave : IDisposable
     {
         public const int DefaultTableSize = 10000;
 
@@ -38,7 +38,7 @@ namespace ModbusSlaveSimulator
         private readonly List<IDisposable> _Servers = new List<IDisposable>();
         private int _RequestCount;
 
-        public ModbusSlaveSimulator()
+        public SimulatedModbusSlave()
             : this(1, DefaultTableSize)
         {
         }
@@ -46,7 +46,7 @@ namespace ModbusSlaveSimulator
         /// <summary>
         /// Each table holds addresses 0 .. tableSize-1; a request beyond them gets exception 02.
         /// </summary>
-        public ModbusSlaveSimulator(byte unitId, int tableSize = DefaultTableSize)
+        public SimulatedModbusSlave(byte unitId, int tableSize = DefaultTableSize)
         {
             UnitId = unitId;
             _HoldingRegisters = new ushort[tableSize];
