@@ -17,6 +17,11 @@ namespace SOLRELIO.Windows
         {
             DPIMessageBoxResults result = DPIMessageBoxResults.Close;
             DPIMessageWindow window = new DPIMessageWindow();
+            // The window's look is in Themes/Generic.xaml. It is applied here rather than through an
+            // assembly ThemeInfo attribute, which would make Mono (no WPF) fail on every reflection
+            // over this assembly's attributes, e.g. when WCF serializes framework types.
+            ResourceDictionary theme = new ResourceDictionary { Source = new System.Uri("/SOLRELIO;component/Themes/Generic.xaml", System.UriKind.Relative) };
+            window.Style = (Style)theme[typeof(DPIMessageWindow)];
             window.Title = caption;
             window.SizeToContent = SizeToContent.WidthAndHeight;
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;

@@ -1,4 +1,0 @@
-using System.Windows;
-
-// The default styles of the assembly's controls are in Themes/Generic.xaml.
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
