@@ -3,7 +3,6 @@ using System;
 using System.Runtime.Serialization;
 using Util = SOLRELIO.Util;
 
-using Logging = SOLRELIO.Logging;
 using DataAccess = SOLRELIO.DataAccess;
 #endregion
 namespace SOLRELIO.DortaTro.WPFCore

@@ -34,5 +34,9 @@ namespace SOLRELIO.Common
 		public string PropertyString { get; set; }
 
 		public object Data { get; set; }
+
+		public DiagnosticInfo InnerDiagnosticInfo { get; set; }
+
+		public int LocalizedText { get; set; }
 	}
 }

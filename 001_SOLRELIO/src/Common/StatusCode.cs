@@ -75,6 +75,11 @@ namespace SOLRELIO.Common
 			return statusCode != null && statusCode.Code == GoodCode;
 		}
 
+		public static bool IsGood(uint statusCode)
+		{
+			return statusCode == GoodCode;
+		}
+
 		/// <summary>
 		/// True for every status classified "Error", and for any unclassified status whose code is
 		/// not good (Bad included). A warning or information status is no error.

@@ -22,12 +22,15 @@ namespace SOLRELIO.Data
 			if (itemIdentifier != null)
 			{
 				Name = itemIdentifier.Name;
+				ItemPath = itemIdentifier.ItemPath;
 				ClientHandle = itemIdentifier.ClientHandle;
 				ServerHandle = itemIdentifier.ServerHandle;
 			}
 		}
 
 		public string Name { get; set; }
+
+		public string ItemPath { get; set; }
 
 		public object ClientHandle { get; set; }
 

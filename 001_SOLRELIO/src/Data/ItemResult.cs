@@ -7,7 +7,7 @@ namespace SOLRELIO.Data
 	/// The status of a write of an item.
 	/// </summary>
 	[Serializable]
-	public class ItemResult : ItemIdentifier
+	public class ItemResult : Item
 	{
 		public ItemResult()
 		{
@@ -27,5 +27,7 @@ namespace SOLRELIO.Data
 		public StatusCode StatusCode { get; set; }
 
 		public object Result { get; set; }
+
+		public string DiagnosticInfo { get; set; }
 	}
 }

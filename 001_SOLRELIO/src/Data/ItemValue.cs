@@ -32,5 +32,9 @@ namespace SOLRELIO.Data
 		public bool TimestampSpecified { get; set; }
 
 		public bool QualitySpecified { get; set; }
+
+		public string Unit { get; set; }
+
+		public string Label { get; set; }
 	}
 }

@@ -35,5 +35,7 @@ namespace SOLRELIO.Data
 		}
 
 		public StatusCode StatusCode { get; set; }
+
+		public DiagnosticInfo DiagnosticInfo { get; set; }
 	}
 }
