@@ -293,6 +293,7 @@ namespace SOLRELIO.DortaTro.WPFCore
             m_DiagnosticInfo = diagnosticInfo;
         }
 
+        [DataMember]
         public uint StatusCode
         {
             get { return m_StatusCode; }
