@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
+using System.ServiceModel.Description;
 using System.Xml.Serialization;
 using SOLRELIO.DortaTro.WPFCore;
 using Xunit;
@@ -71,6 +72,14 @@ namespace WPFCore.Tests
             var device = Assert.IsType<MeterVerificationTaskDefinition>(back["2"]);
             Assert.IsType<TriggerSettingsWeekly>(device.Trigger);
             Assert.Equal("0-10", device.AMSDeviceInfo.DeviceProperty["Range"]);
+
+            // GetTask answers through its interface type, with the known types its contract names.
+            OperationDescription getTask = ContractDescription.GetContract(typeof(ISchedulerService)).Operations.Find("GetTask");
+            var reply = new DataContractSerializer(typeof(ISnapOnTaskDefinition), getTask.KnownTypes);
+            stream = new MemoryStream();
+            reply.WriteObject(stream, device);
+            stream.Position = 0;
+            Assert.Equal("FT-102", Assert.IsType<MeterVerificationTaskDefinition>(reply.ReadObject(stream)).AMSDeviceInfo.AMSTag);
         }
     }
 }
