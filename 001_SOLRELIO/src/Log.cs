@@ -30,6 +30,11 @@ namespace SOLRELIO
 			_Logger.Debug(message);
 		}
 
+		public static void Debug(string message, Exception exception)
+		{
+			_Logger.Debug(exception, message);
+		}
+
 		public static void WriteErrorMessage(string message)
 		{
 			_Logger.Error(message);

@@ -1,24 +1,13 @@
 using System.Collections.Generic;
 using System.Data.Linq;
 using System.Windows;
-using DbLinq.Data.Linq.Database;
-using DbLinq.Util;
-using DbLinq.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Data.Linq.SqlClient;
-using DbLinq.Factory;
-using DbLinq.Schema.Dbml;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using DbLinq.Schema;
 using System.Data.Common;
-using DbLinq.Data;
-using DbLinq.Data.Linq.Sugar.Expressions;
-using DbLinq.Data.Linq.Sugar;
-using DbLinq.Vendor;
-using DPI.Localization;
+using SOLRELIO.Localization;
 using SOLRELIO.Configuration;
-using DPI.IDS;
 
 namespace MVSnapOnDB
 {

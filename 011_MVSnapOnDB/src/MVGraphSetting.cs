@@ -7,14 +7,14 @@ using System.Windows.Forms;
 
 namespace MVSnapOnDB
 {
-    using DPI;
-    using DPI.Common;
+    using SOLRELIO;
+    using SOLRELIO.Common;
     using SOLRELIO.Configuration;
-    using DPI.Localization;
+    using SOLRELIO.Localization;
     using SOLRELIO.DortaTro;
     using SOLRELIO.Util;
     using Gigasoft.ProEssentials.Enums;
-    using VariableDefinition = DPI.Common.VariableDefinition;
+    using VariableDefinition = SOLRELIO.Common.VariableDefinition;
 
     public class MVGraphSetting : IDisposable
     {
@@ -426,7 +426,7 @@ namespace MVSnapOnDB
                     }
                     catch (Exception Ex)
                     {
-                        DPI.Log.Error("Error: GraphSettings()", Ex);
+                        SOLRELIO.Log.Error("Error: GraphSettings()", Ex);
                     }
                     this.mvGraph.PeAnnotation.Graph.X[ct] = str2;
                     this.mvGraph.PeAnnotation.Graph.Y[ct] = 4f;

@@ -5,12 +5,12 @@ using SOLRELIO.DortaTro;
 using SOLRELIO.Client;
 using SOLRELIO.Data;
 using SOLRELIO.Configuration;
-using DPI.Common;
-using DPI.Localization;
-using DPI;
+using SOLRELIO.Common;
+using SOLRELIO.Localization;
+using SOLRELIO;
 using System.Threading;
 using System.Globalization;
-using DPI.Network;
+using SOLRELIO.Network;
 
 
 
@@ -214,7 +214,7 @@ namespace MVSnapOnDB
                                 else
                                     d.Value = (d.Value == null) ? null : Convert.ToString(d.Value);
 
-                                MeterVerificationContext.AddMVData(d);
+                                report.PendingData.Add(d);
                                 
                             }
                            
@@ -304,7 +304,7 @@ namespace MVSnapOnDB
                                 else
                                     d.Value = (d.Value == null) ? null : Convert.ToString(d.Value);
 
-                                MeterVerificationContext.AddMVData(d);
+                                report.PendingData.Add(d);
 
                             }
 
@@ -371,7 +371,7 @@ namespace MVSnapOnDB
             if (!_LoadfromScheduler)
             {
 
-                sc = _Device.MsgRead(new DPI.Common.OperationContext(), itemsReadCollection, out results, out diagnosticInfoCollection);
+                sc = _Device.MsgRead(new SOLRELIO.Common.OperationContext(), itemsReadCollection, out results, out diagnosticInfoCollection);
             }
             else
             {
@@ -531,7 +531,7 @@ namespace MVSnapOnDB
             if (!_LoadfromScheduler)
             {
 
-                sc = _Device.MsgRead(new DPI.Common.OperationContext(), itemsReadCollection, out results, out diagnosticInfoCollection);
+                sc = _Device.MsgRead(new SOLRELIO.Common.OperationContext(), itemsReadCollection, out results, out diagnosticInfoCollection);
             }
             else
             {
@@ -666,7 +666,7 @@ namespace MVSnapOnDB
                     if (!_LoadfromScheduler)
                     {
 
-                        result= _Device.MsgRead(new DPI.Common.OperationContext(), itemsReadCollection, out results, out diagnosticInfoCollection);
+                        result= _Device.MsgRead(new SOLRELIO.Common.OperationContext(), itemsReadCollection, out results, out diagnosticInfoCollection);
                     }
                     else
                     {
@@ -763,11 +763,11 @@ namespace MVSnapOnDB
             if (!_LoadfromScheduler)
             {
 
-                result = _Device.MsgRead(new DPI.Common.OperationContext(), itemsReadCollection, out ValueResultCollection, out diagnosticInfoCollection);
+                result = _Device.MsgRead(new SOLRELIO.Common.OperationContext(), itemsReadCollection, out ValueResultCollection, out diagnosticInfoCollection);
             }
             else
             {
-                result = _Device.Read(new DPI.Common.OperationContext(), itemsReadCollection, out ValueResultCollection, out diagnosticInfoCollection);
+                result = _Device.Read(new SOLRELIO.Common.OperationContext(), itemsReadCollection, out ValueResultCollection, out diagnosticInfoCollection);
             }
 
 

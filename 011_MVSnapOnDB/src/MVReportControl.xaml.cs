@@ -10,11 +10,11 @@ namespace MVSnapOnDB
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Forms.Integration;
-    using DPI;
-    using DPI.Common;
+    using SOLRELIO;
+    using SOLRELIO.Common;
     using SOLRELIO.Configuration;
-    using DPI.Controls;
-    using DPI.Localization;
+    using SOLRELIO.Controls;
+    using SOLRELIO.Localization;
     using SOLRELIO.DortaTro;
     using SOLRELIO.Util;
     using Microsoft.Reporting.WinForms;
@@ -25,7 +25,7 @@ namespace MVSnapOnDB
     using System.Text;
 
 
-    public partial class MVReportControl : global::DPI.Controls.DataControl
+    public partial class MVReportControl : global::SOLRELIO.Controls.DataControl
     {
         // Global Variables
         private AMSDeviceIdentity _Identity;

@@ -18,9 +18,9 @@ using Gigasoft.ProEssentials.Enums;
 using Gigasoft.ProEssentials;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using DPI.Localization;
+using SOLRELIO.Localization;
 using SOLRELIO.DortaTro.MVPlugIn;
 using SOLRELIO.Util;
 
@@ -154,9 +154,10 @@ namespace MVSnapOnDB
             {
                 var one = MeterVerificationContext.GetMVData(mvReport, "AbortCode");
                 // A nonzero AbortCode or a SourceType of 0 both send the window to the "no report"
-                // state. The code is parsed as a 16-bit integer, so a stored value outside Int16
-                // range throws here and is caught by LoadReport.
-                int data = Convert.ToInt16(one.Value);
+                // state. A missing AbortCode row counts like an empty value, as 0. The code is
+                // parsed as a 16-bit integer, so a stored value outside Int16 range throws here and
+                // is caught by LoadReport.
+                int data = one == null ? 0 : Convert.ToInt16(one.Value);
                 if (data != 0 || mvReport.SourceType == 0)
                 {
                     LoadEmptyReport = true;

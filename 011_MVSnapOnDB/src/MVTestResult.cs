@@ -4,14 +4,9 @@ using System.Linq;
 using System.Data.Linq;
 using System.Windows;
 using System.Windows.Media;
-using DbLinq.Data.Linq.Database;
-using DbLinq.Util;
-using DbLinq.Data.Linq;
 using System.Windows.Shapes;
 using System.Data.Linq.Mapping;
 using System.Data.Linq.SqlClient;
-using DbLinq.Factory;
-using DbLinq.Schema.Dbml;
 using MVSnapOnDB.Properties;
 using System.Windows.Controls;
 using System.IO;
@@ -19,17 +14,13 @@ using WinInterop = System.Windows.Forms.Integration;
 using System.Windows.Forms;
 using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;
-using DPI.Network;
-using DPI.UI;
-using DPI.Common;
+using SOLRELIO.Network;
+using SOLRELIO.UI;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
-using DPI.Localization;
-using DPI.Common.Configuration;
-using LanguageNeutralConversion.CommonPacket;
-using DPI.Common.Response;
-using DPI.Common.Response.MultiDropCommunication;
+using SOLRELIO.Localization;
 using SOLRELIO.Configuration;
 
 namespace MVSnapOnDB
@@ -238,7 +229,7 @@ namespace MVSnapOnDB
             }
             catch (Exception ex)
             {
-                DPI.Log.Error("Exception Captured", ex);
+                SOLRELIO.Log.Error("Exception Captured", ex);
             }
         }
 
@@ -283,7 +274,7 @@ namespace MVSnapOnDB
             }
             catch (Exception ex)
             {
-                DPI.Log.Error("Meter Verification Test result page UpdateView fuction error", ex);
+                SOLRELIO.Log.Error("Meter Verification Test result page UpdateView fuction error", ex);
             }
         }
 
@@ -293,7 +284,7 @@ namespace MVSnapOnDB
         /// </summary>
         public string GetDataItemValue(MVReport report, string itemName, out StatusCode statusCode)
         {
-            statusCode = DPI.Common.StatusCode.Good;
+            statusCode = SOLRELIO.Common.StatusCode.Good;
             MVData mvData = null;
             if (this.MVDataList != null && MVDataList.Count > 0)
             {
@@ -316,7 +307,7 @@ namespace MVSnapOnDB
 
         public string GetDataItemValueAsLocaleFormat(MVReport report, string itemName, out StatusCode statusCode)
         {
-            statusCode = DPI.Common.StatusCode.Good;
+            statusCode = SOLRELIO.Common.StatusCode.Good;
             // This reads through the context instead of the cached list, so it works before
             // GetMeterVerificationStatus has run. It formats with the system language converter.
             MVData mvData = MeterVerificationContext.GetMVData(report, itemName);

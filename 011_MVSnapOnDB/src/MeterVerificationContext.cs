@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using DbLinq.Data.Linq;
 using DbLinq.Sqlite;
-using DPI;
+using SOLRELIO;
 using SOLRELIO.DortaTro;
 
 namespace MVSnapOnDB
@@ -65,6 +65,10 @@ namespace MVSnapOnDB
             try
             {
                 _MVSnapOnDBContext.MVReport.InsertOnSubmit(report);
+                // Data rows a sync read with the run are stored only together with their report.
+                foreach (MVData data in report.PendingData)
+                    _MVSnapOnDBContext.MVData.InsertOnSubmit(data);
+                report.PendingData.Clear();
                 Save();
                 // Reads the row back by ID after the submit so Report reflects what the database
                 // holds. Save swallows its own errors, so if the insert failed, Single throws here
