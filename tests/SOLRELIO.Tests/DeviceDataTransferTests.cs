@@ -23,6 +23,13 @@ namespace SOLRELIO.Tests
             public IDataSource DataSource { get { throw new NotSupportedException(); } }
             public IResourceProvider ResourceProvider { get { throw new NotSupportedException(); } }
             public FDADeviceConfiguration FDADeviceConfiguration { get { throw new NotSupportedException(); } }
+            public DeviceConfiguration DeviceConfiguration { get { throw new NotSupportedException(); } }
+            public string DeviceConfigurationPath { get; set; }
+            public string FDADeviceConfigurationPath { get; set; }
+            public IValueFormatter GetFormatter(string name) { throw new NotSupportedException(); }
+            public StatusCode Read(OperationContext context, ItemCollection items, out ItemValueResultCollection results, out DiagnosticInfoCollection diagnosticInfos) { throw new NotSupportedException(); }
+            public StatusCode Write(string name, object value) { throw new NotSupportedException(); }
+            public StatusCode Write(OperationContext context, ItemValueCollection items, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfos) { throw new NotSupportedException(); }
             public void Initialize() { throw new NotSupportedException(); }
             public void Stop() { throw new NotSupportedException(); }
             public void Disconnect() { throw new NotSupportedException(); }

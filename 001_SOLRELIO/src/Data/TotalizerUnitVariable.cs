@@ -61,6 +61,7 @@ namespace SOLRELIO.Data
 			if (totalizerUnitSubscription != null)
 			{
 				totalizerUnitSubscription.DeviceSubscriptionEvent += UnitDataSubscription_DeviceSubscriptionEvent;
+				totalizerUnitSubscription.DeviceSubscriptionEvent += DataSubscription_DeviceSubscriptionEvent;
 				// The HART unit code is subscribed only when the definition has a HARTUnit
 				// element, and the item is added only if it is not already there, because the
 				// subscription is shared by name.

@@ -21,6 +21,14 @@ namespace SOLRELIO.Network
 
 		FDADeviceConfiguration FDADeviceConfiguration { get; }
 
+		DeviceConfiguration DeviceConfiguration { get; }
+
+		string DeviceConfigurationPath { get; set; }
+
+		string FDADeviceConfigurationPath { get; set; }
+
+		IValueFormatter GetFormatter(string name);
+
 		void Initialize();
 
 		void Stop();
@@ -47,7 +55,13 @@ namespace SOLRELIO.Network
 
 		StatusCode Read(OperationContext context, Item item, out ItemValueResult itemValueResult, out DiagnosticInfo diagnosticInfo);
 
+		StatusCode Read(OperationContext context, ItemCollection items, out ItemValueResultCollection results, out DiagnosticInfoCollection diagnosticInfos);
+
 		T ReadValue<T>(string name);
+
+		StatusCode Write(string name, object value);
+
+		StatusCode Write(OperationContext context, ItemValueCollection items, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfos);
 
 		ItemValueResultCollection ReadSync(OperationContext context, ItemCollection items, out DiagnosticInfoCollection diagnosticInfos);
 
