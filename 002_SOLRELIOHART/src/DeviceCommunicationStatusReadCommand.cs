@@ -42,7 +42,7 @@ namespace SOLRELIO.HART
                 ItemValueResult itemValue = new SOLRELIO.Data.ItemValueResult();
 
                 itemValue.Name ="DeviceCommunicationStatus";
-                itemValue.Value = HartChannel.GetCommunicationStatus();
+                itemValue.Value = _HartDataSource.GetCommunicationStatus();
                 itemValue.StatusCode = StatusCode.Good ;
 
                 values.Add(itemValue);

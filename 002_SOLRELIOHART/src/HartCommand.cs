@@ -201,12 +201,12 @@ namespace SOLRELIO.HART
 
             // These two codes are matched before the per-command table, so an entry for either
             // code in _Tag.CommandStatus is never reached.
-            if (queryResult.Response.StatusCode.Code == (int)CommErrorCode.ERR_WRITE_PROTECT)
+            if (queryResult.Response.StatusCode.Code == (int)CommErrorCode.ERR_WRITE_PROTECTED)
             {
                 status = new StatusCode(queryResult.Response.StatusCode.Code);
                 status.Classification = "Error";
                 status.Message = "res_in_write_protect_mode";
-                status.SpecErrorCode = (int)CommErrorCode.ERR_WRITE_PROTECT;
+                status.SpecErrorCode = (int)CommErrorCode.ERR_WRITE_PROTECTED;
             }
             else if (queryResult.Response.StatusCode.Code == (int)CommErrorCode.ERR_ACCESS_RESTRICTED)
             {
@@ -408,7 +408,10 @@ namespace SOLRELIO.HART
         /// <param name="context">The context of the request.</param>
         /// <param name="itemsToRead">A list of items to read from the device.</param>
         /// <returns>A collection of values read from the device.</returns>
-        public abstract SOLRELIO.Common.StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo);
+        public virtual SOLRELIO.Common.StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
 
         /// <summary>
         /// Wraps the item in a one-element collection. Each out value takes the first entry of its
@@ -447,7 +450,10 @@ namespace SOLRELIO.HART
         /// <param name="context">The context of the request.</param>
         /// <param name="itemsToWrite">A list of items to write to the device.</param>
         /// <returns>The results of the write.</returns>
-        public abstract SOLRELIO.Common.StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo);
+        public virtual SOLRELIO.Common.StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
 
         /// <summary>
         /// Write a value to the device.
@@ -457,7 +463,19 @@ namespace SOLRELIO.HART
         /// <param name="result">the result of the write to the item</param>
         /// <param name="diagnosticInfo">any diagnostic data associated with the write</param>
         /// <returns>status</returns>
-        public abstract SOLRELIO.Common.StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo);
+        public virtual SOLRELIO.Common.StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
+        {
+            ItemValueCollection items = new ItemValueCollection();
+            items.Add(itemToWrite);
+            ItemResultCollection results = null;
+            DiagnosticInfoCollection diagnosticInfos = null;
+
+            StatusCode status = this.Write(context, items, out results, out diagnosticInfos);
+
+            result = (results != null && results.Count > 0) ? results[0] : null;
+            diagnosticInfo = (diagnosticInfos != null && diagnosticInfos.Count > 0) ? diagnosticInfos[0] : null;
+            return status;
+        }
         #endregion
 
 

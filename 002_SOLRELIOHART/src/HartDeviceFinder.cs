@@ -3,7 +3,7 @@ using SOLRELIO.Core;
 using SOLRELIO.Network;
 using SOLRELIO.Common;
 using System.Collections.Generic;
-using SOLRELIO.Logging;
+using SOLRELIO.Data;
 using SOLRELIO.Util;
 
 namespace SOLRELIO.HART

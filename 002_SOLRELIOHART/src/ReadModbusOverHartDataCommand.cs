@@ -1,7 +1,6 @@
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using SOLRELIO.Hart;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using System;

@@ -4,7 +4,6 @@ using SOLRELIO;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using SOLRELIO.Logging;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 

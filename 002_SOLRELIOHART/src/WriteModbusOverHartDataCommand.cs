@@ -4,7 +4,7 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
-using ItemIdentifier = SOLRELIO.Configuration.ItemIdentifier;
+using ItemIdentifier = SOLRELIO.Data.ItemIdentifier;
 using NamedProperties = SOLRELIO.Common.NamedProperties;
 
 namespace SOLRELIO.HART

@@ -89,6 +89,19 @@ namespace SOLRELIO.Network
 			return _CommunicationStatus;
 		}
 
+		/// <summary>
+		/// Takes the device's definition from the registry of the application by the identity,
+		/// when none is set yet, and with it the data source of the connection type.
+		/// </summary>
+		protected void LoadFDAConfiguration()
+		{
+			if (DeviceDefinition == null && Identity != null && SOLRELIOApplication != null && SOLRELIOApplication.DeviceRegistry != null)
+			{
+				DeviceDefinition = SOLRELIOApplication.DeviceRegistry.Configuration.GetDeviceDefinition(Identity);
+			}
+			Initialize(DeviceDefinition);
+		}
+
 		public virtual List<IOBuffer> GetChannelTrafficData(int position, int count)
 		{
 			return _Channel != null ? _Channel.GetChannelTrafficData(position, count) : new List<IOBuffer>();
