@@ -125,7 +125,8 @@ namespace SOLRELIO.HART
 		}
 	}
 	/// <summary>
-	/// Reads the density offset by setting type 1 and address 441, then reading ModbusDataValue.
+	/// Reads the density offset by setting type 1 and address 441, then reading ModbusDataValue,
+	/// and returns it under the requested item's name.
 	/// </summary>
 	public class ReadSaveDensityOffsetOverModbusCommand : HartCommand
 	{
@@ -162,7 +163,7 @@ namespace SOLRELIO.HART
 			// This read follows the same order as the compressibility read, and its status
 			// replaces the status of the write.
 			retVal = ((DataSource)_HartDataSource).Read(context, new Item("ModbusDataValue"), out itemResult, out diagnosticInfo1);
-			ItemValueResult valueToRead = new ItemValueResult("UserDefinedCompressibility");
+			ItemValueResult valueToRead = new ItemValueResult(itemsToRead[0].Name);
 			valueToRead.Value = itemResult.Value;
 			valueToRead.StatusCode = retVal;
 			
@@ -314,7 +315,12 @@ namespace SOLRELIO.HART
 				retVal = ((DataSource)_HartDataSource).Read(context, new Item("ModbusDataValue"), out itemResult, out diagnosticInfo1);
 				// The result carries the tag's name, which can differ from item.Name.
 				ItemValueResult valueToRead = new ItemValueResult(itemTag.Name);
-				valueToRead.Value = itemResult.Value;
+				// 24-bit values travel as 32-bit registers; the top byte is masked off, e.g.
+				// 0x12ABCDEF becomes 0x00ABCDEF. int24 is not sign-extended.
+				if (itemConfiguration.DataType.ToLower() == "int24" || itemConfiguration.DataType.ToLower() == "uint24")
+					valueToRead.Value = Convert.ToUInt32(itemResult.Value) & 0x00FFFFFF;
+				else
+					valueToRead.Value = itemResult.Value;
 				valueToRead.StatusCode = retVal;
 				
 				values.Add(valueToRead);
@@ -326,7 +332,7 @@ namespace SOLRELIO.HART
 		}
 		/// <summary>
 		/// Uses the same mapping as SimpleWriteValueOverModbus, so read and write pick the same
-		/// code for a type.
+		/// code for a type; it adds byte as code 1 and int24/uint24 as the 32-bit code 3.
 		/// </summary>
 		private int GetDataTypeValue(string DataType)
 		{
@@ -334,6 +340,7 @@ namespace SOLRELIO.HART
 			switch (DataType.ToLower())
 			{
 				case ("bool"):
+				case ("byte"):
 					retValue = 1;
 					break;
 				case ("int16"):
@@ -342,6 +349,8 @@ namespace SOLRELIO.HART
 					break;
 				case ("int32"):
 				case ("uint32"):
+				case ("int24"):
+				case ("uint24"):
 					retValue = 3;
 					break;
 				case ("float"):

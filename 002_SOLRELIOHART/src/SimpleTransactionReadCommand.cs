@@ -10,7 +10,8 @@ namespace SOLRELIO.HART
 {
     /// <summary>
     /// Read-only command. Request parameters come from the definition, except that a parameter
-    /// named like a public HartDataSource property takes that property's current value. Both writes
+    /// named like a public HartDataSource property takes that property's current value, and a
+    /// cacheable one the data source's cached index value. Both writes
     /// throw NotSupportedException.
     /// </summary>
     public class SimpleTransactionReadCommand : HartCommand
@@ -68,6 +69,11 @@ namespace SOLRELIO.HART
                 {
                     paramTag.Value = propertyInfo.GetValue(_HartDataSource, null);
                     parameter.Value = paramTag.Value;
+                }
+                else if (paramTag.IsCacheable == true)
+                {
+                    // Cacheable parameters take the value kept in the data source's index cache.
+                    parameter.Value = _HartDataSource.GetIndexItemValue(paramTag.Name);
                 }
                 _Request.Parameters.Add(parameter);
 
