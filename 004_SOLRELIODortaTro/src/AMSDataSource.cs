@@ -153,8 +153,8 @@ namespace SOLRELIO.DortaTro
         }
 		
 /// <summary>
-/// Collection form of Read. Only the values are copied into the pre-built results; the returned
-/// status is whatever the last returned item carried.
+/// Collection form of Read. The values and their status are copied into the pre-built results;
+/// the returned status is whatever the last returned item carried.
 /// </summary>
 public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
         {
@@ -189,13 +189,13 @@ public override StatusCode Read(OperationContext context, ItemCollection itemsTo
                                 {
                                     Log.Error("Error while reading the item" + value.Name);
                                 }
-                                // Values whose names were not requested are skipped, and the item
-                                // status stays out of the result entry.
+                                // Values whose names were not requested are skipped.
                                 if (values.Contains(value.Name))
                                 {
                                     newValues++;
                                     ItemValueResult newValue = values[value.Name];
                                     newValue.Value = value.Value;
+                                    newValue.StatusCode = value.StatusCode;
                                 }
                                 // This is overwritten on each pass, so the last item's status
                                 // decides the result, even after an earlier bad one.
@@ -248,9 +248,7 @@ public override StatusCode Read(OperationContext context, ItemCollection itemsTo
                                 ItemValueCollection newItems = new ItemValueCollection();
 
                                 ItemResultCollection tempResult = null;
-                                // The command is given newItems, which is always empty here, and
-                                // not itemsToWrite.
-                                statusCode = ddCommand.Write(context, newItems, out tempResult, out diagnosticInfo);
+                                statusCode = ddCommand.Write(context, itemsToWrite, out tempResult, out diagnosticInfo);
                                 if (!StatusCode.IsGood(statusCode))
                                 {
                                     // An early bad status returns at once, so every result keeps

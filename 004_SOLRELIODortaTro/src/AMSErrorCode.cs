@@ -19,17 +19,17 @@ namespace SOLRELIO.DortaTro
         /// <summary>
         /// Other devices are also trying to communicate. Retry again.
         /// </summary>
-        public const long COMM_ERROR_CODE = -2147807235L;
+        public const long COMM_ERROR_CODE = -2147160061L;
 
         /// <summary>
         /// Invalid Username used to write to a HART Command.
         /// </summary>
-        public const long HART_RAWCOMMAND_WRITE_ACCESS_DENIED_ERROR = -2147942405L;
+        public const long HART_RAWCOMMAND_WRITE_ACCESS_DENIED_ERROR = -2147024891L;
 
         /// <summary>
         /// Device is busy.
         /// </summary>
-        public const long HART_RAWCOMMAND_COMM_ERROR = -3221487623L;
+        public const long HART_RAWCOMMAND_COMM_ERROR = -1073479673L;
 
         /// <summary>
         /// Device is busy.

@@ -1,7 +1,6 @@
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
-using SOLRELIO.Device;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using System;
@@ -41,8 +40,9 @@ namespace SOLRELIO.DortaTro
 
         /// <summary>
         /// The DD configuration is loaded before the base initialize, and the raw command group
-        /// added after it, because it needs the base's channel. Any failure is only logged, so the
-        /// source may stay half set up.
+        /// added after it, because it needs the base's channel. HART never uses the DD
+        /// configuration, so a failure to load it is only logged and the HART setup goes on; any
+        /// other failure is only logged, so the source may stay half set up.
         /// </summary>
         public void Initialize(IChannel channel)
         {
@@ -51,7 +51,13 @@ namespace SOLRELIO.DortaTro
                 _DDConfiguration = new DDConfiguration();
                 _DDConfiguration._ConfigPath = DDConfigurationPath;
                 _DDConfiguration.Initialize();
-
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Could not load the DD configuration ", ex);
+            }
+            try
+            {
                 base.Initialize(channel);
 
                 AddRawHartCmd();

@@ -79,7 +79,8 @@ namespace SOLRELIO.DortaTro
         public enum TaskType
         {
             Device,
-            Group
+            Group,
+            MeterVerification
         }
 
         // Device feature key codes
@@ -111,7 +112,94 @@ namespace SOLRELIO.DortaTro
         {
             OutputsHeldatLMV,
             OutputsatFault,
-            ContinueMeasuring
+            ContinueMeasuring,
+            // The names the MV app (Hold, Fault, Normal, HeldAtLMV, FixedCurrent: continue
+            // measuring) and the scheduler service (NormalOutput, FreezeOutput, FreezeOutputAndDA)
+            // use for the same stored values.
+            Hold = OutputsHeldatLMV,
+            HeldAtLMV = OutputsHeldatLMV,
+            Fault = OutputsatFault,
+            Normal = ContinueMeasuring,
+            FixedCurrent = ContinueMeasuring,
+            NormalOutput = OutputsHeldatLMV,
+            FreezeOutput = OutputsatFault,
+            FreezeOutputAndDA = ContinueMeasuring
+        }
+
+        /// <summary>
+        /// EnableFCFVerification: 1 verifies with the PV only, 6 with the PV and the sensors.
+        /// </summary>
+        public enum OutputSensors
+        {
+            PVOnly = 1,
+            PVAndSensors = 6
+        }
+
+        /// <summary>
+        /// OutputStateDuringFCFV: outputs held at the last value (0) or at fault (1).
+        /// </summary>
+        public enum OutputStatus
+        {
+            Normal = 0,
+            Freeze = 1
+        }
+
+        /// <summary>
+        /// Task result codes; the values are those of TaskResultCodes, which turns them into text.
+        /// </summary>
+        public enum MVStatusCodes
+        {
+            MVPassed = 1,
+            MVFailed = 2,
+            MVAbortedByUser = 3,
+            MVAbortedByDevice = 4,
+            DeviceFailedToConnect = 6,
+            DeviceNotConnected = 6,
+            MVNotEnbled = 7,
+            UnSupportedCore = 8,
+            MVFailedToStart = 9,
+            DeviceNotMatch = 10,
+            TaskTimeExpired = 11,
+            SchedulerNotEnabled = 12,
+            CommFailure = 13
+        }
+
+        /// <summary>
+        /// Device type code of the core a non-8XX transmitter must have attached.
+        /// </summary>
+        public enum Core
+        {
+            Device700 = GalravioTransmitter.TYPE_700_CORE
+        }
+
+        public enum COREDEVICETYPE
+        {
+            CORE_700 = GalravioTransmitter.TYPE_700_CORE,
+            CORE_RXi = GalravioTransmitter.TYPE_5700_Analog
+        }
+
+        /// <summary>
+        /// The interval a one-time trigger holds.
+        /// </summary>
+        public enum MVTriggerIntervals
+        {
+            Occurence_Once_Status_Disabled = -1
+        }
+
+        /// <summary>
+        /// FCFVDatalog abort code 1: aborted by the user; other non-zero codes: by the device.
+        /// </summary>
+        public enum AbortCode
+        {
+            User_Abort = 1
+        }
+
+        /// <summary>
+        /// MVCalType data item: 1 for flow calibration factors.
+        /// </summary>
+        public enum MVCalTypeAtDeviceLevel
+        {
+            FLOW_CAL_FACTORS = 1
         }
 
     }

@@ -142,7 +142,7 @@ namespace SOLRELIO.DortaTro
                             {
                                 DDItemCollection Index0Arraycollection = _DataSource.DDConfiguration.DDItemCollection;
                                 var DDItemData = Index0Arraycollection.Where(I => I.Name == item.Name).FirstOrDefault();
-                                if (DDItemData != null)
+                                if (DDItemData != null && !_DataSource.DDConfiguration.IsIndexItem(item.Name))
                                     NoIndexList.Add(item);
                                 else
                                 {

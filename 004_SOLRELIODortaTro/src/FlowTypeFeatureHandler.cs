@@ -9,7 +9,6 @@ namespace SOLRELIO.DortaTro
     using SOLRELIO.Client;
     using SOLRELIO.Network;
     using SOLRELIO.Feature;
-    using SOLRELIO.Server;
     
     /// <summary>
     /// Reports "Gas" or "Liquid" as enabled depending on the device's gas standard volume setting;
@@ -35,7 +34,7 @@ namespace SOLRELIO.DortaTro
 
 
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             if(name == "Gas" && featureEnabled)
             {

@@ -1,10 +1,8 @@
 using SOLRELIO.Core;
-using SOLRELIO.Device;
 using SOLRELIO.UI;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using SOLRELIO.Configuration;
-using SOLRELIO.Security;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Client;

@@ -13,6 +13,26 @@ namespace SOLRELIO.DortaTro
                      SOLRELIO.HART.HartConfiguration config, Network.IChannel channel)
             : base(dataSource, tag, config, channel) { }
 
+        /// <summary>
+        /// Answers each item from the data source's index cache, never from the device.
+        /// </summary>
+        public override Common.StatusCode Read(Common.OperationContext context, Data.ItemCollection itemsToRead, out Data.ItemValueResultCollection values, out Common.DiagnosticInfoCollection diagnosticInfo)
+        {
+            SOLRELIO.Util.Guard.ArgumentNotNull(context, "context");
+            SOLRELIO.Util.Guard.CollectionNotNullOrEmpty(itemsToRead, "itemsToRead");
+
+            values = new Data.ItemValueResultCollection();
+            diagnosticInfo = new Common.DiagnosticInfoCollection();
+            foreach (Data.Item item in itemsToRead)
+            {
+                Data.ItemValueResult value = new Data.ItemValueResult(item, Common.StatusCode.Good);
+                value.Value = _HartDataSource.GetIndexItemValue(item.Name);
+                values.Add(value);
+                diagnosticInfo.Add(new Common.DiagnosticInfo(0));
+            }
+            return Common.StatusCode.Good;
+        }
+
         public override Common.StatusCode Write(Common.OperationContext context, Data.ItemValueCollection itemsToWrite, out SOLRELIO.Data.ItemResultCollection results, out SOLRELIO.Common.DiagnosticInfoCollection diagnosticInfo)
         {
             SOLRELIO.Util.Guard.ArgumentNotNull(context, "context");

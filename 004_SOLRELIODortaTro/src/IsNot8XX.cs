@@ -29,7 +29,7 @@ namespace SOLRELIO.DortaTro
         }
 
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return Is8XX;
         }
@@ -52,7 +52,7 @@ namespace SOLRELIO.DortaTro
             ISNot8XX = !_Device.IsFeatureEnabled("Is8XX");
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return ISNot8XX;
         }
@@ -71,7 +71,7 @@ namespace SOLRELIO.DortaTro
             IsFFDevice = _Device.Identity.DeviceType.ToLower() == "ff";
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return IsFFDevice;
         }
@@ -91,7 +91,7 @@ namespace SOLRELIO.DortaTro
             ISITKDevice = _Device.Identity.DeviceType.ToLower() == "ff" && _Device.Identity.SoftwareRevision >= 7;
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return ISITKDevice;
         }
@@ -110,7 +110,7 @@ namespace SOLRELIO.DortaTro
             ISHARTDevice = _Device.Identity.DeviceType.ToLower() == "hart";
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return ISHARTDevice;
         }
@@ -132,7 +132,7 @@ namespace SOLRELIO.DortaTro
             Enable = !(_Device.IsFeatureEnabled("IsHARTDevice") && !_Device.IsFeatureEnabled("IsOnlineMV"));
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return Enable;
         }
@@ -151,7 +151,7 @@ namespace SOLRELIO.DortaTro
             Enable = _Device.IsFeatureEnabled("IsHARTDevice") && _Device.IsFeatureEnabled("IsOnlineMV");
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return Enable;
         }
@@ -176,7 +176,7 @@ namespace SOLRELIO.DortaTro
                 Enable = true;
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return Enable;
         }
@@ -196,7 +196,7 @@ namespace SOLRELIO.DortaTro
             Enable = _Device.IsFeatureEnabled("IsHARTDevice") || (_Device.IsFeatureEnabled("IsFFDevice") && _Device.Identity.SoftwareRevision < 7);
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return Enable;
         }
@@ -217,7 +217,7 @@ namespace SOLRELIO.DortaTro
             Enable = !_Device.IsFeatureEnabled("IsOnlineMV");
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return Enable;
         }

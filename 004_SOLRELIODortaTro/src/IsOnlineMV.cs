@@ -127,7 +127,7 @@ namespace SOLRELIO.DortaTro
             }
         }
 
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             return _IsOnlineMV;
         }

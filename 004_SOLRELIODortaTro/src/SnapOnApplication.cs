@@ -3,14 +3,12 @@ using System.Windows;
 using System.IO;
 using System.Reflection;
 
-using SOLRELIO.Device;
 using SOLRELIO.UI;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Common;
-using SOLRELIO.Security;
 using SOLRELIO.Data;
 using SOLRELIO.Client;
 
@@ -50,8 +48,7 @@ namespace SOLRELIO.DortaTro
         private static string _Path;
 
         /// <summary>
-        /// Computed once and cached; CodeBase is a URI, so the "file:\" left after GetDirectoryName
-        /// is stripped to give a plain folder path.
+        /// Computed once and cached; CodeBase is a URI, so its local path gives a plain folder path.
         /// </summary>
         public static string Path
         {
@@ -59,11 +56,7 @@ namespace SOLRELIO.DortaTro
             {
                 if (string.IsNullOrEmpty(_Path))
                 {
-                    _Path = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase));
-                    if (_Path.Contains(@"file:\"))
-                    {
-                        _Path = _Path.Replace(@"file:\", @"");
-                    }
+                    _Path = (System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath));
                 }
                 return _Path;
             }
@@ -88,8 +81,8 @@ namespace SOLRELIO.DortaTro
         }
 
         /// <summary>
-        /// Joins the relative path to the application folder with exactly one backslash; e.g.
-        /// "\Devices" gives Path + "\Devices".
+        /// Joins the relative path to the application folder with exactly one separator, its
+        /// backslashes read as this system's separator; e.g. "\Devices" gives Path + "\Devices".
         /// </summary>
         public static string GetAbsoultePath(string relativePath)
         {
@@ -98,7 +91,7 @@ namespace SOLRELIO.DortaTro
             {
                 relativePath = relativePath.TrimStart(new char[] { '\\' });
             }
-            return Path + @"\" + relativePath;
+            return System.IO.Path.Combine(Path, relativePath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using SOLRELIO.Device;
 using SOLRELIO.Client;
 using SOLRELIO.Network;
 using SOLRELIO.Core;
@@ -8,7 +7,6 @@ using SOLRELIO.UI;
 using SOLRELIO.Util;
 using SOLRELIO.Common;
 using SOLRELIO.Localization;
-using SOLRELIO.Showcase;
 using SOLRELIO.Data;
 using SOLRELIO.Configuration;
 
@@ -21,7 +19,7 @@ namespace SOLRELIO.DortaTro
     public class SnapOnDevice : ClientFDADevice
     {
         private static readonly string GroupSectionName = "groupSection"; 
-        private System.Windows.Window _MsgWindow;
+        private object _MsgWindow;
 
         public SnapOnDevice(IDPIContainer container, IDataSource dataSource)
             : base(container, dataSource)
