@@ -88,7 +88,7 @@ namespace SOLRELIO.HART
                     foreach (HartParameterTag tag in pair.Value)
                     {
                         var p = _Response.Parameters.Find(tag.Group);
-                        var value = Convert.ToInt32(p.Value);
+                        var value = (int)Convert.ToInt64(p.Value);
                         if (tag.DataType == "Bool")
                         {
                             // Keeps the low 16 bits, then isolates bit tag.Index. For example, raw

@@ -72,7 +72,7 @@ namespace SOLRELIO.HART
                         p = _Response.Parameters.Find(tag.Group);
                         if (p != null)
                         {
-                            long value = Convert.ToInt32(p.Value);
+                            long value = Convert.ToInt64(p.Value);
                             // Masks to 32 bits, then isolates bit tag.Index. For example, raw
                             // 0x0101 with Index 8 gives 256, or true for a Bool item.
                             value &= 4294967295;

@@ -63,7 +63,7 @@ namespace SOLRELIO.HART
                 if (StatusCode.IsGood(holdStatus))
                 {
                     holdResult = null;
-                    holdStatus = _HartDataSource.Write(context, new V("EnableExternalTemperatureforGasCalc", false), out holdResult, out diagnosticInfo);
+                    holdStatus = _HartDataSource.Write(context, new V("EnableUseExternalTempForCalcs", false), out holdResult, out diagnosticInfo);
                 }
 
                 result.StatusCode = holdStatus;

@@ -47,11 +47,11 @@ namespace SOLRELIO.HART
             // 0x12 becomes 0x13 on enable, and 0x13 becomes 0x12 on disable.
             if (Convert.ToInt16(itemsToWrite[0].Value) == 0)
             {
-                itemValue.Value = Convert.ToInt32(itemvaluerescoll[0].Value) & ~b;
+                itemValue.Value = Convert.ToInt64(itemvaluerescoll[0].Value) & ~b;
             }
             else
             {
-                itemValue.Value = Convert.ToInt32(itemvaluerescoll[0].Value) | b;
+                itemValue.Value = Convert.ToInt64(itemvaluerescoll[0].Value) | b;
             }
             itemValColl.Add(itemValue);
             sCode = _HartDataSource.Write(context, itemValColl, out resultCollection, out diagnosticInfo);               

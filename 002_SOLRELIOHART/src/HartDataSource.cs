@@ -218,7 +218,9 @@ namespace SOLRELIO.HART
                     }
                 }
 
-                Identity = new HartDeviceIdentity(ConnectionProperties);
+                // An identity already given (the one a device finder found) is kept.
+                if (Identity == null)
+                    Identity = new HartDeviceIdentity(ConnectionProperties);
 
                 Identity.DeviceType = "PhysicalDevice";
 

@@ -164,7 +164,7 @@ namespace SOLRELIO.HART
                 Type type = TypeLoader.LoadType(@datadefinition.Type);
                 // The definition's type must derive from HartDataSource. Otherwise the cast gives
                 // null and the next assignment throws.
-                HartDataSource dataSource = Activator.CreateInstance(type) as HartDataSource;
+                HartDataSource dataSource = Activator.CreateInstance(type, ConnectionProperties, SOLRELIOApplication) as HartDataSource;
                 dataSource.Identity = Identity;
                 dataSource.DataSourceDefinition = @datadefinition;
 

@@ -279,7 +279,7 @@ namespace SOLRELIO.HART
                     {
                         // The loaded type must derive from HartDataSource. Its connection
                         // properties and configuration path are set before Initialize is called.
-                        _DataSource = Activator.CreateInstance(dataSourceType) as IHartDataSource;
+                        _DataSource = Activator.CreateInstance(dataSourceType, ConnectionProperties, SOLRELIOApplication) as IHartDataSource;
 
                         HartDataSource dataSource = _DataSource as HartDataSource;
                         dataSource.ConnectionProperties = ConnectionProperties;

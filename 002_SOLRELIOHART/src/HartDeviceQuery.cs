@@ -14,7 +14,7 @@ namespace SOLRELIO.HART
             string key = string.Empty;
 
             Guard.CollectionNotNullOrEmpty(properties, "properties");
-            Guard.ExpectedKeysPresentInDictionary(properties, "properties", properties["PORT"], properties["ADDRESS"]);
+            Guard.ExpectedKeysPresentInDictionary(properties, "properties", "PORT", "ADDRESS");
 
             key = properties["PORT"];
 

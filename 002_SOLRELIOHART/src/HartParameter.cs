@@ -123,7 +123,7 @@ namespace SOLRELIO.HART
                     case "UInt32":
                     case "Int32":
                         {
-                            byte[] int32_data = BitConverter.GetBytes(Convert.ToInt32(_Value));
+                            byte[] int32_data = BitConverter.GetBytes((int)Convert.ToInt64(_Value));
                             Array.Reverse(int32_data, 0, int32_data.Length);
                             Array.Copy(int32_data, 0, data, 0, _Length);
                             break;

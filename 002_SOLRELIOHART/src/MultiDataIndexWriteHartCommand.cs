@@ -46,11 +46,11 @@ namespace SOLRELIO.HART
 
       if (tag != null)
       {
-        // The entry is selected by CMCurveIndex and CMDataIndex before the value is written to the
+        // The entry is selected by CMMatrixCurveIndex and CMMatrixDataIndex before the value is written to the
         // tag.Group item. Each call overwrites result and diagnosticInfo, so only the final
         // write's remain.
-        _HartDataSource.Write(context, new ItemValue("CMCurveIndex", tag.Index), out result, out diagnosticInfo);
-        _HartDataSource.Write(context, new ItemValue("CMDataIndex", tag.Value), out result, out diagnosticInfo);
+        _HartDataSource.Write(context, new ItemValue("CMMatrixCurveIndex", tag.Index), out result, out diagnosticInfo);
+        _HartDataSource.Write(context, new ItemValue("CMMatrixDataIndex", tag.Value), out result, out diagnosticInfo);
         status = _HartDataSource.Write(context, new ItemValue(tag.Group, itemToWrite.Value), out result, out diagnosticInfo);
       }
 

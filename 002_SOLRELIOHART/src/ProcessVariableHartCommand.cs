@@ -80,9 +80,8 @@ namespace SOLRELIO.HART
                         });
 
                     // Moves to the start of the triple, with triples starting at multiples of 3.
-                    // For example, index 4 or 5 gives 3. A name missing from ExtendedReply yields
-                    // -1 and a negative start.
-                    index = index % 3 == 1 ? index - 1 : index - 2;
+                    // For example, index 3, 4 or 5 gives 3.
+                    index = index - index % 3;
 
                     for (int i = index; i < index + 3; i++)
                     {

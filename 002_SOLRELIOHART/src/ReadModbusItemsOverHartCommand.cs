@@ -51,6 +51,8 @@ namespace SOLRELIO.HART
             StatusCode result = StatusCode.Good;
             resultCollection = new ItemResultCollection();
             diagnosticInfo = null;
+            _Request.Parameters = new HartParameterCollection();
+            _Response.Parameters = new HartParameterCollection();
 
             foreach (ItemValue itemValue in itemsToWrite)
             {
@@ -68,7 +70,8 @@ namespace SOLRELIO.HART
                 HartParameterTag item = tag;
 
                 ItemValue itemValueToWrite = null;
-                HartParameter request = null;
+                // A parameter that is not written goes out with its configured value.
+                HartParameter request = new HartParameter(item.Name, item.Length, item.DataType, item.Value);
 
                 if (itemsToWrite.Contains(item.Name))
                 {
@@ -122,16 +125,16 @@ namespace SOLRELIO.HART
             // create a diagnostic info object
             diagnosticInfo = new DiagnosticInfoCollection();
 
-            // Extended-reply tags become request parameters carrying their configured values, so
+            // Extended-reply tags become lookup parameters carrying their configured values, so
             // the loop below can find each requested item by name.
+            HartParameterCollection lookup = new HartParameterCollection();
             foreach (HartParameterTag tag in _Tag.ExtendedReply)
             {
                 // create new hart request and initialize it to its default value 
                 // as specified on the config.
                 HartParameter request = new HartParameter(tag.Name, tag.Length, tag.DataType, tag.Value);
 
-                // add the parameter to request parameters
-                this._Request.Parameters.Add(request);
+                lookup.Add(request);
             }
 
             // iterate through each requested item
@@ -139,7 +142,7 @@ namespace SOLRELIO.HART
             {
                 // Items with no matching extended-reply tag are skipped and get no entry in
                 // values.
-                HartParameter param = _Request.Parameters.Find(item.Name);
+                HartParameter param = lookup.Find(item.Name);
 
                 if ( param != null )
                 {
@@ -151,10 +154,10 @@ namespace SOLRELIO.HART
 
                     // These configuration definitions are overwritten, so after Read they hold the
                     // type and address of the last handled item.
-                    definition = _Configuration.GetDataItemDefinition("ModbusHartDataType");
+                    definition = _Configuration.GetDataItemDefinition("ModbusOverHartDataType");
                     definition.Value = split.GetValueAsString("DataType");
 
-                    VariableDefinition addressDefinition = _Configuration.GetDataItemDefinition("ModbusStartingAddress");
+                    VariableDefinition addressDefinition = _Configuration.GetDataItemDefinition("ModbusOverHartStartingAddress");
                     addressDefinition.Value = split.GetValueAsString("ModbusAddress");
 
                     ItemValue valueHartDataType = new ItemValue(new ItemIdentifier("ModbusHartDataType"));

@@ -167,6 +167,7 @@ namespace SOLRELIO.HART
 
             // dispatch the command to the server
             result = this.ExecuteCommand();
+            SetModbusDataItemName();
 
             // iterate through each requested item
             foreach (SOLRELIO.Data.Item item in itemsToRead)
@@ -253,7 +254,7 @@ namespace SOLRELIO.HART
 
                     // The first match wins. A data item whose value is not numeric makes
                     // Convert.ToInt32 throw, and the catch below then ends the whole search.
-                    foreach (IConfigurationElement element in ((SOLRELIO.Configuration.ConfigurationElement)_Configuration.GetSection("dataItemSection")).Children)
+                    foreach (IConfigurationElement element in ((SOLRELIO.Configuration.ConfigurationElement)_Configuration.GetSection("variableSection")).Children)
                     {
                         var configElement = (SOLRELIO.Configuration.ConfigurationElement)element;
                         var varDef = configElement as VariableDefinition;
@@ -351,7 +352,8 @@ namespace SOLRELIO.HART
                 HartParameterTag item = tag;
 
                 ItemValue itemValueToWrite = null;
-                HartParameter request = null;
+                // A parameter that is not written goes out with its configured value.
+                HartParameter request = new HartParameter(item.Name, item.Length, item.DataType, item.Value);
 
                 // Tags are matched by name against the items, so the request order follows
                 // _Tag.Request, not itemsToWrite.

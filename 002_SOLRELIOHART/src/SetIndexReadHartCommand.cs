@@ -94,7 +94,7 @@ namespace SOLRELIO.HART
                 else
                 {
                     // These codes are read from the data source under the same item name.
-                    if (param.Name == "PVCode" || param.Name == "SVCode" || param.Name == "PVCode" || param.Name == "FVCode")
+                    if (param.Name == "PVCode" || param.Name == "SVCode" || param.Name == "TVCode" || param.Name == "FVCode")
                     {
                         ItemValueResult extIntegerEnumeratorDataItemVal;
                         DiagnosticInfo diagnosticInfoExternalIntegerEnumererator= null;

@@ -66,7 +66,7 @@ namespace SOLRELIO.HART
                         // keep no value and no status.
                         if(p != null)
                         {
-                            int value = Convert.ToInt32(p.Value);
+                            int value = (int)Convert.ToInt64(p.Value);
                             // Keeps the low 16 bits and isolates bit tag.Index. Non-Bool items get
                             // the masked number, not 0 or 1: raw 0x0030 with Index 4 gives 16.
                             value &= 65535;

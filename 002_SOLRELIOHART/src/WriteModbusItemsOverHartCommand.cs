@@ -69,10 +69,10 @@ namespace SOLRELIO.HART
 
                     // Type and address go into configuration before the data-source write, which
                     // itself carries only the value under ModbusDataValue.
-                    definition = _Configuration.GetDataItemDefinition("ModbusHartDataType");
+                    definition = _Configuration.GetDataItemDefinition("ModbusOverHartDataType");
                     definition.Value = split.GetValueAsString("DataType");
 
-                    definition = _Configuration.GetDataItemDefinition("ModbusStartingAddress");
+                    definition = _Configuration.GetDataItemDefinition("ModbusOverHartStartingAddress");
                     definition.Value = split.GetValueAsString("ModbusAddress");
 
                     // Go get the addressed value and place it in a result.
@@ -125,10 +125,10 @@ namespace SOLRELIO.HART
                     ItemValueCollection hartRequest_HartDataType_Address = new ItemValueCollection();
                     VariableDefinition definition = null;
 
-                    definition = _Configuration.GetDataItemDefinition("ModbusHartDataType");
+                    definition = _Configuration.GetDataItemDefinition("ModbusOverHartDataType");
                     definition.Value = split.GetValueAsString("DataType");
 
-                    VariableDefinition addressDefinition = _Configuration.GetDataItemDefinition("ModbusStartingAddress");
+                    VariableDefinition addressDefinition = _Configuration.GetDataItemDefinition("ModbusOverHartStartingAddress");
                     addressDefinition.Value = split.GetValueAsString("ModbusAddress");
 
                     ItemValue valueHartDataType = new ItemValue(new ItemIdentifier("ModbusHartDataType"));

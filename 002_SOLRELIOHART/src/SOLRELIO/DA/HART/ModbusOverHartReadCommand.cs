@@ -39,7 +39,7 @@ namespace SOLRELIO.DA.HART
       {
         VariableDefinition var = _Configuration.GetDataItemDefinition("ModbusDataItemName");
         ItemValueResult ivr = new ItemValueResult(new ItemIdentifier("ModbusDataItemName"));
-        ivr.Value = var.Name;
+        ivr.Value = var.Value;
         // One diagnostic is added per value so the two collections stay index-aligned.
         diagnosticInfo.Add(new DiagnosticInfo());
         values.Add(ivr);
