@@ -39,6 +39,23 @@ namespace SOLRELIO.Data
 			get { return _Definition; }
 		}
 
+		public string Name
+		{
+			get { return _Definition.Name; }
+		}
+
+		/// <summary>
+		/// True while the user changed the value and it was not written to the device.
+		/// </summary>
+		public bool IsHot { get; set; }
+
+		/// <summary>
+		/// The message of the last failed check of the user's text; empty when it passed.
+		/// </summary>
+		public string ValidationError { get; set; }
+
+		public bool IsInvalidData { get; set; }
+
 		public object Value
 		{
 			get { return _UserValue; }

@@ -11,5 +11,10 @@ namespace SOLRELIO.Data
 		}
 
 		public ItemResultCollection ResultCollection { get; set; }
+
+		/// <summary>
+		/// The status of the write as a whole.
+		/// </summary>
+		public SOLRELIO.Common.StatusCode Status { get; set; }
 	}
 }

@@ -1,0 +1,29 @@
+using System;
+using SOLRELIO.Configuration;
+
+namespace SOLRELIO.Common
+{
+	/// <summary>
+	/// A wizard widget: its "methodPaths" element lists the paths (MethodPathCollectionDefinition),
+	/// its "view" element the pages (MethodPageDefinition).
+	/// </summary>
+	[Serializable]
+	public class MethodWidgetDefinition : WidgetDefinition
+	{
+		public const string ViewElementName = "view";
+
+		/// <summary>
+		/// The path the wizard starts with.
+		/// </summary>
+		[ConfigXMLField("defaultMethodPath")]
+		public string DefaultMethodPath { get; set; }
+
+		/// <summary>
+		/// The element that holds the page definitions, or null.
+		/// </summary>
+		public ConfigurationElement View
+		{
+			get { return GetElement(ViewElementName) as ConfigurationElement; }
+		}
+	}
+}

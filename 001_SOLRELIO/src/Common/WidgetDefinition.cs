@@ -1,0 +1,19 @@
+using System;
+using SOLRELIO.Configuration;
+
+namespace SOLRELIO.Common
+{
+	/// <summary>
+	/// A widget: Type names its control class; its children are its controls and the
+	/// "operations" and "mediators" elements.
+	/// </summary>
+	[Serializable]
+	public class WidgetDefinition : ControlDefinition
+	{
+		/// <summary>
+		/// True when the widget's changes may be written with Apply.
+		/// </summary>
+		[ConfigXMLField("canSave")]
+		public bool CanSave { get; set; }
+	}
+}
