@@ -4,8 +4,8 @@ using SOLRELIO.Configuration;
 namespace SOLRELIO.Common
 {
 	/// <summary>
-	/// A wizard widget: its "methodPaths" element lists the paths (MethodPathCollectionDefinition),
-	/// its "view" element the pages (MethodPageDefinition).
+	/// A wizard widget: its child named "methodPaths" lists the paths (MethodPathCollectionDefinition),
+	/// its child named "view" the pages (MethodPageDefinition).
 	/// </summary>
 	[Serializable]
 	public class MethodWidgetDefinition : WidgetDefinition

@@ -5,7 +5,7 @@ namespace SOLRELIO.Common
 {
 	/// <summary>
 	/// A widget: Type names its control class; its children are its controls and the
-	/// "operations" and "mediators" elements.
+	/// children named "operations" and "mediators".
 	/// </summary>
 	[Serializable]
 	public class WidgetDefinition : ControlDefinition

@@ -20,12 +20,12 @@ namespace SOLRELIO.UI
 	public class WidgetController : IWidgetController, IDisposable
 	{
 		/// <summary>
-		/// The element of the widget definition that lists the operations.
+		/// The name of the element of the widget definition that lists the operations.
 		/// </summary>
 		public const string OperationsElementName = "operations";
 
 		/// <summary>
-		/// The element of the widget definition that lists the mediators.
+		/// The name of the element of the widget definition that lists the mediators.
 		/// </summary>
 		public const string MediatorsElementName = "mediators";
 
