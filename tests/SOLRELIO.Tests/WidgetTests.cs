@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using SOLRELIO.Client;
+using SOLRELIO.Data;
+using SOLRELIO.Network;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.DeviceUI.Mediators;
@@ -65,9 +71,89 @@ namespace SOLRELIO.Tests
 
             public int Initialized { get; private set; }
 
+            public List<string> UserValues = new List<string>();
+
+            public int Reads { get; private set; }
+
+            public override void AfterSubscribe(object sender, SubscriptionEvent eventArgs)
+            {
+                Reads++;
+            }
+
+            public override void UserValueChanged(object sender, DataItemEventArgs eventArgs)
+            {
+                UserValues.Add(eventArgs.Item.Name);
+            }
+
             public override void Initialize()
             {
                 Initialized++;
+            }
+        }
+
+        /// <summary>
+        /// The device as the controller sees it: the variables it knows, one subscription that
+        /// reads when told to, and writes that succeed.
+        /// </summary>
+        private class DeviceProxy : RealProxy, IDeviceDataSubscription
+        {
+            public readonly ItemCollection Subscribed = new ItemCollection();
+            public ItemValueCollection Written;
+            private readonly string[] _Variables;
+
+            public DeviceProxy(params string[] variables) : base(typeof(IDevice))
+            {
+                _Variables = variables;
+            }
+
+            public IDevice Device
+            {
+                get { return (IDevice)GetTransparentProxy(); }
+            }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)message;
+                object result = null;
+                switch (call.MethodName)
+                {
+                    case "GetVariableDefinition":
+                        result = _Variables.Contains((string)call.Args[0]) ? new VariableDefinition { Name = (string)call.Args[0] } : null;
+                        break;
+                    case "CreateBindableDataItem":
+                        result = new DataItem(new VariableDefinition { Name = (string)call.Args[0] }, Device, null);
+                        break;
+                    case "GetOrCreateSubscription":
+                        result = this;
+                        break;
+                    case "WriteAsync":
+                        Written = (ItemValueCollection)call.Args[1];
+                        WriteResponse response = new WriteResponse();
+                        foreach (ItemValue value in Written)
+                        {
+                            response.ResultCollection.Add(new ItemResult(value, StatusCode.Good));
+                        }
+                        ((Action<WriteResponse>)call.Args[2])(response);
+                        break;
+                }
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+
+            public bool ContainsItem(string name) { return Subscribed.Any(item => item.Name == name); }
+
+            public void AddItem(Item item) { Subscribed.Add(item); }
+
+            public void RemoveItem(string name) { }
+
+            public void Subscribe() { }
+
+            public event DeviceSubscriptionEventHandler DeviceSubscriptionEvent;
+
+            public void Read(params ItemValueResult[] results)
+            {
+                ReadResponse response = new ReadResponse();
+                response.ResultCollection.AddRange(results);
+                DeviceSubscriptionEvent(this, new SubscriptionEvent(response));
             }
         }
 
@@ -147,6 +233,39 @@ namespace SOLRELIO.Tests
                 MethodPageButtonState.NextDisabled, MethodPageButtonState.NextEnabled, MethodPageButtonState.NextDisabled_BackEnabled,
                 MethodPageButtonState.BackAndNextEnabled, MethodPageButtonState.FinishEnabled, MethodPageButtonState.NextDisabled_FinishEnabled
             }.Count);
+        }
+
+        [Fact]
+        public void ReadsKeepWhatTheUserChangedAndApplyWritesItAndClearsIt()
+        {
+            DeviceProxy device = new DeviceProxy("TestName", "Density");
+            WidgetController controller = new MethodWidgetController(device.Device) { Definition = _Definition };
+            controller.Initialize();
+            PageMediator mediator = (PageMediator)controller.MediatorCollection["StartMediator"];
+
+            controller.GetOrCreateBindableDataItem("TestName");
+            controller.GetOrCreateBindableDataItem("Density");
+            controller.SetValue("Note", "kept here");
+            controller.SetUserValue("TestName", "Run 7");
+            controller.GetItem("TestName").IsHot = true;
+            device.Read(new ItemValueResult("TestName") { Value = "from device" }, new ItemValueResult("Density") { Value = 0.998 },
+                new ItemValueResult("ZeroOffset") { Value = 0.01 }, new ItemValueResult("Density", StatusCode.Bad) { Value = 5.0 });
+
+            Assert.Equal(new[] { "TestName", "Density" }, device.Subscribed.Select(item => item.Name));
+            Assert.Equal(new[] { "TestName" }, mediator.UserValues);
+            Assert.Equal(1, mediator.Reads);
+            Assert.Equal("Run 7", controller.GetValue("TestName"));
+            Assert.Equal(0.998, controller.GetValue("Density"));
+            Assert.Equal(0.01, controller.GetValue("ZeroOffset"));
+            Assert.Equal("kept here", controller.GetValue("Note"));
+            Assert.Equal("TestName", Assert.Single(controller.HotItems).Name);
+
+            controller.AsyncIO.WriteHotItemsAsync(1, response => controller.ClearHotItems(response.ResultCollection));
+
+            ItemValue written = Assert.Single(device.Written);
+            Assert.Equal("TestName", written.Name);
+            Assert.Equal("Run 7", written.Value);
+            Assert.False(controller.GetItem("TestName").IsHot);
         }
     }
 }

@@ -335,24 +335,26 @@ namespace SOLRELIO.UI
 		}
 
 		/// <summary>
-		/// Reads the device variables of the widget; the items and then the mediators get the result.
+		/// Starts the reads of the widget's subscription: the device variables its items show and
+		/// those the device's subscription section lists under the widget's name. Each read sets
+		/// the items (but not those the user changed) and is then passed to the mediators.
 		/// </summary>
 		public void Subscribe()
 		{
-			if (_Subscription != null)
-			{
-				_Subscription.Subscribe();
-			}
+			GetSubscription().Subscribe();
 		}
 
 		private void Subscription_DeviceSubscriptionEvent(object sender, SubscriptionEvent eventArgs)
 		{
 			foreach (ItemValueResult result in eventArgs.Response.ResultCollection)
 			{
-				DataItem item = GetItem(result.Name);
-				if (item != null && !item.IsHot && StatusCode.IsGood(result.StatusCode))
+				if (StatusCode.IsGood(result.StatusCode))
 				{
-					item.SetValue(result.Value);
+					DataItem item = GetOrCreateBindableDataItem(result.Name);
+					if (!item.IsHot)
+					{
+						item.SetValue(result.Value);
+					}
 				}
 			}
 			foreach (WidgetMediatorBase mediator in new List<WidgetMediatorBase>(_Mediators.Values))
