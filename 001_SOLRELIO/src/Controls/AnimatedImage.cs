@@ -25,7 +25,7 @@ namespace SOLRELIO.Controls
 		{
 			StopAnimate();
 			_Bitmap = bitmap;
-			ShowFrame();
+			InvokeOnUI(ShowFrame);
 		}
 
 		public void StartAnimate()

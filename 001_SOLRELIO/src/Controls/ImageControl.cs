@@ -20,8 +20,15 @@ namespace SOLRELIO.Controls
 			set { SetImage(value); }
 		}
 
+		/// <summary>
+		/// A source made on another thread is frozen there, so the UI thread may show it.
+		/// </summary>
 		public void SetImage(ImageSource source)
 		{
+			if (source != null && source.CanFreeze && !source.IsFrozen)
+			{
+				source.Freeze();
+			}
 			InvokeOnUI(() => _Image.Source = source);
 		}
 	}
