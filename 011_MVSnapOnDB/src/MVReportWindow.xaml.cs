@@ -23,6 +23,7 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Localization;
 using SOLRELIO.DortaTro.MVPlugIn;
 using SOLRELIO.Util;
+using IValueFormatter = SOLRELIO.Localization.IValueFormatter;
 
 namespace MVSnapOnDB
 {

@@ -27,5 +27,19 @@ namespace SOLRELIO.Data
 		{
 			return FindIndex(item => item != null && item.Name == name);
 		}
+
+		/// <summary>
+		/// Removes the first item of the name; false when there is none.
+		/// </summary>
+		public bool Remove(string name)
+		{
+			int index = IndexOf(name);
+			if (index < 0)
+			{
+				return false;
+			}
+			RemoveAt(index);
+			return true;
+		}
 	}
 }
