@@ -514,7 +514,7 @@ namespace MVSnapOnDB
             Bitmap bmp = new Bitmap(control.Width, control.Height);
             control.DrawToBitmap(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
             Bitmap btm = new Bitmap(bmp, bmp.Width, bmp.Height);
-            btm.Save(SnapOnApplication.Path + @"\MVReportChart.png");
+            btm.Save(System.IO.Path.Combine(SnapOnApplication.Path, "MVReportChart.png"));
             btm.Dispose();
         }
 
