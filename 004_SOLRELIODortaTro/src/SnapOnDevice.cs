@@ -51,7 +51,7 @@ namespace SOLRELIO.DortaTro
         /// To set the message window for displaying communication errors
         /// </summary>
         /// <param name="msgwindow">Communication error window</param>
-        public void SetMsgWindow(System.Windows.Window msgwindow)
+        public void SetMsgWindow(object msgwindow)
         {
             _MsgWindow = msgwindow;
         }
