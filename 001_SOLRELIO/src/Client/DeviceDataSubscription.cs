@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
@@ -9,14 +8,13 @@ namespace SOLRELIO.Client
 {
 	/// <summary>
 	/// Items of a device read again and again once subscribed: Subscribe reads them at once, the
-	/// device's subscription thread then reads them on; each read that brings a value other than
-	/// the last is reported with all the items' results.
+	/// device's subscription thread then reads them on; each read is reported with the items'
+	/// results.
 	/// </summary>
 	public class DeviceDataSubscription : IDeviceDataSubscription
 	{
 		private IDevice _Device;
 		private ItemCollection _Items = new ItemCollection();
-		private Dictionary<string, object> _LastValues = new Dictionary<string, object>();
 
 		public DeviceDataSubscription(IDevice device, string name)
 		{
@@ -51,7 +49,6 @@ namespace SOLRELIO.Client
 			lock (_Items)
 			{
 				_Items.RemoveAll(item => item.Name == name);
-				_LastValues.Remove(name);
 			}
 		}
 
@@ -62,7 +59,7 @@ namespace SOLRELIO.Client
 		}
 
 		/// <summary>
-		/// Reads the items and reports the results when a value changed.
+		/// Reads the items and reports the results.
 		/// </summary>
 		public void Poll()
 		{
@@ -81,21 +78,8 @@ namespace SOLRELIO.Client
 			{
 				return;
 			}
-			bool changed = false;
-			lock (_Items)
-			{
-				foreach (ItemValueResult result in results.Where(r => r != null && StatusCode.IsGood(r.StatusCode)))
-				{
-					object last;
-					if (!_LastValues.TryGetValue(result.Name, out last) || !Equals(last, result.Value))
-					{
-						_LastValues[result.Name] = result.Value;
-						changed = true;
-					}
-				}
-			}
 			DeviceSubscriptionEventHandler handler = DeviceSubscriptionEvent;
-			if (changed && handler != null)
+			if (handler != null)
 			{
 				handler(this, new SubscriptionEvent(new ReadResponse { ResultCollection = results }));
 			}
