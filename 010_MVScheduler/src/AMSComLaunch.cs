@@ -6,7 +6,7 @@ using COMLINELAUNCHERLib;
 using System.Windows.Threading;
 using SOLRELIO.DortaTro;
 using System.Reflection;
-using Microsoft.Practices.Unity;
+using Unity;
 using MVScheduler.ViewModels;
 
 namespace MVScheduler

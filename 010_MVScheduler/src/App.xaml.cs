@@ -7,10 +7,8 @@ using System.ServiceModel;
 using NLog.Targets;
 using Emerson.AMS.Public.AmsAtTlb.Interop;
 using NLog.Targets.Wrappers;
-using AmsAtTlb;
 using NLog.Config;
 using NLog;
-using MVScheduler.MVSchedulerServiceReference;
 
 
 namespace MVScheduler

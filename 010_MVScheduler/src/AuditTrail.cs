@@ -5,7 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Resources;
 using Emerson.AMS.Public.AmsAtTlb.Interop;
-using Snapon.AMSCOM.Albert;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 
 #endregion
@@ -67,42 +67,42 @@ namespace MVScheduler
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
-                    DPI.Log.Error(logMessage);
+                    SOLRELIO.Log.Error(logMessage);
                 }
 
                 returnCode = iBN.SetItemByName("AmsUserName", amsusername);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
-                    DPI.Log.Error(logMessage);
+                    SOLRELIO.Log.Error(logMessage);
                 }
 
                 returnCode = iBN.SetItemByName("EventSourceApplication", "Meter Verification Scheduler");
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
-                    DPI.Log.Error(logMessage);
+                    SOLRELIO.Log.Error(logMessage);
                 }
 
                 returnCode = iBN.SetItemByName("EventReason", auditReason);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
-                    DPI.Log.Error(logMessage);
+                    SOLRELIO.Log.Error(logMessage);
                 }
 
                 returnCode = iBN.SetItemByName("EventGroupProgID", group);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
-                    DPI.Log.Error(logMessage);
+                    SOLRELIO.Log.Error(logMessage);
                 }
 
                 returnCode = iBN.SetItemByName("950E42B3-FC4F-11d4-A746-006008AF8F0C", m_ErrorMessage);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
-                    DPI.Log.Error(logMessage);
+                    SOLRELIO.Log.Error(logMessage);
                 }
 
 
@@ -136,56 +136,56 @@ namespace MVScheduler
                     switch (brokerReturnCode)
                     {
                         case (short)AmsAtTlb_0133_0001.E_EWBP_AMS_SERVER_ACCESS_FAILURE:
-                            DPI.Log.Error("AMS ERROR: AMS server access Failure");
+                            SOLRELIO.Log.Error("AMS ERROR: AMS server access Failure");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_SENDING_EVENT_TO_AMS_SERVER_FAILURE:
-                            DPI.Log.Error("AMS ERROR: Sending event to AMS server Failure");
+                            SOLRELIO.Log.Error("AMS ERROR: Sending event to AMS server Failure");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_AMS_FILE_SERVER_NOT_FOUND:
-                            DPI.Log.Error("AMS ERROR: AMS File Server Not found");
+                            SOLRELIO.Log.Error("AMS ERROR: AMS File Server Not found");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_DLL_INITIALIZATION__FAILURE:
-                            DPI.Log.Error("AMS ERROR: DLL Initiatialization failure");
+                            SOLRELIO.Log.Error("AMS ERROR: DLL Initiatialization failure");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_AMS_DCI_OPERATION_FAILURE:
-                            DPI.Log.Error("AMS ERROR: AMS DCI Operation Failure");
+                            SOLRELIO.Log.Error("AMS ERROR: AMS DCI Operation Failure");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_UNSUPPORTED_EVENT_CATEGORY:
-                            DPI.Log.Error("SNAPON ERROR: Unsupported event cateory");
+                            SOLRELIO.Log.Error("SNAPON ERROR: Unsupported event cateory");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_UNSUPPORTED_EVENT_GROUP:
-                            DPI.Log.Error("SNAPON ERROR: Unsupported event group");
+                            SOLRELIO.Log.Error("SNAPON ERROR: Unsupported event group");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_REQUIRED_EVENT_DETAILED_DATA_NOT_ENTERED:
-                            DPI.Log.Error("SNAPON ERROR: Reqd Event detail data not entered");
+                            SOLRELIO.Log.Error("SNAPON ERROR: Reqd Event detail data not entered");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_WRONG_EVENT_DETAILED_DATA:
-                            DPI.Log.Error("SNAPON ERROR: Wrong Event detail data");
+                            SOLRELIO.Log.Error("SNAPON ERROR: Wrong Event detail data");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_UNSUPPORTED_EVENT_CATEGORY_TYPE:
-                            DPI.Log.Error("SNAPON ERROR: Wrong Event detail data");
+                            SOLRELIO.Log.Error("SNAPON ERROR: Wrong Event detail data");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_DEVICE_NOT_FOUND:
-                            DPI.Log.Error("Audit Trail ERROR: Device not found");
+                            SOLRELIO.Log.Error("Audit Trail ERROR: Device not found");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_DATABASE_ACCESS_FAILURE:
-                            DPI.Log.Error("Audit Trail ERROR: Database Access Failed");
+                            SOLRELIO.Log.Error("Audit Trail ERROR: Database Access Failed");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_INVALID_DATA_ENTERED:
-                            DPI.Log.Error("Audit Trail ERROR: Invalid data entered");
+                            SOLRELIO.Log.Error("Audit Trail ERROR: Invalid data entered");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_SCHEMA_VALIDATION_FAILURE:
-                            DPI.Log.Error("Audit Trail ERROR: Schema Validation Failure");
+                            SOLRELIO.Log.Error("Audit Trail ERROR: Schema Validation Failure");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_INVALID_ALERT_ID:
-                            DPI.Log.Error("Audit Trail ERROR: Invalid Alert ID");
+                            SOLRELIO.Log.Error("Audit Trail ERROR: Invalid Alert ID");
                             break;
                         case (short)AmsAtTlb_0133_0001.E_EWBP_INVALID_ALERT_TYPE:
-                            DPI.Log.Error("Audit Trail ERROR: Invalid Alert Type");
+                            SOLRELIO.Log.Error("Audit Trail ERROR: Invalid Alert Type");
                             break;
                         default:
                             logMessage = string.Format(" Audit Trail write Failed with Error code = {0}", brokerReturnCode);
-                            DPI.Log.Error(logMessage);
+                            SOLRELIO.Log.Error(logMessage);
                             break;
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 // This file contains the classes that glue together the COM server and every coclass.
 

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Windows;
-using DPI.Common;
+using SOLRELIO.Common;
 
 namespace MVScheduler
 {

@@ -5,17 +5,15 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Threading;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Util;
-using DPI.Logging;
-using DPI.Network;
+using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
 using SOLRELIO.HART;
 using SOLRELIO.Windows;
 using SOLRELIO.DortaTro.WPFCore;
 using System.IO.Packaging;
 using System.Collections.Generic;
-using SOLRELIO.DortaTro.WPFCommonUIControls;
 using System.Windows.Documents;
 
 

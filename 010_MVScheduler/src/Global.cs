@@ -1,4 +1,4 @@
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.DortaTro.WPFCore;
 using MVSnapOnDB;
@@ -50,7 +50,7 @@ namespace MVScheduler
         //UI Releted Attributes --Start
 
         static FDADeviceConfiguration _FDADeviceConfiguration = null;
-        static DPI.Localization.IResourceProvider _ResourceProvider = null;
+        static SOLRELIO.Localization.IResourceProvider _ResourceProvider = null;
         public static WCFClient WCFConnection
         {
             get
@@ -86,7 +86,7 @@ namespace MVScheduler
             set { _FDADeviceConfiguration = value; }
         }
 
-        public static DPI.Localization.IResourceProvider ResourceProvider
+        public static SOLRELIO.Localization.IResourceProvider ResourceProvider
         {
             get
             {
@@ -98,7 +98,7 @@ namespace MVScheduler
                         path = path.Replace(@"file:\", "");
                     }
                     SOLRELIO.Core.DPIPackage package = new SOLRELIO.Core.DPIPackage(path);
-                    _ResourceProvider = new DPI.Localization.ResourceProvider() { Package = package };
+                    _ResourceProvider = new SOLRELIO.Localization.ResourceProvider() { Package = package };
                     // The language is fixed at 1033 and is the ID written in the log message on
                     // failure.
                     int languageId = 1033;
@@ -106,7 +106,7 @@ namespace MVScheduler
                     bool flag = _ResourceProvider.Load(fileName);
                     if (!flag)
                     {
-                        DPI.Log.WriteErrorMessage(string.Format("Scheduler Service::LoadResourceFile: Failed to load the resource file for the language ID {0}", languageId));
+                        SOLRELIO.Log.WriteErrorMessage(string.Format("Scheduler Service::LoadResourceFile: Failed to load the resource file for the language ID {0}", languageId));
                         // On a failed load the provider is still cached and returned, so the load
                         // is not retried and the message-box button captions are not set.
                         return _ResourceProvider;
@@ -393,11 +393,11 @@ namespace MVScheduler
             }
             catch (Exception e)
             {
-                DPI.Log.Error("Terminal Image Could not found" + e);
+                SOLRELIO.Log.Error("Terminal Image Could not found" + e);
             }
             return null;
         }
-        public static DPI.Localization.IValueFormatter GetFormatter(string name)
+        public static SOLRELIO.Localization.IValueFormatter GetFormatter(string name)
         {
             try
             {
@@ -409,7 +409,7 @@ namespace MVScheduler
                 Type varType = SOLRELIO.Util.TypeLoader.LoadType(varDef.Type);
                 if (varType != null)
                 {
-                    DPI.Localization.IValueFormatter formatter = Activator.CreateInstance(varType) as DPI.Localization.IValueFormatter;
+                    SOLRELIO.Localization.IValueFormatter formatter = Activator.CreateInstance(varType) as SOLRELIO.Localization.IValueFormatter;
                     if (formatter != null)
                     {
                         // Initialize is called before the formatter is handed out.
@@ -420,7 +420,7 @@ namespace MVScheduler
             }
             catch (Exception e)
             {
-                DPI.Log.Error("Terminal Image Could not found" + e);
+                SOLRELIO.Log.Error("Terminal Image Could not found" + e);
             }
             return null;
         }

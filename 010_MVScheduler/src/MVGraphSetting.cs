@@ -1,5 +1,5 @@
-using DPI;
-using DPI.Common;
+using SOLRELIO;
+using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Util;

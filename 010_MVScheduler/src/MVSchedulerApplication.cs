@@ -1,12 +1,11 @@
 using System;
 using System.Reflection;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.HART;
-using DPI.Network;
+using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
-using DPI.Logging;
 using SOLRELIO.Util;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace MVScheduler
 {
@@ -77,7 +76,7 @@ namespace MVScheduler
             // A missing language file is only logged; the device is still built.
             if (!_ResourceProvider.Load(lang))
             {
-                DPI.Log.WriteErrorMessage(string.Format("MVSchedulerApplication::BuildDevice: Failed to load the resource file for the language ID {0}", _LanguageID));
+                SOLRELIO.Log.WriteErrorMessage(string.Format("MVSchedulerApplication::BuildDevice: Failed to load the resource file for the language ID {0}", _LanguageID));
             }
 
             string elementType = _DeviceDefinition.ClientDeviceDefinition.Type;
@@ -88,7 +87,7 @@ namespace MVScheduler
             // No type for the configured element name: log and stop before anything is registered.
             if (objectType == null)
             {
-                DPI.Log.WriteErrorMessage(string.Format("MVSchedulerApplication::BuildDevice: Failed to get the object type for {0}", elementType));
+                SOLRELIO.Log.WriteErrorMessage(string.Format("MVSchedulerApplication::BuildDevice: Failed to get the object type for {0}", elementType));
                 return retVal;
             }
 

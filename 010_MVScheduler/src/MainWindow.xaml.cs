@@ -1,16 +1,15 @@
 #region
 
-using DPI.Builder;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.DortaTro;
 using SOLRELIO.DortaTro.WPFCore;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.Windows;
+using MVScheduler.ViewModels;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
+using Unity;
 using MVSnapOnDB;
-using MVSnapOnWCFService;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,13 +27,9 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Runtime.InteropServices;
 using SWF = System.Windows.Forms;
-using MVSnapOnDB.Utilities; 
 using System.Windows.Threading;
-using SOLRELIO.DortaTro.WPFCore.Security;
 using System.Windows.Controls.Primitives;
 using System.Reflection;
-using SOLRELIO.DortaTro.WPFCore.Trending;
-using SOLRELIO.DortaTro.WPFCore.Common;
 
 #endregion
 
@@ -205,9 +200,9 @@ namespace MVScheduler
         /// <summary>
         public IDPIContainer _DPIContainer { get; set; }
 
-        public DPI.Common.ControlDefinition Definition { get; set; }
+        public SOLRELIO.Common.ControlDefinition Definition { get; set; }
 
-        public DPI.UI.IWidgetController Controller { get; set; }
+        public SOLRELIO.UI.IWidgetController Controller { get; set; }
 
         /// <summary>
         ///     Default Public method.
@@ -1020,7 +1015,7 @@ namespace MVScheduler
             }
             catch (Exception ex)
             {
-                DPI.Log.Error("Error while Exporting Meter Verification data to CSV", ex);
+                SOLRELIO.Log.Error("Error while Exporting Meter Verification data to CSV", ex);
             }
         }
 
@@ -1099,7 +1094,7 @@ namespace MVScheduler
                     }
                     string lstrModelName = mvDeviceInfo.TransmitterModel;
                     string lstrSensorModel = mvDeviceInfo.SensorModel;
-                    DPI.Common.StatusCode statusCode = StatusCode.Good;
+                    SOLRELIO.Common.StatusCode statusCode = StatusCode.Good;
                     // The first field is the report's own run number. The second comes from the
                     // status data item, matching the FCFStatus header.
                     string stringRow = '"' + (report.RunNumber.ToString()) + '"' + DELIMETER;
@@ -1203,7 +1198,7 @@ namespace MVScheduler
             catch (Exception ex)
             {
 
-                DPI.Log.Debug("Export Data to CSV failed -" + ex.Message);
+                SOLRELIO.Log.Debug("Export Data to CSV failed -" + ex.Message);
             }
            
         }
@@ -1434,7 +1429,7 @@ namespace MVScheduler
                     string resultMessage=string.Empty;
                     if (saveReport.IsSaveReportToFolder())
                     {
-                        saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportToFolder(saveReport.SaveReportToFolderPath(),ref resultMessage);
+                        saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportToFolder(saveReport.SaveReportToFolderPath(),out resultMessage);
                         saveReport.ExceptionMessage = resultMessage;
                     }
                     else
@@ -1442,14 +1437,14 @@ namespace MVScheduler
                         // The FTP test reads the keys FilePath, Host, Port, UserName and Password.
                         // A missing key throws and ends up in the catch below.
                         Dictionary<string, string> Parameters = saveReport.GetFTPSettings();
-                        saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportinFTP(Parameters["FilePath"], Parameters["Host"], Parameters["Port"], Parameters["UserName"], Parameters["Password"],ref resultMessage);
+                        saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportinFTP(Parameters["FilePath"], Parameters["Host"], Parameters["Port"], Parameters["UserName"], Parameters["Password"],out resultMessage);
                         saveReport.ExceptionMessage = resultMessage;
                     }
                 }
             }
             catch (Exception ex)
             { 
-                DPI.Log.Info(ex.Message);
+                SOLRELIO.Log.Info(ex.Message);
                 saveReport.TestingStatus = true;
             }
         }

@@ -1,3 +1,4 @@
+using System.ServiceModel;
 using SOLRELIO.DortaTro.WPFCore;
 
 
@@ -6,6 +7,9 @@ namespace MVScheduler
     public delegate void MVCurrentHistoryRefreshEventHandler(SnapOnTaskDefinitionList TaskList);
     public delegate void MVStatusUpdateEventHandler(MeterVerificationTaskDefinition MvTaskInfo, string message, int progress);
     
+    // Callbacks run on the channel's threads: the UI thread sits in the COM message loop, and the
+    // main window marshals them itself.
+    [CallbackBehavior(UseSynchronizationContext = false)]
     public class ServerCallback : ICallbacks
     {
         private MVStatusUpdateEventHandler _MVStatusUpdated;

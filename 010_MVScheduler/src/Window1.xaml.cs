@@ -1,9 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Util;
-using DPI.Logging;
-using DPI.Network;
+using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
 using SOLRELIO.HART;
 using SOLRELIO.Windows;

@@ -32,5 +32,21 @@ namespace SOLRELIO.Common
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// The first item whose value is the given text, or null.
+		/// </summary>
+		public EnumItemDefinition GetItemMatchingValue(string value)
+		{
+			foreach (IConfigurationElement element in Children)
+			{
+				EnumItemDefinition item = element as EnumItemDefinition;
+				if (item != null && item.Value == value)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
 	}
 }

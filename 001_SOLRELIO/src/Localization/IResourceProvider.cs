@@ -6,5 +6,7 @@ namespace SOLRELIO.Localization
 	public interface IResourceProvider
 	{
 		string GetString(string key);
+
+		bool Load(string langFile);
 	}
 }

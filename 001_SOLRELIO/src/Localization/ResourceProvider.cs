@@ -47,6 +47,28 @@ namespace SOLRELIO.Localization
 			return _Strings.TryGetValue(key, out value) ? value : key;
 		}
 
+		/// <summary>
+		/// Takes the strings of the given language file ("key=text" lines); false when it does not exist.
+		/// </summary>
+		public bool Load(string langFile)
+		{
+			if (!File.Exists(langFile))
+			{
+				return false;
+			}
+			Dictionary<string, string> strings = new Dictionary<string, string>();
+			foreach (string line in File.ReadAllLines(langFile))
+			{
+				int separator = line.IndexOf('=');
+				if (separator > 0)
+				{
+					strings[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
+				}
+			}
+			_Strings = strings;
+			return true;
+		}
+
 		private Dictionary<string, string> Load()
 		{
 			Dictionary<string, string> strings = new Dictionary<string, string>();

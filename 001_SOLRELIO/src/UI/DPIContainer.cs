@@ -12,6 +12,16 @@ namespace SOLRELIO.UI
 	{
 		private IUnityContainer _Container = new UnityContainer();
 
+		public DPIContainer()
+		{
+		}
+
+		/// <summary>Keeps its registrations in the given container (a bootstrapper's).</summary>
+		public DPIContainer(IUnityContainer container)
+		{
+			_Container = container;
+		}
+
 		public void RegisterInstance<T>(T instance)
 		{
 			_Container.RegisterInstance<T>(instance);
@@ -25,6 +35,11 @@ namespace SOLRELIO.UI
 		public void RegisterInstanceWithLifetimeManager<T>(T instance)
 		{
 			_Container.RegisterInstance<T>(instance, new ContainerControlledLifetimeManager());
+		}
+
+		public void RegisterInstanceWithLifetimeManager<T>(string name, T instance)
+		{
+			_Container.RegisterInstance<T>(name, instance, new ContainerControlledLifetimeManager());
 		}
 
 		public void RegisterTypeWithLifetimeManager(Type from, Type to)

@@ -14,6 +14,8 @@ namespace SOLRELIO.UI
 
 		void RegisterInstanceWithLifetimeManager<T>(T instance);
 
+		void RegisterInstanceWithLifetimeManager<T>(string name, T instance);
+
 		void RegisterTypeWithLifetimeManager(Type from, Type to);
 
 		T Resolve<T>();
