@@ -162,6 +162,18 @@ namespace MVScheduler
                     return;
                 }
 
+                // A request while the scheduler is open goes to its window.
+                if (BootStrapper != null)
+                {
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    {
+                        MainWindow mainview = BootStrapper.Container.Resolve<MainWindow>("SchedulerMainWindow");
+                        mainview.Activate();
+                        mainview.ShowLaunchedAddTask();
+                    }));
+                    return;
+                }
+
                 try
                 {
                     BootStrapper = new Bootstrapper();

@@ -92,7 +92,7 @@ namespace MVScheduler
             {
                 if (_ResourceProvider == null)
                 {
-                    string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    string path = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     if (path.Contains(@"file:\"))
                     {
                         path = path.Replace(@"file:\", "");

@@ -387,6 +387,18 @@ namespace MVScheduler
 
                 HwndSource mainWindowSrc = HwndSource.FromHwnd(wih.Handle);
                 mainWindowSrc.AddHook(WndProc);
+                ShowLaunchedAddTask();
+               
+            
+
+        }
+
+        /// <summary>
+        /// Opens the add-task dialog of a launch request; called when the window loads and when a
+        /// later request reaches the open scheduler.
+        /// </summary>
+        public void ShowLaunchedAddTask()
+        {
                 // When the launcher asked for Add Task, the edit dialog opens straight away, modal
                 // to the main window. The flag is then cleared so the dialog opens only once.
                 if (AMSComLaunch.LaunchAddTask == true)
@@ -396,9 +408,6 @@ namespace MVScheduler
                     editModel.ShowDialog();
                     AMSComLaunch.LaunchAddTask = false;
                 }
-               
-            
-
         }
         #endregion
         #region Events 
@@ -980,7 +989,7 @@ namespace MVScheduler
                 dlg.Filter = "Csv file (*.csv)|*.csv";
                 dlg.AddExtension = true;
                 dlg.RestoreDirectory = true;
-                dlg.Title = Global.GetString(Global.GetString("SaveAs"));
+                dlg.Title = Global.GetString("SaveAs");
                 dlg.FileName = Global.GetString("MVData");
                 dlg.InitialDirectory = SWF.Application.StartupPath;
                 if (dlg.ShowDialog() == SWF.DialogResult.OK)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -69,8 +70,9 @@ namespace MVScheduler
             {
                 _MVTask.FFDeviceTag = TxtTransmitterTag.Text;
                 // The save runs before Close. Because btnClose is IsCancel, pressing Esc also
-                // comes through this handler and saves.
-                Global.UpdateOrCreateTask(_MVTask);
+                // comes through this handler and saves. A device of a group is saved with its group.
+                MeterVerificationGroupTaskDefinition group = Global.TaskDefinitionList == null ? null : Global.TaskDefinitionList.OfType<MeterVerificationGroupTaskDefinition>().FirstOrDefault(g => g.DeviceList.Contains(_MVTask));
+                Global.UpdateOrCreateTask(group != null ? group : _MVTask);
             }
 
             this.Close();
