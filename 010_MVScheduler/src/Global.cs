@@ -20,7 +20,7 @@ namespace MVScheduler
 {
     public static class Global
     {
-        public static MainWindow _MainWindow;
+        public static IServiceStatusWindow _MainWindow;
 
         /// <summary>
         /// AMS device List from AMS,name,location nad Serial number

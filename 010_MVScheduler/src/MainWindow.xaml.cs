@@ -41,7 +41,7 @@ namespace MVScheduler
     ///     MVSnapOnApplication:Window
     ///     MeterVerificationSchedulerWindow:Scheduler main window
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class MainWindow : Window, IServiceStatusWindow
     {
         #region Members
         #region System Menu

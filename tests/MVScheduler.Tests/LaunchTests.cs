@@ -23,6 +23,26 @@ namespace MVScheduler.Tests
         }
 
         /// <summary>
+        /// The COM calls keep the request for the window. Opening the window needs WPF, which Mono
+        /// lacks (PresentationFramework does not load), so only what comes before it runs here.
+        /// </summary>
+        [Fact]
+        public void ComEntryKeepsRequest()
+        {
+            AMSComLaunch launch = new AMSComLaunch();
+            GC.SuppressFinalize(launch);
+            string addTaskXml = "<AddTask><AmsTag>FT-101</AmsTag></AddTask>";
+
+            Record.Exception(() => launch.AddTasktoSchedule("jsmith", addTaskXml));
+            Assert.True(AMSComLaunch.LaunchAddTask);
+            Assert.Equal("jsmith", AMSComLaunch.AMSUserName);
+            Assert.Equal(addTaskXml, AMSComLaunch.AmsData);
+
+            Record.Exception(() => launch.launchSnapOn("Launch", "<AMSDATA><AMSUSERNAME>ams1</AMSUSERNAME></AMSDATA>"));
+            Assert.Equal("ams1", AMSComLaunch.AMSUserName);
+        }
+
+        /// <summary>
         /// The XML 008 sends (values unescaped) gives a task for the listed device with its test
         /// and customer info; a tag the service does not list keeps the sent protocol.
         /// </summary>
