@@ -5,7 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Resources;
 using Emerson.AMS.Public.AmsAtTlb.Interop;
-using SOLRELIO.DortaTro.WPFCore.COMWrapper;
+using Microsoft.VisualBasic;
 
 
 #endregion
@@ -38,21 +38,11 @@ namespace MVScheduler
                 const string ProgID_EventWriteIter = "AmsAtInter.EvtWriteIter";
                 const string ProgID_EventWriteBrokerProxy = "AmsAtInter.EvtWriteBrokerProxy";
 
-                Guid CLSID_EventWriteIter;
-                int hr;
                 string m_ErrorMessage = string.Empty;
 
-                // A nonzero HRESULT means the ProgID could not be resolved. The throw stops the
-                // method before any COM object is created.
-                hr = COMNative.CLSIDFromProgID(ProgID_EventWriteIter, out CLSID_EventWriteIter);
-
-                if (hr != 0)
-                {
-                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + hr.ToString("X"));
-                }
-
-                // Type.GetTypeFromCLSID returns a COM type, and CreateInstance activates it.
-                object o1 = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_EventWriteIter));
+                // The object is created from its ProgID; a ProgID that is not registered throws
+                // before any item is set.
+                object o1 = Interaction.CreateObject(ProgID_EventWriteIter);
                 IIterByName iBN;
                 IData temptestnamebstr;
 
@@ -108,15 +98,8 @@ namespace MVScheduler
 
                 // Now work on the broker
                 //
-                hr = COMNative.CLSIDFromProgID(ProgID_EventWriteBrokerProxy, out CLSID_EventWriteIter);
-
-                if (hr != 0)
-                {
-                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + hr.ToString("X"));
-                }
-
                 o1 = null;
-                o1 = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_EventWriteIter));
+                o1 = Interaction.CreateObject(ProgID_EventWriteBrokerProxy);
                 IEventWriteBrokerProxy eventWriteBrokerProxy;
 
 
