@@ -33,7 +33,7 @@ namespace MVScheduler.Tests
             HostedService service = new HostedService();
             service.Tasks["1"] = new MeterVerificationTaskDefinition() { ID = "1", Name = "FT-1" };
             ServiceHost host = new ServiceHost(service);
-            host.AddServiceEndpoint(typeof(ISchedulerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:8731/SOLRELIOSchedulerService");
+            host.AddServiceEndpoint(typeof(ISchedulerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:8751/SnapOnService");
             host.Open();
             StatusRecorder window = new StatusRecorder();
             Global._MainWindow = window;
