@@ -96,11 +96,11 @@ namespace SOLRELIO.HART
                                     int writeValue = 0x01 << parameterTag.Index;
                                     if (Convert.ToInt16(itemToWrite.Value) == 0)
                                     {
-                                        dataDic.Add(groupTag.Name, (Convert.ToInt32(values[groupTag.Name].Value)) & ~writeValue);
+                                        dataDic.Add(groupTag.Name, (Convert.ToInt64(values[groupTag.Name].Value)) & ~writeValue);
                                     }
                                     else
                                     {
-                                        dataDic.Add(groupTag.Name, Convert.ToInt32(values[groupTag.Name].Value) | writeValue);
+                                        dataDic.Add(groupTag.Name, Convert.ToInt64(values[groupTag.Name].Value) | writeValue);
                                     }
                                 }
                             }
@@ -110,11 +110,11 @@ namespace SOLRELIO.HART
                             int writeValue = 0x01 << parameterTag.Index;
                             if (Convert.ToInt16(itemToWrite.Value) == 0)
                             {
-                                dataDic[groupTag.Name] = (Convert.ToInt32(dataDic[groupTag.Name]) & ~writeValue);
+                                dataDic[groupTag.Name] = (Convert.ToInt64(dataDic[groupTag.Name]) & ~writeValue);
                             }
                             else
                             {
-                                dataDic[groupTag.Name] = (Convert.ToInt32(dataDic[groupTag.Name]) | writeValue);
+                                dataDic[groupTag.Name] = (Convert.ToInt64(dataDic[groupTag.Name]) | writeValue);
                             }
                         }
                     }
