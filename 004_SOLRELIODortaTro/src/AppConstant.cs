@@ -175,7 +175,8 @@ namespace SOLRELIO.DortaTro
         public enum COREDEVICETYPE
         {
             CORE_700 = GalravioTransmitter.TYPE_700_CORE,
-            CORE_RXi = GalravioTransmitter.TYPE_5700_Analog
+            CORE_RXi = GalravioTransmitter.TYPE_5700_Analog,
+            CORE_2240 = GalravioTransmitter.TYPE_2700_CONFIGIO
         }
 
         /// <summary>

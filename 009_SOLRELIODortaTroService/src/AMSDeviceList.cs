@@ -4,6 +4,7 @@ using System.Linq;
 using System.ServiceProcess;
 using SOLRELIO.DortaTro.WPFCore;
 using amsgenericexports;
+using Microsoft.VisualBasic;
 
 namespace SOLRELIO.DortaTro.Service
 {
@@ -17,16 +18,10 @@ namespace SOLRELIO.DortaTro.Service
         public static bool GetDeviceListFromAMS()
         {
             bool retValue = true;
-            Guid procId = Guid.Empty;
 
-            // The COM class is found from its ProgID at run time. A non-zero HRESULT throws before
-            // any file is written.
-            int htPID = COMWrapper.COMNative.CLSIDFromProgID("AMSGenericExports.DeviceParams", ref procId);
-
-            if (htPID != 0)
-                throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + htPID.ToString("X"));
-
-            object tmTest1 = Activator.CreateInstance(Type.GetTypeFromCLSID(procId));
+            // The COM class is created from its ProgID at run time. A ProgID that is not
+            // registered throws before any file is written.
+            object tmTest1 = Interaction.CreateObject("AMSGenericExports.DeviceParams");
 
             object pStruct = null;
             

@@ -5,7 +5,6 @@ using System.Xml.XPath;
 using System.Data.SqlClient;
 
 using SOLRELIO.DortaTro.WPFCore;
-using SOLRELIO.DortaTro.WPFCore.DCI;
 using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 using SOLRELIO;
 

@@ -5,10 +5,10 @@ using System.Data.SqlClient;
 using Emerson.AMS.Public.AmsAtTlb.Interop;
 
 using SOLRELIO.DortaTro.WPFCore;
-using SOLRELIO.DortaTro.WPFCore.DCI;
 using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 using SOLRELIO.Util;
 using MVSnapOnDB;
+using Microsoft.VisualBasic;
 
 namespace SOLRELIO.DortaTro.Service
 {
@@ -61,25 +61,17 @@ namespace SOLRELIO.DortaTro.Service
         }
 
         /// <summary>
-        /// Returns false if either ProgID is missing; the members then stay null and WriteEventLog
-        /// fails into its catch.
+        /// Creates both AMS audit-trail objects from their ProgIDs; a ProgID that is not registered
+        /// throws out of the constructor.
         /// </summary>
         private bool InitializeObjects()
         {
-            Guid classFactory;
-            Int32 retVal;
-             retVal = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteIter", out classFactory);
-            if (retVal != 0)
-                return false;
-            _IIterByNameForEvtWriteIter = (IIterByName)Activator.CreateInstance(System.Type.GetTypeFromCLSID(classFactory));
+            _IIterByNameForEvtWriteIter = (IIterByName)Interaction.CreateObject("AmsAtInter.EvtWriteIter");
             // The same COM object serves as both the name setter and the data passed to LogEvent,
             // so values set by name are what gets logged.
             _IDataForEvtWriteIter = (IData)this._IIterByNameForEvtWriteIter;
 
-            retVal = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteBrokerProxy", out classFactory);
-            if (retVal != 0)
-                return false;
-            _IEventWriteBrokerProxy = (IEventWriteBrokerProxy)Activator.CreateInstance(System.Type.GetTypeFromCLSID(classFactory));
+            _IEventWriteBrokerProxy = (IEventWriteBrokerProxy)Interaction.CreateObject("AmsAtInter.EvtWriteBrokerProxy");
 
 
             return true;

@@ -75,8 +75,8 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// One container instance shared by the whole process, created when the type is first used.
         /// </summary>
-        static private Core.SOLRELIOContainer solrelioContainer = new Core.SOLRELIOContainer();
-        static public Core.SOLRELIOContainer Container
+        static private UI.DPIContainer solrelioContainer = new UI.DPIContainer();
+        static public UI.DPIContainer Container
         {
             get
             {

@@ -12,7 +12,6 @@ using NLog;
 using SOLRELIO;
 using SOLRELIO.Util;
 using SOLRELIO.DortaTro.WPFCore;
-using SOLRELIO.DortaTro.WPFCore.DCI;
 using System.ServiceModel;
 
 namespace SOLRELIO.DortaTro.Service
@@ -24,7 +23,7 @@ namespace SOLRELIO.DortaTro.Service
     public class GlobalSettings
     {
 
-        public SnapOn.WPFCore.GlobalSettingsDefinition GlobalSettingsDefinition;
+        public SOLRELIO.DortaTro.WPFCore.GlobalSettingsDefinition GlobalSettingsDefinition;
 
         public GlobalSettings()
         {
@@ -34,9 +33,9 @@ namespace SOLRELIO.DortaTro.Service
         /// Each part that cannot be read is left at the definition's default value instead of
         /// failing the whole call.
         /// </summary>
-        public SnapOn.WPFCore.GlobalSettingsDefinition GetGlobalSettings()
+        public SOLRELIO.DortaTro.WPFCore.GlobalSettingsDefinition GetGlobalSettings()
         {
-            SnapOn.WPFCore.GlobalSettingsDefinition globalSettingsDef = new SnapOn.WPFCore.GlobalSettingsDefinition();
+            SOLRELIO.DortaTro.WPFCore.GlobalSettingsDefinition globalSettingsDef = new SOLRELIO.DortaTro.WPFCore.GlobalSettingsDefinition();
             MeterVerificationEmailAccountInfo emailInfo = GetGlobalEmailInfo();
             if (emailInfo != null)
             {
@@ -52,7 +51,7 @@ namespace SOLRELIO.DortaTro.Service
             return globalSettingsDef;
         }
 
-        public void UpdateGlobalSettingsDefinition(SnapOn.WPFCore.GlobalSettingsDefinition globalSettingsDef)
+        public void UpdateGlobalSettingsDefinition(SOLRELIO.DortaTro.WPFCore.GlobalSettingsDefinition globalSettingsDef)
         {
             this.GlobalSettingsDefinition = globalSettingsDef;
         }
@@ -269,7 +268,7 @@ namespace SOLRELIO.DortaTro.Service
             foreach (Configuration.IConfigurationElement element in section.Children)
             {
                 Configuration.ElementDefinition elementDefinition = (Configuration.ElementDefinition)element;
-                Configuration.TypeDefinition typeDefinition = elementDefinition as Configuration.TypeDefinition;
+                Typing.TypeDefinition typeDefinition = elementDefinition as Typing.TypeDefinition;
                 retVal[i] = typeDefinition.ObjectType;
                 i++;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.Configuration;
+using SOLRELIO.Typing;
 using System.Threading;
 
 namespace SOLRELIO.DortaTro.Service

@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using PelvatoMV;
-using PelvatoSensiGrip;
-using PelvatoRXi;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.Configuration;
 using SOLRELIO.Client;

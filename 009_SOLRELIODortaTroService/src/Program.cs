@@ -1,7 +1,6 @@
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.ServiceProcess;
-using SOLRELIO.DortaTro.Common;
 
 namespace SOLRELIO.DortaTro.Service
 {

@@ -8,7 +8,6 @@ using SOLRELIO.Core;
 using System.Net.Sockets;
 using SOLRELIO.Util;
 using System.ServiceModel;
-using SOLRELIO.VerificationSoftware.Client;
 using System.Reflection;
 using SOLRELIO.Network;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using AmsAtTlb;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.DortaTro.Service.Task;
 using System.IO;
@@ -17,7 +16,6 @@ using NLog;
 using System.Net.FtpClient;
 using SOLRELIO.Core;
 using SOLRELIO.Localization;
-using SOLRELIO.Resolution;
 using System.Reflection;
 using System.Xml.Linq;
 using System.ServiceModel;
@@ -51,7 +49,7 @@ namespace SOLRELIO.DortaTro.Service
                     {
                         filePath = filePath.Replace("file:\\", "");
                     }
-                    SOLRELIOPackage package = new SOLRELIOPackage(filePath);
+                    DPIPackage package = new DPIPackage(filePath);
 
                     _ResourceProvider = new ResourceProvider();
                     _ResourceProvider.Package = package;
@@ -161,7 +159,7 @@ namespace SOLRELIO.DortaTro.Service
             // Load the new file
             try
             {
-                using (XmlReader xmlReader = XmlReader.Create(DortaTroApplication.GetAbsoultePath(@"\AMSDeviceList.xml")))
+                using (XmlReader xmlReader = XmlReader.Create(SnapOnApplication.GetAbsoultePath(@"\AMSDeviceList.xml")))
                 {
                     while (xmlReader.Read())
                     {
@@ -199,14 +197,14 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// Function to AddOrUpdateTaskList.
         /// </summary>
-        public bool AddOrUpdateTaskList(DortaTroTaskDefinitionList mvTaskList)
+        public bool AddOrUpdateTaskList(SnapOnTaskDefinitionList mvTaskList)
         {
             _Log.Debug("AddOrUpdateTaskList funtion called");
             int iResult = 0;
-            foreach (DortaTroTaskDefinition mvTask in mvTaskList)
+            foreach (SnapOnTaskDefinition mvTask in mvTaskList)
             {
                 bool isTaskExist = false;
-                foreach (DortaTroTaskDefinition tempTask in _TaskScheduler.TriggerItems)
+                foreach (SnapOnTaskDefinition tempTask in _TaskScheduler.TriggerItems)
                 {
                     if (tempTask.ID == mvTask.ID)
                     {
@@ -234,7 +232,7 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// Function to AddTask.
         /// </summary>
-        public bool AddTask(DortaTroTaskDefinition mvTask)
+        public bool AddTask(SnapOnTaskDefinition mvTask)
         {
             _Log.Debug("AddTask funtion called");
             int iResult = _TaskScheduler.AddTrigger(mvTask);
@@ -260,7 +258,7 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// Function to UpdateTask.
         /// </summary>
-        public bool UpdateTask(DortaTroTaskDefinition mvTask)
+        public bool UpdateTask(SnapOnTaskDefinition mvTask)
         {
             _Log.Debug("UpdateTask funtion called");
             int iResult = _TaskScheduler.UpdateTrigger(mvTask);
@@ -285,7 +283,7 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// Function to retrieve the task configuration information.
         /// </summary>
-        public IDortaTroTaskDefinition GetTask(string taskID)
+        public ISnapOnTaskDefinition GetTask(string taskID)
         {
             _Log.Debug("GetTask funtion called");
             return _TaskScheduler.GetTask(taskID);
@@ -294,7 +292,7 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// Function to retrieve the list of task configuration information.
         /// </summary>
-        public DortaTroTaskDefinitionList GetTasksList()
+        public SnapOnTaskDefinitionList GetTasksList()
         {
             _Log.Debug("GetTasksList funtion called");
             return _TaskScheduler.GetTasksList();
@@ -432,7 +430,7 @@ namespace SOLRELIO.DortaTro.Service
             return result;
         }
 
-        public bool MVCurrentTabRefresh(DortaTroTaskDefinitionList TaskList)
+        public bool MVCurrentTabRefresh(SnapOnTaskDefinitionList TaskList)
         {
             bool result = false;
             try

@@ -6,7 +6,6 @@ using System.ServiceProcess;
 using System.ServiceModel.Configuration;
 using System.ServiceModel;
 using System.Configuration;
-using SOLRELIO.DortaTro.Common;
 using SOLRELIO.DortaTro.WPFCore;
 using System.ComponentModel;
 using System.Xml;

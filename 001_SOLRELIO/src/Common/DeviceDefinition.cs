@@ -9,7 +9,7 @@ namespace SOLRELIO.Common
 	/// type (protocol), with its client and UI device and the data sources that reach it.
 	/// </summary>
 	[Serializable]
-	public class DeviceDefinition : ElementDefinition
+	public class DeviceDefinition : ElementDefinition, ISystemDevice
 	{
 		public const string DataSourcesName = "DataSources";
 

@@ -32,5 +32,14 @@ namespace SOLRELIO.Common
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// The first item whose value is the number the text gives, or null.
+		/// </summary>
+		public EnumItemDefinition GetItemMatchingValue(string value)
+		{
+			int number;
+			return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? GetItemMatchingValue(number) : null;
+		}
 	}
 }

@@ -49,6 +49,15 @@ namespace SOLRELIO.Core
 			return DeviceDefinitionList.FirstOrDefault(d => d.DeviceTypeCode == deviceTypeCode);
 		}
 
+		/// <summary>
+		/// The device of vendor code, device type code and device type (protocol), or null.
+		/// </summary>
+		public ISystemDevice GetDeviceInformation(string vendorCode, string deviceTypeCode, string deviceType)
+		{
+			return DeviceDefinitionList.FirstOrDefault(d => d.VendorCode == vendorCode && d.DeviceTypeCode == deviceTypeCode
+				&& d.DeviceType == deviceType);
+		}
+
 		public ChannelDefinition GetChannelDefinition(string connectionType)
 		{
 			Section section = GetSection(ChannelSectionName);

@@ -1,3 +1,5 @@
+using SOLRELIO.Core;
+
 namespace SOLRELIO.Localization
 {
 	/// <summary>
@@ -6,5 +8,12 @@ namespace SOLRELIO.Localization
 	public interface IResourceProvider
 	{
 		string GetString(string key);
+
+		IDPIPackage Package { get; set; }
+
+		/// <summary>
+		/// Loads the strings of a language file; false when it cannot be read.
+		/// </summary>
+		bool Load(string fileName);
 	}
 }

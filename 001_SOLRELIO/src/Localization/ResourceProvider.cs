@@ -55,10 +55,27 @@ namespace SOLRELIO.Localization
 				return strings;
 			}
 			string path = _Package.GetFileAbsoultePath(Path.Combine("AppData", "Languages", _LanguageID.ToString(CultureInfo.InvariantCulture), "Application.lang"));
+			Read(path, strings);
+			return strings;
+		}
+
+		/// <summary>
+		/// Loads the strings of the given language file in place of the package's.
+		/// </summary>
+		public bool Load(string fileName)
+		{
+			Dictionary<string, string> strings = new Dictionary<string, string>();
+			bool loaded = Read(fileName, strings);
+			_Strings = strings;
+			return loaded;
+		}
+
+		private static bool Read(string path, Dictionary<string, string> strings)
+		{
 			if (!File.Exists(path))
 			{
 				Log.Error("Language file " + path + " not found");
-				return strings;
+				return false;
 			}
 			foreach (string line in File.ReadAllLines(path))
 			{
@@ -68,7 +85,7 @@ namespace SOLRELIO.Localization
 					strings[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
 				}
 			}
-			return strings;
+			return true;
 		}
 	}
 }

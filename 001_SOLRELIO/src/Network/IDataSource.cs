@@ -24,9 +24,13 @@ namespace SOLRELIO.Network
 
 		StatusCode Read(OperationContext context, Item item, out ItemValueResult result, out DiagnosticInfo diagnosticInfo);
 
+		StatusCode Read(OperationContext context, ItemCollection items, out ItemValueResult[] results, out DiagnosticInfo[] diagnosticInfos);
+
 		StatusCode Write(OperationContext context, ItemValueCollection items, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfos);
 
 		StatusCode Write(OperationContext context, ItemValue item, out ItemResult result, out DiagnosticInfo diagnosticInfo);
+
+		StatusCode Write(OperationContext context, ItemValueCollection items, ref ItemResult[] results, ref DiagnosticInfo[] diagnosticInfos);
 
 		void Disconnect();
 	}

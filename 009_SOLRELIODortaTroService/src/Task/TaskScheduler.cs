@@ -132,7 +132,7 @@ namespace SOLRELIO.DortaTro.Service.Task
                 _Log.Debug("StartTask: taskTypeSection is NULL!!!");
                 return;
             }
-            Configuration.TypeDefinition taskDefinition = taskTypeSection.GetElement(item.TaskExecuterName) as Configuration.TypeDefinition;
+            Typing.TypeDefinition taskDefinition = taskTypeSection.GetElement(item.TaskExecuterName) as Typing.TypeDefinition;
             if (taskDefinition == null)
             {
                 _Log.Debug("StartTask: taskDefinition is NULL!!!");
@@ -339,7 +339,7 @@ namespace SOLRELIO.DortaTro.Service.Task
             foreach (Configuration.IConfigurationElement element in section.Children)
             {
                 Configuration.ElementDefinition elementDefinition = (Configuration.ElementDefinition)element;
-                Configuration.TypeDefinition typeDefinition = elementDefinition as Configuration.TypeDefinition;
+                Typing.TypeDefinition typeDefinition = elementDefinition as Typing.TypeDefinition;
                 retVal[i] = typeDefinition.ObjectType;
                 i++;
             }
