@@ -26,7 +26,7 @@ namespace SOLRELIO.DortaTro.Client
             Console.WriteLine("Callback Received: {0}", mvTaskDef.Name);
         }
 
-        public void MVCurrentTabRefresh(DortaTroTaskDefinitionList tasklist)
+        public void MVCurrentTabRefresh(SnapOnTaskDefinitionList tasklist)
         {
 
         }
@@ -80,17 +80,19 @@ namespace SOLRELIO.DortaTro.Client
                         ((IClientChannel)_ChannelProxy).Closed += new System.EventHandler(WcfNetworkService_Closed);
                         ((IClientChannel)_ChannelProxy).Opened += new System.EventHandler(WcfNetworkService_Opened);
                         ((IClientChannel)_ChannelProxy).Open();
-                        // Reached only when Open succeeds; any exception is swallowed, leaving the
-                        // count raised and the channel unopened.
+                        // The service pushes callbacks only to registered channels.
+                        _ChannelProxy.RegisterCallback();
+                        // Reached only when Open and the registration succeed; any exception is
+                        // swallowed, leaving the count raised.
                         _RetryCount = 0;
+                        return true;
                     }
                     catch (Exception)
                     {
                     }
                 }
             }
-            // Always returns false, whether or not the channel opened, so callers cannot learn the
-            // outcome from this value.
+            // False when no endpoint was found or opening failed.
             return false;
         }
 
@@ -113,9 +115,10 @@ namespace SOLRELIO.DortaTro.Client
         static void Main(string[] args)
         {
             WCFClient cl = new WCFClient();
-            cl.Connect();
-            // Printed even when no endpoint was found or opening failed.
-            Console.WriteLine("Service is available. Press <ENTER> to exit.");
+            if (cl.Connect())
+                Console.WriteLine("Service is available. Press <ENTER> to exit.");
+            else
+                Console.WriteLine("Service is not available. Press <ENTER> to exit.");
             // Keeps the process, and so the callback channel, alive until Enter is pressed.
             Console.ReadLine();            
         }
