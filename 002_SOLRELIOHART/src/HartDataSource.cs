@@ -653,9 +653,11 @@ namespace SOLRELIO.HART
 
                         foreach (ItemValue item in itemWriteCollection)
                         {
-                            // Every item written by a command gets that command's status.
+                            // Every item written by a command gets that command's status; an item
+                            // the command added itself (the severity write adds AlarmIndexCode) has none.
                             ItemResult itemResult = results[item.Name];
-                            itemResult.StatusCode = tmpStatus;
+                            if (itemResult != null)
+                                itemResult.StatusCode = tmpStatus;
                         }
 
                         // As in reads, the returned status is the last command error, or Good.
