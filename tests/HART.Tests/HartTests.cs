@@ -18,7 +18,6 @@ namespace HART.Tests
         static HartTests()
         {
             Environment.CurrentDirectory = Directory;
-            NLog.Config.SimpleConfigurator.ConfigureForConsoleLogging(NLog.LogLevel.Debug); //DEBUG
             Application = new TestApplication(Directory);
         }
 
@@ -117,6 +116,130 @@ namespace HART.Tests
             WriteGood(ds, "EventNotifyEnabled", 1);
             Assert.Equal(true, Read(ds, "EventNotifyEnabled"));
             Assert.Equal(true, Read(ds, "EventLatched"));
+        }
+        [Fact]
+        public void ReadsAndWritesModbusRegistersThroughHart()
+        {
+            SimulatedHartDevice device;
+            HartDataSource ds = Connect("tunnel", out device);
+
+            // a register item: type and address from its variable, the value through the tunnel
+            WriteGood(ds, "DensityRegister", 998.5f);
+            Assert.Equal(998.5f, Read(ds, "DensityRegister"));
+            Assert.Equal("DensityRegister", Read(ds, "ModbusDataItemName"));
+
+            // items whose type and address the command definition names (ModbusOverHart* configuration items)
+            WriteGood(ds, "LineTemperatureRegister", 21.5f);
+            Assert.Equal(21.5f, Read(ds, "LineTemperatureRegister"));
+            Assert.Equal(998.5f, Read(ds, "DensityRegister"));
+
+            // the density offset is a coil at 441 and comes back under its own name
+            WriteGood(ds, "SaveDensityOffset", true);
+            Assert.Equal(true, Read(ds, "SaveDensityOffset"));
+        }
+
+        [Fact]
+        public void SelectsPollingSlotsAndTemperatureSources()
+        {
+            SimulatedHartDevice device;
+            HartDataSource ds = Connect("polling", out device);
+            device.Set("PolledVariableCode1", 53);
+
+            // the density variable (53) moves from slot 0 to slot 2
+            WriteGood(ds, "DensityPollingSlot", 2);
+            Assert.Equal(2, Read(ds, "DensityPollingSlot"));
+            Assert.Equal((byte)ClearSlots.NotUsedCode, Read(ds, "PolledVariableCode1"));
+
+            // temperature from polling (55 in a slot), then external: slots cleared, all four flags off
+            WriteGood(ds, "DEN_PolledVariable_Code4", 55);
+            WriteGood(ds, "EnableUseExternalTempForCalcs", true);
+            Assert.Equal(1, Read(ds, "TemparatureSource"));
+            Write(ds, "TemparatureSourceExt", 2);
+            Assert.Equal((byte)ClearSlots.NotUsedCode, Read(ds, "DEN_PolledVariable_Code4"));
+            Assert.Equal(false, Read(ds, "EnableUseExternalTempForCalcs"));
+            Assert.Equal(2, Read(ds, "TemparatureSource"));
+        }
+
+        [Fact]
+        public void DerivesItemsFromConfigurationAndOtherItems()
+        {
+            SimulatedHartDevice device;
+            HartDataSource ds = Connect("derived", out device);
+
+            WriteGood(ds, "ModbusOverHartStartingAddress", 300);
+            Assert.Equal("300", Read(ds, "ModbusOverHartStartingAddress"));
+            WriteGood(ds, "PVCode", 7);
+            Assert.Equal("7", Read(ds, "PVTransmitterCode"));
+            Assert.Equal(3, Read(ds, "DeviceAddress"));
+
+            device.Set("StatusWord", 0x0001);
+            Assert.Equal("OutOfLimits", Read(ds, "DeviceStatus"));
+            device.Set("StatusWord", 0x8001);
+            Assert.Equal("Failed", Read(ds, "DeviceStatus"));
+            Assert.Equal(false, Read(ds, "CorrectedTimePeriodSignalOutofRange"));
+            device.Set("StatusWord", 0x0004);
+            Assert.Equal(true, Read(ds, "CorrectedTimePeriodSignalOutofRange"));
+            device.Set("KDVFailureStatus", 0x0004);
+            Assert.Equal(true, Read(ds, "KDVDriveGainFailure"));
+
+            device.DeviceStatus = 0x80;
+            Read(ds, "DeviceTypeCode");
+            Assert.Equal("1", Read(ds, "DeviceFaultStatus"));
+        }
+
+        [Fact]
+        public void ConnectsThroughTheConnectorFindingTheDeviceAmongAddresses()
+        {
+            SimulatedHartDevice device = new SimulatedHartDevice(Path.Combine(Directory, "HartDataSource.xml"), 9, 30, 200, DeviceId);
+            SimulatedHartChannel.Attach("serial", device);
+            NamedProperties properties = Properties("serial", 0);
+            properties.Remove("ADDRESS");
+            properties.Remove("VENDOR");
+            properties.Remove("HartDeviceID");
+            properties["ADDRESS_SET"] = "0-15";
+
+            HartDataSourceConnector connector = new HartDataSourceConnector(Application);
+            connector.Initialize(properties);
+            DiagnosticInfo diagnostic = connector.Connect();
+
+            Assert.True(StatusCode.IsGood(diagnostic.StatusCode), diagnostic.StatusCode.ToString());
+            HartDataSource ds = (HartDataSource)((SOLRELIO.Network.IDataSourceConnector)connector).DataSource;
+            Assert.Equal(9, ds.Address);
+            Assert.Equal(DeviceId.ToString(), ds.Identity["HartDeviceID"]);
+            Assert.Equal("30", ds.Identity["VENDOR"]);
+            // the tag is read in a long frame, addressed by the identity the finder found
+            WriteGood(ds, "DeviceTag", "TAG9");
+            Assert.Equal("TAG9", Read(ds, "DeviceTag").ToString().Trim());
+        }
+
+        [Fact]
+        public void DeviceErrorsAndSilenceGiveTheirStatus()
+        {
+            SimulatedHartDevice device;
+            HartDataSource ds = Connect("errors", out device);
+
+            // a command error reply carries no data, so the write counts as Bad; the device answered
+            WriteGood(ds, "DeviceTag", "OLDTAG");
+            device.WriteProtectedVariables.Add("DeviceTag");
+            StatusCode status = Write(ds, "DeviceTag", "NEWTAG");
+            Assert.Equal(StatusCode.BadCode, status.Code);
+            Assert.Equal("OLDTAG", Read(ds, "DeviceTag").ToString().Trim());
+            Assert.Equal(0, Read(ds, "DeviceCommunicationStatus"));
+
+            HartDataSource silent = Connect("silent", out device, 3, 4);
+            for (int i = 0; i < 5; i++)
+            {
+                Read(silent, "DeviceTypeCode", out status);
+                Assert.Equal(StatusCode.BadCode, status.Code);
+            }
+            Assert.Equal(1, Read(silent, "DeviceCommunicationStatus"));
+        }
+
+        [Fact]
+        public void DeviceQueryKeysOnPortAndAddress()
+        {
+            NamedProperties properties = new NamedProperties { { "PORT", "COM3" }, { "ADDRESS", "5" } };
+            Assert.Equal("Hart.COM3.5", new HartDeviceQuery(properties).UniqueKey);
         }
     }
 }
