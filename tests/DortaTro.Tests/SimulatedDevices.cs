@@ -1,4 +1,6 @@
+using System.IO;
 using AMS.OPCServer;
+using HartDeviceSimulator;
 using SOLRELIO.DortaTro;
 
 namespace DortaTro.Tests
@@ -9,6 +11,29 @@ namespace DortaTro.Tests
     /// </summary>
     internal static class SimulatedDevices
     {
+        /// <summary>
+        /// A 1700 HART transmitter (type 41, revision 6) behind the AMS server: the raw frames of
+        /// its HART_Frame item go to the simulated HART device, which answers by the command
+        /// layouts of the HART configuration.
+        /// </summary>
+        public static SimulatedHartDevice AddHart(string id, out AMSDeviceIdentity identity)
+        {
+            SimulatedHartDevice hart = new SimulatedHartDevice(SnapOnApplication.GetAbsoultePath("HartDataSource.xml"), 0, 20, 41, int.Parse(id));
+            SimulatedDevice device = OpcServerSimulator.Instance.AddHartDevice("/DeviceId/" + id, "PT-" + id, "HARTNetwork" + id);
+            device.HartResponder = hart.AnswerCommand;
+            identity = new AMSDeviceIdentity
+            {
+                AMSDeviceID = "/DeviceId/" + id + "/Param/",
+                AMSTag = "PT-" + id,
+                PlantServer = "localhost",
+                DeviceType = AppConstants.HART_PROTOCOL,
+                VendorCode = 20,
+                DeviceTypeCode = 41,
+                SoftwareRevision = 6
+            };
+            return hart;
+        }
+
         /// <summary>
         /// A 2700 Fieldbus transmitter (type 8192, revision 7) with the variables of Devices/SnapOnDD.xml.
         /// </summary>
