@@ -22,9 +22,9 @@ namespace SOLRELIO.DortaTro.Service
             {
                 if (string.IsNullOrEmpty(_Path))
                 {
-                    // CodeBase is a URI, so GetDirectoryName leaves a "file:\" prefix on it; the
-                    // prefix is stripped to get a plain file system path.
-                    _Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    // CodeBase is a URI, so its local path gives a plain file system path; a
+                    // "file:\" prefix left on it is stripped.
+                    _Path = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     if (_Path.Contains("file:\\"))
                     {
                         _Path = _Path.Replace("file:\\", "");

@@ -184,9 +184,10 @@ namespace SOLRELIO.DortaTro.Service
             //only dispose managed resources
             if (isdisposable)
             {
+                // The definition is the scheduler's stored task (or the group's entry): it is let go,
+                // not disposed, so its settings stay for the next run and the task file.
                 if (MVDefinition != null)
                 {
-                    MVDefinition.Dispose();
                     MVDefinition = null;
                 }
                 if (MeterVerificationContext != null)

@@ -28,8 +28,8 @@ namespace SOLRELIO.DortaTro.Service
 
         public override bool BuildDevice()
         {
-            // Only the first configured device definition is used; any others are ignored.
-            var deviceDef = DeviceRegistry.Configuration.DeviceDefinitionList.FirstOrDefault();
+            // The device definition is the one Connect matched and initialized the data source with.
+            var deviceDef = (DataSource as SOLRELIO.Network.DataSource).DeviceDefinition;
             var result = false;
             var uiDeviceType = deviceDef.UIDeviceDefinition.Type;
             var uiConfigPath = deviceDef.UIDeviceDefinition.ConfigurationPath;

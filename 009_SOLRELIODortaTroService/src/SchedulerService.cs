@@ -44,7 +44,7 @@ namespace SOLRELIO.DortaTro.Service
             {
                 if (_ResourceProvider == null)
                 {
-                    string filePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    string filePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     if (filePath.Contains("file:\\"))
                     {
                         filePath = filePath.Replace("file:\\", "");
@@ -153,12 +153,12 @@ namespace SOLRELIO.DortaTro.Service
         public AMSDeviceInfoList GetAvailableDeviceList()
         {
             _Log.Debug("GetAvailableDeviceList funtion called");
-            AMSDeviceList.GetDeviceListFromAMS();
             AMSDeviceInfoList amsDeviceInfoList = new AMSDeviceInfoList();
             string[] stringArray = new string[] { "SN" };
             // Load the new file
             try
             {
+                AMSDeviceList.GetDeviceListFromAMS();
                 using (XmlReader xmlReader = XmlReader.Create(SnapOnApplication.GetAbsoultePath(@"\AMSDeviceList.xml")))
                 {
                     while (xmlReader.Read())
@@ -468,9 +468,12 @@ namespace SOLRELIO.DortaTro.Service
             connectionId = "";
             NamedProperties connectionProperties = NamedProperties.Split(connectionString);
 
-            if (_SOLRELIOApplications.ContainsKey(connectionProperties["AMSDeviceID"]))
+            // A connected device is kept under its OPC path, "/DeviceId/<AMSDeviceID>/Param/" (FF:
+            // ".../BLOCK/"), as stored below.
+            string connectedId = "/DeviceId/" + connectionProperties["AMSDeviceID"] + (string.Equals(connectionProperties["Protocol"], "FF", StringComparison.OrdinalIgnoreCase) ? "/BLOCK/" : "/Param/");
+            if (_SOLRELIOApplications.ContainsKey(connectedId))
             {
-                connectionId = connectionProperties["AMSDeviceID"];
+                connectionId = connectedId;
                 return new WcfDiagnosticInfo(WcfStatusCode.Bad);
             }
 
@@ -495,7 +498,7 @@ namespace SOLRELIO.DortaTro.Service
             deviceIdentity.PlantServer = connectionProperties["PlantServerName"];
             connectionProperties["VENDOR"] = "31";
 
-            if (deviceIdentity.DeviceType == "HART")
+            if (string.Equals(deviceIdentity.DeviceType, "HART", StringComparison.OrdinalIgnoreCase))
             {
                 // The format includes the device tag number
                 connectionProperties["AMSDeviceID"] =
@@ -503,7 +506,7 @@ namespace SOLRELIO.DortaTro.Service
                 dataSource = new AMSHartDataSource(connectionProperties, application);
             }
 
-            if (deviceIdentity.DeviceType == "FF")
+            if (string.Equals(deviceIdentity.DeviceType, "FF", StringComparison.OrdinalIgnoreCase))
             {
                 // The format includes the device tag number
                 connectionProperties["AMSDeviceID"] =

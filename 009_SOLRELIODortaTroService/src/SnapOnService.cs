@@ -5,6 +5,7 @@ using SOLRELIO.Configuration;
 using System.ServiceProcess;
 using System.ServiceModel.Configuration;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Configuration;
 using SOLRELIO.DortaTro.WPFCore;
 using System.ComponentModel;
@@ -78,10 +79,10 @@ namespace SOLRELIO.DortaTro.Service
             // e-mail files have already been renamed by this point.
             if(_SchedulerService == null)
                 return;
-            _AMSDeviceInfoList = _SchedulerService.GetAvailableDeviceList();
             XmlDocument schedulerDoc = new XmlDocument();
             try
             {
+                _AMSDeviceInfoList = _SchedulerService.GetAvailableDeviceList();
                 if (File.Exists(Global.GetAbsoultePath("ScheduleDeviceTaskInformation.xml")))
                 {
                     Log.Debug("ScheduleDeviceTaskInformation.xml exists");
@@ -456,7 +457,7 @@ namespace SOLRELIO.DortaTro.Service
                     ServiceElement see = serviceGroup.Services.Services[0];
                     _Log.Debug("StartSchedulerWPFServer funtion entry 4!");
                     // The base address is the endpoint URI minus its path. The path is then added
-                    // back as the relative address of the named-pipe endpoint.
+                    // back as the relative address of the endpoint.
                     string baseAddress = see.Endpoints[0].Address.AbsoluteUri.Replace(see.Endpoints[0].Address.AbsolutePath, string.Empty);
                     _Log.Debug("StartSchedulerWPFServer funtion entry 5!");
                     _SchedulerService = new SchedulerService();
@@ -467,8 +468,14 @@ namespace SOLRELIO.DortaTro.Service
                     _Log.Debug("StartSchedulerWPFServer funtion entry 7!");
                     _ServiceHost.Description.Behaviors.Find<ServiceBehaviorAttribute>();
                     _Log.Debug("StartSchedulerWPFServer funtion entry 8!");
-                    // A ReceiveTimeout of MaxValue keeps idle client sessions from timing out.
-                    _ServiceHost.AddServiceEndpoint(typeof(ISchedulerService), new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.MaxValue }, see.Endpoints[0].Address.AbsolutePath);
+                    // The binding is the endpoint's configured one (e.g. netNamedPipeBinding, or
+                    // netTcpBinding with its bindingConfiguration). A ReceiveTimeout of MaxValue
+                    // keeps idle client sessions from timing out.
+                    BindingCollectionElement bindingElement = serviceGroup.Bindings[see.Endpoints[0].Binding];
+                    Binding binding = (Binding)Activator.CreateInstance(bindingElement.BindingType);
+                    bindingElement.ConfiguredBindings.Where(b => b.Name == see.Endpoints[0].BindingConfiguration).ToList().ForEach(b => b.ApplyConfiguration(binding));
+                    binding.ReceiveTimeout = TimeSpan.MaxValue;
+                    _ServiceHost.AddServiceEndpoint(typeof(ISchedulerService), binding, see.Endpoints[0].Address.AbsolutePath);
                     _Log.Debug("StartSchedulerWPFServer funtion entry 9!");
                     _Log.Debug("Starting wpf service");
                     _ServiceHost.Open();

@@ -6,11 +6,14 @@
 //       <SN HartDeviceId=".."/>   (FFDeviceId=".." for a Fieldbus device)
 //     </Device>
 //   </AMSExport>
-// The devices come from the source registered in DeviceParamsClass.DeviceSource (the simulated AMS
-// OPC server registers itself there); with none registered the export lists no device.
+// The devices come from the source registered in DeviceParamsClass.DeviceSource: by default the
+// devices of the simulated AMS OPC server of this process (stubs/OpcNetApi), each known there by its
+// moniker /DeviceId/<AMS id>; with none registered the export lists no device.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using AMS.OPCServer;
 using System.Runtime.InteropServices;
 using System.Xml;
 
@@ -51,7 +54,21 @@ namespace amsgenericexports
     public class DeviceParamsClass : DeviceParams
     {
         /// <summary>The devices the AMS server holds, asked for at each export.</summary>
-        public static Func<IEnumerable<ExportedDevice>> DeviceSource { get; set; }
+        public static Func<IEnumerable<ExportedDevice>> DeviceSource { get; set; } = SimulatedServerDevices;
+
+        private static IEnumerable<ExportedDevice> SimulatedServerDevices()
+        {
+            return OpcServerSimulator.Instance.Devices.Select(d => new ExportedDevice
+            {
+                AMSTag = d.Tag,
+                AMSId = d.Moniker.Substring(d.Moniker.LastIndexOf('/') + 1),
+                PlantServer = Environment.MachineName,
+                Manufacturer = d.Manufacturer,
+                DevType = d.DeviceTypeName,
+                DevRev = d.DeviceRevision.ToString(),
+                Protocol = d.IsHart ? "HART" : "FF"
+            });
+        }
 
         /// <summary>
         /// Answers an export request (&lt;AMSExportParams Version=".." ClientId=".." .../&gt;) with the

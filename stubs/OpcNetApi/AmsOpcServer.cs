@@ -59,6 +59,14 @@ namespace AMS.OPCServer
             return Add(new SimulatedDevice(this, moniker, tag, networkName, "BLOCK", false));
         }
 
+        /// <summary>
+        /// The devices the server holds, in the order they were added.
+        /// </summary>
+        public IList<SimulatedDevice> Devices
+        {
+            get { lock (Lock) return _Devices.ToArray(); }
+        }
+
         public SimulatedDevice GetDevice(string moniker)
         {
             lock (Lock)
@@ -258,6 +266,14 @@ namespace AMS.OPCServer
         /// <summary>"Param" for HART, "BLOCK" for Fieldbus.</summary>
         public string Branch { get; private set; }
         public bool IsHart { get; private set; }
+
+        /// <summary>
+        /// What the AMS server keeps of the device beside its tag (its device export lists them):
+        /// the manufacturer, the device type name and the device revision.
+        /// </summary>
+        public string Manufacturer { get; set; }
+        public string DeviceTypeName { get; set; }
+        public int DeviceRevision { get; set; }
 
         /// <summary>
         /// The HART device: given each request written to HART_Frame, as the client writes it
