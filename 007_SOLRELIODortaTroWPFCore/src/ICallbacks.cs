@@ -58,7 +58,7 @@ namespace SOLRELIO.DortaTro.WPFCore
 
         [OperationContract]
         [ServiceKnownType(typeof(SnapOnTaskDefinition))]
-        ISnapOnTaskDefinition GetTask(string taskID);
+        SnapOnTaskDefinition GetTask(string taskID);
 
         [OperationContract]
         bool AddTask(SnapOnTaskDefinition mvTask);

@@ -135,10 +135,9 @@ namespace SOLRELIO.DortaTro.Service
 
                     if (childNode.Name == "PortNumber" && childNode.FirstChild != null)
                     {
-                        // Convert.ToInt16 throws on values outside -32768..32767 or non-numeric
-                        // text; the catch below then discards the whole account info, not just the
-                        // port.
-                        emailAccInfo.PortNumber = Convert.ToInt16(childNode.FirstChild.Value);
+                        // Any TCP port fits; non-numeric text throws, and the catch below then
+                        // discards the whole account info, not just the port.
+                        emailAccInfo.PortNumber = Convert.ToInt32(childNode.FirstChild.Value);
                     }
                     
 

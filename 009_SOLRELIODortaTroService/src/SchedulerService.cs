@@ -283,7 +283,7 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// Function to retrieve the task configuration information.
         /// </summary>
-        public ISnapOnTaskDefinition GetTask(string taskID)
+        public SnapOnTaskDefinition GetTask(string taskID)
         {
             _Log.Debug("GetTask funtion called");
             return _TaskScheduler.GetTask(taskID);

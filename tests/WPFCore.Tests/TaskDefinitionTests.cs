@@ -73,7 +73,7 @@ namespace WPFCore.Tests
             Assert.IsType<TriggerSettingsWeekly>(device.Trigger);
             Assert.Equal("0-10", device.AMSDeviceInfo.DeviceProperty["Range"]);
 
-            // GetTask answers through its interface type, with the known types its contract names.
+            // A task read as its interface type, with the known types the GetTask contract names.
             OperationDescription getTask = ContractDescription.GetContract(typeof(ISchedulerService)).Operations.Find("GetTask");
             var reply = new DataContractSerializer(typeof(ISnapOnTaskDefinition), getTask.KnownTypes);
             stream = new MemoryStream();

@@ -77,6 +77,14 @@ namespace SOLRELIO.Common
 		}
 
 		/// <summary>
+		/// The properties as "key=value;key=value", the text Split reads back.
+		/// </summary>
+		public override string ToString()
+		{
+			return ToString(this);
+		}
+
+		/// <summary>
 		/// Parses an address set such as "0-15", "5" or "1,3,7-9" into its addresses.
 		/// </summary>
 		public static List<int> ToList(string addressSet)
