@@ -22,9 +22,9 @@ namespace SOLRELIO.DortaTro.Service
             {
                 if (string.IsNullOrEmpty(_Path))
                 {
-                    // CodeBase is a URI, so GetDirectoryName leaves a "file:\" prefix on it; the
-                    // prefix is stripped to get a plain file system path.
-                    _Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    // CodeBase is a URI, so its local path gives a plain file system path; a
+                    // "file:\" prefix left on it is stripped.
+                    _Path = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     if (_Path.Contains("file:\\"))
                     {
                         _Path = _Path.Replace("file:\\", "");
@@ -75,8 +75,8 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// One container instance shared by the whole process, created when the type is first used.
         /// </summary>
-        static private Core.SOLRELIOContainer solrelioContainer = new Core.SOLRELIOContainer();
-        static public Core.SOLRELIOContainer Container
+        static private UI.DPIContainer solrelioContainer = new UI.DPIContainer();
+        static public UI.DPIContainer Container
         {
             get
             {

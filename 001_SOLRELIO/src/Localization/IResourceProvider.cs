@@ -1,3 +1,5 @@
+using SOLRELIO.Core;
+
 namespace SOLRELIO.Localization
 {
 	/// <summary>
@@ -7,6 +9,11 @@ namespace SOLRELIO.Localization
 	{
 		string GetString(string key);
 
-		bool Load(string langFile);
+		IDPIPackage Package { get; set; }
+
+		/// <summary>
+		/// Loads the strings of a language file; false when it cannot be read.
+		/// </summary>
+		bool Load(string fileName);
 	}
 }

@@ -47,28 +47,6 @@ namespace SOLRELIO.Localization
 			return _Strings.TryGetValue(key, out value) ? value : key;
 		}
 
-		/// <summary>
-		/// Takes the strings of the given language file ("key=text" lines); false when it does not exist.
-		/// </summary>
-		public bool Load(string langFile)
-		{
-			if (!File.Exists(langFile))
-			{
-				return false;
-			}
-			Dictionary<string, string> strings = new Dictionary<string, string>();
-			foreach (string line in File.ReadAllLines(langFile))
-			{
-				int separator = line.IndexOf('=');
-				if (separator > 0)
-				{
-					strings[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
-				}
-			}
-			_Strings = strings;
-			return true;
-		}
-
 		private Dictionary<string, string> Load()
 		{
 			Dictionary<string, string> strings = new Dictionary<string, string>();
@@ -77,10 +55,27 @@ namespace SOLRELIO.Localization
 				return strings;
 			}
 			string path = _Package.GetFileAbsoultePath(Path.Combine("AppData", "Languages", _LanguageID.ToString(CultureInfo.InvariantCulture), "Application.lang"));
+			Read(path, strings);
+			return strings;
+		}
+
+		/// <summary>
+		/// Loads the strings of the given language file in place of the package's.
+		/// </summary>
+		public bool Load(string fileName)
+		{
+			Dictionary<string, string> strings = new Dictionary<string, string>();
+			bool loaded = Read(fileName, strings);
+			_Strings = strings;
+			return loaded;
+		}
+
+		private static bool Read(string path, Dictionary<string, string> strings)
+		{
 			if (!File.Exists(path))
 			{
 				Log.Error("Language file " + path + " not found");
-				return strings;
+				return false;
 			}
 			foreach (string line in File.ReadAllLines(path))
 			{
@@ -90,7 +85,7 @@ namespace SOLRELIO.Localization
 					strings[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
 				}
 			}
-			return strings;
+			return true;
 		}
 	}
 }
