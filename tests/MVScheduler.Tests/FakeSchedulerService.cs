@@ -44,7 +44,7 @@ namespace MVScheduler.Tests
         public WcfStatusCode Write(string connectionID, WcfOperationContext context, WcfItemValueCollection itemsToWrite, ref WcfItemResult[] results, ref WcfDiagnosticInfo[] diagnosticInfos) { throw new NotImplementedException(); }
         public WcfStatusCode Write(string connectionID, WcfOperationContext context, WcfItemValue itemToWrite, out WcfItemResult result, out WcfDiagnosticInfo diagnosticInfo) { throw new NotImplementedException(); }
         public AMSDeviceInfoList GetAvailableDeviceList() { throw new NotImplementedException(); }
-        public ISnapOnTaskDefinition GetTask(string taskID) { throw new NotImplementedException(); }
+        public SnapOnTaskDefinition GetTask(string taskID) { throw new NotImplementedException(); }
         public bool UnRegisterCallback() { throw new NotImplementedException(); }
         public bool SendMail(MeterVerificationTaskDefinition mvTask, int resultCode, string message, bool bTestEmail) { throw new NotImplementedException(); }
         public GlobalSettingsDefinition GetGlobalSettingsDefinition() { throw new NotImplementedException(); }
