@@ -60,14 +60,14 @@ namespace SOLRELIO.DortaTro
         private static void RegisterRemoteType(string uri)
         {
             IpcServerChannel serverChannel = new IpcServerChannel(Environment.MachineName + uri);
-            ChannelServices.RegisterChannel(serverChannel, true);
+            ChannelServices.RegisterChannel(serverChannel, false);
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(InstanceProxy), uri, WellKnownObjectMode.Singleton);
         }
 
         private static void UpdateRemoteObject(string uri)
         {
             IpcClientChannel clientChannel = new IpcClientChannel();
-            ChannelServices.RegisterChannel(clientChannel, true);
+            ChannelServices.RegisterChannel(clientChannel, false);
             InstanceProxy proxy = Activator.GetObject(typeof(InstanceProxy),
                 string.Format("ipc://{0}{1}/{1}", Environment.MachineName, uri)) as InstanceProxy;
             if (proxy != null)
