@@ -236,7 +236,7 @@ namespace Service.Tests
             Assert.Equal("Test FT-9004", kept.MeterVerificationTestInfo.TestName);
             Assert.True(kept.Trigger.TriggerTime > DateTime.Now.AddHours(12));
 
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";"))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
             {
                 connection.Open();
                 var command = new SQLiteCommand("SELECT TaskStatusCode, TaskGroupName FROM MVSchedulerHistory WHERE AMSTag = @tag", connection);
@@ -277,6 +277,24 @@ namespace Service.Tests
 
             Assert.True((bool)executer.Call("ResetDiagnosticTargetModeToOOS"));
             Assert.Equal(8, simulated.GetValue("DB/MODE_BLK_TARGET"));
+
+            // A passed run is stored: report, test and device info, data and the task's history.
+            executer.Set("MVTaskStatusCode", TaskResultCodes.MVPassed);
+            Assert.True((bool)executer.Call("UpdateDatabase"));
+            executer.Call("Dispose");
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
+            {
+                connection.Open();
+                var command = new SQLiteCommand("SELECT r.SensorSerialNumber, t.TestName, d.Protocol, (SELECT COUNT(*) FROM MVData m WHERE m.ReportID = r.ID), h.TaskStatusCode " +
+                    "FROM MVReport r JOIN MVTestInfo t ON t.ReportID = r.ID JOIN MVDeviceInfo d ON d.ReportID = r.ID JOIN MVSchedulerHistory h ON h.AMSTag = r.AMSTag WHERE r.AMSTag = @tag", connection);
+                command.Parameters.AddWithValue("@tag", "FT-9006");
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(new object[] { "1234567", "Test FT-9006", "FF", true, (long)TaskResultCodes.MVPassed },
+                        new object[] { reader.GetString(0), reader.GetString(1), reader.GetString(2), reader.GetInt64(3) > 0, reader.GetInt64(4) });
+                }
+            }
         }
 
         /// <summary>An MV task executer of the service, its private steps called by name.</summary>
@@ -291,15 +309,30 @@ namespace Service.Tests
                 Set("MVDefinition", definition);
             }
 
+            /// <summary>
+            /// Runs the step on a thread of its own, as the executer runs (a WCF client call leaves an
+            /// ambient transaction on the test thread under Mono, which the database writes would join).
+            /// </summary>
             public object Call(string step)
             {
-                object result = _Executer.GetType().GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(_Executer, null);
+                object result = null;
+                Exception error = null;
+                var thread = new System.Threading.Thread(() =>
+                {
+                    try { result = _Executer.GetType().GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, Type.EmptyTypes, null).Invoke(_Executer, null); }
+                    catch (TargetInvocationException e) { error = e.InnerException; }
+                });
+                thread.Start();
+                thread.Join();
+                if (error != null)
+                    throw error;
                 if (step == "ConnectToService" && (bool)result)
                 {
                     object scheduler = Get("Service");
                     var device = (SnapOnDevice)scheduler.GetType().GetMethod("GetDevice").Invoke(scheduler, new[] { Get("ConnnectionID") });
-                    device.ReadFeatures();
                     Set("Device", device);
+                    Call("IsDeviceConnected");
+                    device.ReadFeatures();
                     Set("_AuditTrail", new AuditTrail((AMSDeviceIdentity)device.Identity));
                 }
                 return result;
@@ -310,7 +343,7 @@ namespace Service.Tests
                 return _Executer.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_Executer);
             }
 
-            private void Set(string field, object value)
+            public void Set(string field, object value)
             {
                 _Executer.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_Executer, value);
             }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceProcess;
+using System.Threading;
 using AMS.OPCServer;
 using SOLRELIO.DortaTro;
 using SOLRELIO.DortaTro.Service;
@@ -43,7 +44,11 @@ namespace Service.Tests
         public void Start()
         {
             Service = new SnapOnService();
-            typeof(ServiceBase).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Service, new object[] { new string[0] });
+            // On a thread of its own, as the service manager starts a service: opening the host
+            // leaves an ambient transaction on the opening thread under Mono.
+            var start = new Thread(() => typeof(ServiceBase).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Service, new object[] { new string[0] }));
+            start.Start();
+            start.Join();
             Client = new DuplexChannelFactory<ISchedulerService>(Callbacks, "SOLRELIOServiceEndpoint").CreateChannel();
             Assert(Client.RegisterCallback());
         }
