@@ -97,6 +97,12 @@ namespace HART.Tests
             Assert.Equal(1.5f, Read(ds, "DensityOffset"));
             Assert.Equal(2.5f, Read(ds, "ViscosityOffset"));
 
+            // matrix entries by curve and data index, read by a transaction taking the indexes from the data source
+            WriteGood(ds, "Curve2Point3", 4.5f);
+            WriteGood(ds, "Curve1Point1", 1.25f);
+            Assert.Equal(4.5f, Read(ds, "Curve2Point3"));
+            Assert.Equal(1.25f, Read(ds, "Curve1Point1"));
+
             // severity of the selected alarm, and a transaction read taking the alarm index from the data source
             WriteGood(ds, "AlarmIndexCode", 7);
             WriteGood(ds, "AlarmSeverityCode", 2);
