@@ -68,7 +68,7 @@ namespace HartDeviceSimulator
             PollingAddress = pollingAddress;
             ManufacturerId = manufacturerId;
             DeviceId = deviceId;
-            Selectors = new HashSet<string> { "IndexCodeToRead", "AlarmIndexCode", "ModbusStartingAddress", "CMMatrixCurveIndex", "CMMatrixDataIndex" };
+            Selectors = new HashSet<string> { "IndexCodeToRead", "AlarmIndexCode", "ModbusStartingAddress", "CMMatrixCurveIndex", "CMMatrixDataIndex", "DeviceVariableCode" };
             WriteProtectedVariables = new HashSet<string>();
             Set("ExpansionCode", 254);
             Set("ManufacturerIDCode", manufacturerId);

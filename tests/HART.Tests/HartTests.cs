@@ -91,6 +91,11 @@ namespace HART.Tests
             Assert.Equal("FT-101", Read(ds, "DeviceTag").ToString().Trim());
             Assert.Equal(new DateTime(2000, 1, 1), Read(ds, "Date"));
 
+            // device variables by code, three reply parameters each
+            device.Set("DeviceVariableValue", 12.5f);
+            Assert.Equal(12.5f, Read(ds, "Density"));
+            Assert.Equal((byte)4, Read(ds, "DensityVariableCode"));
+
             // set/index: each value under its own index code
             WriteGood(ds, "DensityOffset", 1.5f);
             WriteGood(ds, "ViscosityOffset", 2.5f);
