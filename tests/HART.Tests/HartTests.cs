@@ -102,6 +102,9 @@ namespace HART.Tests
             Assert.Equal(1.5f, Read(ds, "DensityOffset"));
             Assert.Equal(2.5f, Read(ds, "ViscosityOffset"));
 
+            // a unit read for the tertiary variable code kept in the configuration
+            Assert.Equal((byte)4, Read(ds, "TertiaryVariableCode"));
+
             // matrix entries by curve and data index, read by a transaction taking the indexes from the data source
             WriteGood(ds, "Curve2Point3", 4.5f);
             WriteGood(ds, "Curve1Point1", 1.25f);
