@@ -95,6 +95,9 @@ namespace HART.Tests
             device.Set("DeviceVariableValue", 12.5f);
             Assert.Equal(12.5f, Read(ds, "Density"));
             Assert.Equal((byte)4, Read(ds, "DensityVariableCode"));
+            device.Set("DeviceVariableStatus", 0xC0);
+            Assert.Equal(12.5f, Read(ds, "PVValue"));
+            Assert.Equal(3, Read(ds, "PVStatus"));
 
             // set/index: each value under its own index code
             WriteGood(ds, "DensityOffset", 1.5f);
