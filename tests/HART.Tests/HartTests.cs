@@ -104,6 +104,7 @@ namespace HART.Tests
             WriteGood(ds, "ViscosityOffset", 2.5f);
             Assert.Equal(1.5f, Read(ds, "DensityOffset"));
             Assert.Equal(2.5f, Read(ds, "ViscosityOffset"));
+            Assert.Equal(2.5f, Read(ds, "ViscosityOffsetByIndex"));
 
             // a unit read for the tertiary variable code kept in the configuration
             Assert.Equal((byte)4, Read(ds, "TertiaryVariableCode"));
