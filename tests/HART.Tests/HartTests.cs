@@ -135,6 +135,7 @@ namespace HART.Tests
             Assert.Equal(true, Read(ds, "EventNotifyEnabled"));
             Assert.Equal(true, Read(ds, "EventLatched"));
         }
+
         [Fact]
         public void ReadsAndWritesModbusRegistersThroughHart()
         {
