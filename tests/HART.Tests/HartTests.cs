@@ -11,7 +11,8 @@ namespace HART.Tests
 {
     public class HartTests
     {
-        private static readonly string Directory = AppDomain.CurrentDomain.BaseDirectory;
+        // 002 ships its configuration and registry in Hart/ beside its assembly; their paths are relative to it.
+        private static readonly string Directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart");
         private static readonly TestApplication Application;
         private const int DeviceId = 0x123456;
 
