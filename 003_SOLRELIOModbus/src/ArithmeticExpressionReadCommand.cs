@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using SOLRELIO.Modbus.Contracts;
 
 namespace SOLRELIO.Modbus
 {

@@ -4,7 +4,7 @@ namespace SOLRELIO.Modbus
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using DPI.Common;
+    using SOLRELIO.Common;
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
 

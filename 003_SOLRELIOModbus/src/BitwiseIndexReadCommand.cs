@@ -3,7 +3,7 @@ namespace SOLRELIO.Modbus
     using System;
     using System.Collections;
     using System.Linq;
-    using DPI.Common;
+    using SOLRELIO.Common;
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
 

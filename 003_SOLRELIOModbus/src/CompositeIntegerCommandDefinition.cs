@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using CompactContainer;
 using SOLRELIO.Configuration;
 using SOLRELIO.Common;
-using SOLRELIO.Converters;
 
 namespace SOLRELIO.Modbus
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SOLRELIO.Data;
 using SOLRELIO.Common;
-using SOLRELIO.Converters;
 using SOLRELIO.Configuration;
 using System.Collections;
 

@@ -1,7 +1,7 @@
 namespace SOLRELIO.Modbus
 {
     using SOLRELIO.Core;
-    using DPI.Common;
+    using SOLRELIO.Common;
 
     /// <summary>
     /// Adds no behaviour of its own; both constructors only forward to ModbusDataSource.

@@ -8,7 +8,6 @@ namespace SOLRELIO.Modbus
     using System;
     using System.IO;
     using SOLRELIO.Common;
-    using SOLRELIO.Utilities;
     using System.Text;
     //**********************************************************************
 

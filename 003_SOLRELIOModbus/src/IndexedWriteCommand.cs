@@ -1,6 +1,6 @@
 namespace SOLRELIO.Modbus
 {
-    using DPI.Common;
+    using SOLRELIO.Common;
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
 

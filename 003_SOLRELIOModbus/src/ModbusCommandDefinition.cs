@@ -1,9 +1,7 @@
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
-using CompactContainer;
 using SOLRELIO.Configuration;
-using SOLRELIO.Converters;
 
 namespace SOLRELIO.Modbus
 {

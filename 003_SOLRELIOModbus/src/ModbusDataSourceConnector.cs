@@ -1,7 +1,7 @@
 using System;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Core;
-using DPI.Network;
+using SOLRELIO.Network;
 using SOLRELIO.Util;
 using SOLRELIO.Data;
 

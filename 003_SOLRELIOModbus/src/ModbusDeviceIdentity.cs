@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Net;
 using SOLRELIO.Configuration;
 using SOLRELIO.Common;
-using CompactContainer;
 
 namespace SOLRELIO.Modbus
 {

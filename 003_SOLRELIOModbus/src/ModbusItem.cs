@@ -1,6 +1,4 @@
-using CompactContainer;
 using SOLRELIO.Configuration;
-using SOLRELIO.Converters;
 
 namespace SOLRELIO.Modbus
 {

@@ -1,5 +1,4 @@
 using System;
-using SOLRELIO.Modbus.Contracts;
 using SOLRELIO.Util;
 
 namespace SOLRELIO.Modbus

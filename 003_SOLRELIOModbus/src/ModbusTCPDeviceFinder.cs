@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
-using SOLRELIO.Modbus.Contracts;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 

@@ -89,6 +89,14 @@ namespace SOLRELIO.Network
 			return _CommunicationStatus;
 		}
 
+		/// <summary>
+		/// Loads the device's FDA (UI) configuration after the data source's own; no data source
+		/// reads one back, so the base loads none.
+		/// </summary>
+		protected virtual void LoadFDAConfiguration()
+		{
+		}
+
 		public virtual List<IOBuffer> GetChannelTrafficData(int position, int count)
 		{
 			return _Channel != null ? _Channel.GetChannelTrafficData(position, count) : new List<IOBuffer>();

@@ -1,0 +1,13 @@
+namespace SOLRELIO.Modbus
+{
+    /// <summary>
+    /// The Modbus table an item lives in.
+    /// </summary>
+    public enum LocationType
+    {
+        Coil,
+        InputBit,
+        HoldingRegister,
+        InputRegister
+    }
+}

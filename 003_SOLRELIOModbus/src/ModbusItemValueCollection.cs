@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace SOLRELIO.Modbus
+{
+    public class ModbusItemValueCollection : List<ModbusItemValue>
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace SOLRELIO.Modbus
+{
+    /// <summary>
+    /// The state of a channel master's request loop.
+    /// </summary>
+    public enum ModbusMasterRequestState
+    {
+        None,
+        Ready,
+        Send,
+        Receive,
+        Retry,
+        Completed
+    }
+}
