@@ -20,6 +20,7 @@ namespace SOLRELIO.Modbus {
             // code.
             result.StatusCode = StatusCode.Good;
             values.Add(result);
+            diagnosticInfoCollection.Add(new DiagnosticInfo(result.StatusCode));
 
             return StatusCode.Good;
         }

@@ -15,8 +15,8 @@ namespace SOLRELIO.Modbus {
 
             LocationReadFunctionCodeMap[LocationType.Coil] = 0x01;
             LocationReadFunctionCodeMap[LocationType.HoldingRegister] = 0x03;
-            // Input bits are read here with the coil read code 0x01.
-            LocationReadFunctionCodeMap[LocationType.InputBit] = 0x01;
+            // Input bits are read with Read Discrete Inputs (0x02).
+            LocationReadFunctionCodeMap[LocationType.InputBit] = 0x02;
             LocationReadFunctionCodeMap[LocationType.InputRegister] = 0x04;
 
             // Only coils and holding registers have write codes; other location types make the

@@ -69,8 +69,9 @@ namespace SOLRELIO.Modbus
         }
         #endregion
         /// <summary>
-        /// Notifies the MasterClosing handler, then blocks until the running flag is cleared, so
-        /// this call waits for the channel loop to finish.
+        /// Notifies the MasterClosing handler; when the channel stops (its last data source gone),
+        /// blocks until the running flag is cleared, so this call waits for the channel loop to
+        /// finish.
         /// </summary>
         public override void ReleaseChannel(IDataSource dataSource)
         {
@@ -81,9 +82,15 @@ namespace SOLRELIO.Modbus
                 _MasterClosing(this);
             }
 
-            while (IsRunning)
+            // Waits only for a master that is stopping (the last data source released it); a
+            // stopped channel leaves the registry so the next request builds a new one.
+            while (IsRunning && StopMaster)
             {
                 Thread.Sleep(10);
+            }
+            if (StopMaster && Name != null)
+            {
+                ObjectRegistry.UnregisterComponent(Name);
             }
         }
 

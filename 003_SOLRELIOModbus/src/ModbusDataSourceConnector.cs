@@ -118,6 +118,9 @@ namespace SOLRELIO.Modbus
             // Initialize runs with identity, configuration path and connection properties already
             // assigned. The read, write and retry delays are set only after it returns.
             modbusDataSource.Initialize();
+            // The channel taken only to test the connection is given back unless the data source
+            // shares it.
+            if (channelObj != modbusDataSource.Channel) channelObj.ReleaseChannel(modbusDataSource);
 
             modbusDataSource.ReadDelay = dataSourceDefinition.ReadDelay;
 

@@ -25,8 +25,17 @@ namespace SOLRELIO.Modbus
         }
 
         #region IConfiguration members
+        /// <summary>
+        /// Gives each composite item its bit item list, which its write command uses before any read.
+        /// </summary>
         public override void Initialize()
         {
+            Section section = GetSection(_DataItemSection);
+            if (section == null) return;
+            foreach (CompositeIntegerCommandDefinition composite in section.GetChildren().OfType<CompositeIntegerCommandDefinition>())
+            {
+                composite.UpdateCompositeItemDefinitions();
+            }
         }
 
         public override bool Load(string configurationPath)

@@ -164,9 +164,9 @@ namespace SOLRELIO.Modbus
                         _ProcessCursorPosition += 2;
                         byte[] modbusRequestData = CurrentRequest.Data as byte[];
                         // Byte 1 of the request is its function code, after the address byte; the
-                        // reply must carry the same code.
+                        // reply must carry the same code (an exception reply with its 0x80 bit set).
                         byte funcCode = modbusRequestData[1];		
-                        if(funcCode != _ResponseFrame.FunctionCode) {
+                        if(funcCode != (_ResponseFrame.FunctionCode & 0x7F)) {
                             return FrameProcessStatus.Error;
                         }
                         if (checkSum != _ResponseFrame.CheckSum)

@@ -49,11 +49,31 @@ namespace SOLRELIO.Modbus
         #region Overridden methods
 
         /// <summary>
-        /// Does nothing here. Find calls it after the data source is set up, so a derived class can
-        /// do the actual polling in an override.
+        /// Find calls it after the data source is set up: each address of ADDRESS_SET is asked for
+        /// the FloatingPointByteOrderCode item every Modbus configuration holds, and an address
+        /// that answers is a device found. A derived class can poll otherwise in an override.
         /// </summary>
         protected virtual void PollDevice()
         {
+            ModbusCommandDefinition probe = _Source.ModbusConfiguration.GetDataItemDefinition("FloatingPointByteOrderCode");
+            foreach (int address in _DeviceAddressList)
+            {
+                if (IsStop) break;
+                _Source.Address = address;
+                ModbusItemValueResult result;
+                DiagnosticInfo diagnosticInfo;
+                if (StatusCode.IsGood(_Source.Read(new OperationContext(), new ModbusItem(probe), out result, out diagnosticInfo)))
+                {
+                    ModbusDeviceIdentity identity = new ModbusDeviceIdentity(ConnectionProperties);
+                    identity.Address = address;
+                    AddDeviceList(identity);
+                }
+                else
+                {
+                    ErrorCollection.Add(diagnosticInfo);
+                }
+                TimeRemaining = Math.Max(0, TimeRemaining - _SingleDevicePollTimeOut);
+            }
         }
 
         /// <summary>
@@ -105,9 +125,10 @@ namespace SOLRELIO.Modbus
                 return;
             }
             // The data-source type is read from the channel configuration and must implement
-            // IModbusDataSource. Otherwise the cast gives null and the search stops.
+            // IModbusDataSource (with a constructor taking the application). Otherwise the cast
+            // gives null and the search stops.
             var dataSourceType = Util.TypeLoader.LoadType(channelDefinition.DeviceFinderDataSourceType);
-            var dataSource = Activator.CreateInstance(dataSourceType) as IModbusDataSource;
+            var dataSource = Activator.CreateInstance(dataSourceType, SOLRELIOApplication) as IModbusDataSource;
             if (dataSource == null)
 
             {
@@ -119,6 +140,9 @@ namespace SOLRELIO.Modbus
             dataSource.ConnectionProperties = ConnectionProperties;
             dataSource.Identity = new ModbusDeviceIdentity(ConnectionProperties);
             dataSource.Initialize();
+            // The channel taken only to test the connection is given back unless the data source
+            // shares it.
+            if (channel != dataSource.Channel) channel.ReleaseChannel(dataSource);
             _Source = dataSource;
             PollDevice();
             _IsInProgress = false;

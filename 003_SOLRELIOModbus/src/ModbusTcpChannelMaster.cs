@@ -644,9 +644,10 @@ namespace SOLRELIO.Modbus
                     {
                         var Req = CurrentRequest.Data as byte[];
                         // Byte 7 is the function code, coming after the 7-byte TCP header that
-                        // PreProcessRequest prepends; a mismatch ends in a retry.
+                        // PreProcessRequest prepends (an exception reply carries it with its 0x80
+                        // bit set); a mismatch ends in a retry.
                         var FunCode = Req[7];
-                        if (FunCode != this._ResponseFrame.FunctionCode)
+                        if (FunCode != (this._ResponseFrame.FunctionCode & 0x7F))
                         {
                             this._FrameState = ModbusFrameState.Error;
                             return FrameProcessStatus.Error;

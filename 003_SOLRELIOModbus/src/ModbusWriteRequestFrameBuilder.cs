@@ -26,7 +26,7 @@ namespace SOLRELIO.Modbus {
                     modbusFrame.FunctionCode = item.Tag.LocationType == LocationType.HoldingRegister ? (byte)0x10 : (byte)0x0f;
                 }
                 
-                IHostToDeviceConverter writer = _DataSource.GetHostToDeviceConvertor(item.Tag.DataType);
+                IHostToDeviceConverter writer = _DataSource.GetHostToDeviceConvertor(item.Tag.HostToDeviceConverter);
                 MemoryStream dataStream = new MemoryStream();
                 writer.Convert(item, ref dataStream);
                 modbusFrame.Data = dataStream.ToArray();
@@ -54,7 +54,7 @@ namespace SOLRELIO.Modbus {
                 modbusFrame.FunctionCode = 0x10;
                 foreach (var item in itemCollection) {
                     modbusFrame.Quantity += (Int16)((item.Tag.Length+1) / 2);
-                    IHostToDeviceConverter writer = _DataSource.GetHostToDeviceConvertor(item.Tag.DataType);
+                    IHostToDeviceConverter writer = _DataSource.GetHostToDeviceConvertor(item.Tag.HostToDeviceConverter);
                     writer.Convert(item, ref dataStream);
                 }
             }

@@ -90,11 +90,16 @@ namespace SOLRELIO.Network
 		}
 
 		/// <summary>
-		/// Loads the device's FDA (UI) configuration after the data source's own; no data source
-		/// reads one back, so the base loads none.
+		/// Takes the device's definition from the registry of the application by the identity,
+		/// when none is set yet, and with it the data source of the connection type.
 		/// </summary>
-		protected virtual void LoadFDAConfiguration()
+		protected void LoadFDAConfiguration()
 		{
+			if (DeviceDefinition == null && Identity != null && SOLRELIOApplication != null && SOLRELIOApplication.DeviceRegistry != null)
+			{
+				DeviceDefinition = SOLRELIOApplication.DeviceRegistry.Configuration.GetDeviceDefinition(Identity);
+			}
+			Initialize(DeviceDefinition);
 		}
 
 		public virtual List<IOBuffer> GetChannelTrafficData(int position, int count)
