@@ -328,6 +328,12 @@ namespace SOLRELIO.Modbus
                           reqFrame = _ReadFrameBuilder.BuildFrame(Address, modbusItemCollectionToTread);
 
                           statusCode = Read(context, reqFrame, out resultFrame, out info);
+                          // Each item of the group carries the group's status, which the read
+                          // commands check before they use its value.
+                          foreach (ModbusItem groupItem in modbusItemCollectionToTread)
+                          {
+                              resultCollection[resultCollection.IndexOf(groupItem.Tag.Name)].StatusCode = statusCode;
+                          }
 
                           // On any failure the group's results keep a null Value; statusCode ends
                           // up holding only the last group's outcome, so an earlier group can fail

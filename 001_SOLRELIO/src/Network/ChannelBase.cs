@@ -92,19 +92,20 @@ namespace SOLRELIO.Network
 
 		/// <summary>
 		/// Queues the query for the worker and returns its AsyncQueryResult, which completes when
-		/// the answer is in. A query the channel does not take completes at once as Bad.
+		/// the answer is in. The query is prepared (framed) first; one the channel does not take
+		/// then completes at once as Bad.
 		/// </summary>
 		public virtual IAsyncResult ExecuteQuery(IChannelQuery query)
 		{
 			AsyncQueryResult result = new AsyncQueryResult();
 			query.AsyncResult = result;
+			PreProcessRequest(query);
 			if (!IsValidRequest(query))
 			{
 				result.Response.StatusCode = StatusCode.Bad;
 				result.IsCompleted = true;
 				return result;
 			}
-			PreProcessRequest(query);
 			lock (_RequestQueue)
 			{
 				_RequestQueue.Enqueue(query);
