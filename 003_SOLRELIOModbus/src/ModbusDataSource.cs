@@ -457,7 +457,9 @@ namespace SOLRELIO.Modbus
 
                         statusCode = new StatusCode(5100);
                     }
-                    else if (response.Data != null && response.Data.Length <= 3)
+                    // Shorter than an exception reply (3 bytes over TCP, which carries no CRC)
+                    // is insufficient data; an exception reply goes on to the parser.
+                    else if (response.Data != null && response.Data.Length < 3)
                     {
                         
                         SetCommunicationStatus(1);
@@ -633,7 +635,8 @@ namespace SOLRELIO.Modbus
                         Log.Error("Device returned null data during write");
                         result = new StatusCode(5100);
                     }
-                    else if (response.Data != null && response.Data.Length <= 3)
+                    // Shorter than an exception reply (3 bytes over TCP) is insufficient data.
+                    else if (response.Data != null && response.Data.Length < 3)
                     {
                         Log.Error("Device returned insufficient data during write Response length : "+response.Data.Length);
                         // A short write reply uses 5109 here, unlike the read path, which uses

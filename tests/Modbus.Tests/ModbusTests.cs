@@ -283,6 +283,7 @@ namespace Modbus.Tests
             Assert.Equal(5100, tcp.Read(new OperationContext(), new ModbusItem(Register(500)), out result, out info).Code);
             Assert.Equal(5100, rtu.Read(new OperationContext(), new ModbusItem(Register(500)), out result, out info).Code);
             ModbusItemResult written;
+            Assert.Equal(2, tcp.Write(new OperationContext(), new ModbusItemValue(Register(500), 1), out written, out info).Code);
             Assert.Equal(2, rtu.Write(new OperationContext(), new ModbusItemValue(Register(500), 1), out written, out info).Code);
             Assert.True(watch.ElapsedMilliseconds < 1000);
             rtu.Disconnect();
