@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using AMS.OPCServer;
 using HartDeviceSimulator;
@@ -47,6 +49,47 @@ namespace DortaTro.Tests
             Assert.True(StatusCode.IsGood(status));
             Assert.Equal(41, System.Convert.ToInt32(results["DeviceTypeCode"].Value));
             repair.Dispose();
+        }
+    
+        /// <summary>
+        /// The Modbus-over-HART commands of 002 and 004: registers by address, coefficients by
+        /// time period index (kept in the index cache, sent by a transaction read), the viscosity
+        /// range registers and the density offset coil.
+        /// </summary>
+        [Fact]
+        public void ReadsAndWritesModbusRegistersOverHart()
+        {
+            AMSDeviceIdentity identity;
+            SimulatedHartDevice hart = SimulatedDevices.AddHart("503", out identity);
+            List<byte[]> frames = new List<byte[]>();
+            OpcServerSimulator.Instance.GetDevice("/DeviceId/503").HartResponder = frame => { frames.Add(frame); return hart.AnswerCommand(frame); };
+            SnapOnDevice device = SnapOnTestApplication.Start(identity).SnapOnDevice;
+
+            Assert.True(StatusCode.IsGood(device.Write("DensityRegister", 998.5f)));
+            Assert.Equal(998.5f, device.ReadValue<float>("DensityRegister"));
+
+            Assert.True(StatusCode.IsGood(device.Write("FlowCoefficientK1", 1.5f)));
+            Assert.True(StatusCode.IsGood(device.Write("FlowCoefficientK2", 2.5f)));
+            Assert.Equal(1.5f, device.ReadValue<float>("FlowCoefficientK1"));
+            Assert.Equal(2.5f, device.ReadValue<float>("FlowCoefficientK2"));
+            Assert.Equal(2, device.ReadValue<int>("TimePeriodCoeffIndex"));
+
+            frames.Clear();
+            object deviceIndex;
+            device.Read("DeviceCoeffIndex", out deviceIndex);
+            Assert.Equal(new byte[] { 201, 1, 2 }, frames.Single());
+
+            ItemValueCollection register = new ItemValueCollection { new ItemValue("ModbusOverHartDataType", 2), new ItemValue("ModbusOverHartStartingAddress", 4165), new ItemValue("ModbusDataValue", 3) };
+            ItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            device.Write(new OperationContext(), register, out results, out diagnostics);
+            Assert.Equal(3, device.ReadValue<int>("MBUS_ViscRangeSelIndex_Hart"));
+            register = new ItemValueCollection { new ItemValue("ModbusOverHartDataType", 4), new ItemValue("ModbusOverHartStartingAddress", 4172), new ItemValue("ModbusDataValue", 12.5f) };
+            device.Write(new OperationContext(), register, out results, out diagnostics);
+            Assert.Equal(12.5f, device.ReadValue<float>("DEN_ViscRangeScale_Hart"));
+
+            Assert.True(StatusCode.IsGood(device.Write("SaveDensityOffset", true)));
+            Assert.True(device.ReadValue<bool>("SaveDensityOffset"));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace DortaTro.Tests
         /// </summary>
         public static SimulatedHartDevice AddHart(string id, out AMSDeviceIdentity identity)
         {
-            SimulatedHartDevice hart = new SimulatedHartDevice(SnapOnApplication.GetAbsoultePath("HartDataSource.xml"), 0, 20, 41, int.Parse(id));
+            SimulatedHartDevice hart = new SimulatedHartDevice(SnapOnApplication.GetAbsoultePath("Devices\\SnapOnHart.xml"), 0, 20, 41, int.Parse(id));
             SimulatedDevice device = OpcServerSimulator.Instance.AddHartDevice("/DeviceId/" + id, "PT-" + id, "HARTNetwork" + id);
             device.HartResponder = hart.AnswerCommand;
             identity = new AMSDeviceIdentity
