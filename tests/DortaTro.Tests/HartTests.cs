@@ -91,5 +91,59 @@ namespace DortaTro.Tests
             Assert.True(StatusCode.IsGood(device.Write("SaveDensityOffset", true)));
             Assert.True(device.ReadValue<bool>("SaveDensityOffset"));
         }
+    
+        /// <summary>
+        /// A HART device's features and validity variables, read through HART over AMS; the
+        /// simulated device holds no feature key.
+        /// </summary>
+        [Fact]
+        public void AnswersHartFeaturesAndValidityVariables()
+        {
+            AMSDeviceIdentity identity;
+            SimulatedHartDevice hart = SimulatedDevices.AddHart("504", out identity);
+            hart.Set("AttachedCoreSoftwareRevision", 4.0f);
+            hart.Set("SensorSerialNumber", 7654321);
+            SnapOnTestApplication application = SnapOnTestApplication.Start(identity);
+            application.ReadFeatures();
+            SnapOnDevice device = application.SnapOnDevice;
+
+            Assert.True(device.IsFeatureEnabled("IsHARTDevice"));
+            Assert.False(device.IsFeatureEnabled("IsFFDevice"));
+            Assert.True(device.IsFeatureEnabled("IsOnlineMV"));
+            Assert.True(device.IsFeatureEnabled("IsHARTOnlineMVDevice"));
+            Assert.True(device.IsFeatureEnabled("IsShortTagAvailable"));
+            Assert.True(device.IsFeatureEnabled("Liquid"));
+
+            ItemValueResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            device.MsgRead(new OperationContext(), device.GetItemCollectionFromGroup("DeviceValidityVars"), out results, out diagnostics);
+            Assert.Equal(41, System.Convert.ToInt32(results["DeviceTypeCode"].Value));
+            Assert.Equal(7654321, System.Convert.ToInt32(results["SensorSerialNumber"].Value));
+            Assert.Equal(0, System.Convert.ToInt32(results["FeatureKeyCode"].Value));
+        }
+
+        /// <summary>
+        /// HART never uses the DD configuration: without one (as the scheduler app sets up its
+        /// HART source) the HART setup still goes on.
+        /// </summary>
+        [Fact]
+        public void SetsUpHartWithoutADDConfiguration()
+        {
+            AMSDeviceIdentity identity;
+            SimulatedDevices.AddHart("505", out identity);
+            SnapOnTestApplication application = new SnapOnTestApplication(identity);
+            AMSHartDataSource dataSource = new AMSHartDataSource(new NamedProperties { { "CONNECTION_TYPE", "dpi.SnapOn.Hart" } }, application);
+            dataSource.Initialize(application.DeviceRegistry.Configuration.GetDeviceDefinition("20", "41", "6", "hart"));
+            dataSource.ConfigurationPath = SnapOnApplication.GetAbsoultePath("Devices\\SnapOnHart.xml");
+            AMSChannelMaster channel = new AMSChannelMaster(identity.AMSDeviceID);
+            channel.Connect(identity.PlantServer);
+            dataSource.Initialize(channel);
+            dataSource.Identity = identity;
+
+            ItemValueResult result;
+            DiagnosticInfo diagnostic;
+            dataSource.Read(new OperationContext(), new Item("DeviceTypeCode"), out result, out diagnostic);
+            Assert.Equal(41, System.Convert.ToInt32(result.Value));
+        }
     }
 }
