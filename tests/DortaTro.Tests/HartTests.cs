@@ -133,7 +133,7 @@ namespace DortaTro.Tests
             SimulatedDevices.AddHart("505", out identity);
             SnapOnTestApplication application = new SnapOnTestApplication(identity);
             AMSHartDataSource dataSource = new AMSHartDataSource(new NamedProperties { { "CONNECTION_TYPE", "dpi.SnapOn.Hart" } }, application);
-            dataSource.Initialize(application.DeviceRegistry.Configuration.GetDeviceDefinition("20", "41", "6", "hart"));
+            dataSource.Initialize(application.DeviceRegistry.Configuration.GetDeviceDefinition("31", "41", "6", "hart"));
             dataSource.ConfigurationPath = SnapOnApplication.GetAbsoultePath("Devices\\SnapOnHart.xml");
             AMSChannelMaster channel = new AMSChannelMaster(identity.AMSDeviceID);
             channel.Connect(identity.PlantServer);

@@ -18,7 +18,7 @@ namespace DortaTro.Tests
         /// </summary>
         public static SimulatedHartDevice AddHart(string id, out AMSDeviceIdentity identity)
         {
-            SimulatedHartDevice hart = new SimulatedHartDevice(SnapOnApplication.GetAbsoultePath("Devices\\SnapOnHart.xml"), 0, 20, 41, int.Parse(id));
+            SimulatedHartDevice hart = new SimulatedHartDevice(SnapOnApplication.GetAbsoultePath("Devices\\SnapOnHart.xml"), 0, 31, 41, int.Parse(id));
             SimulatedDevice device = OpcServerSimulator.Instance.AddHartDevice("/DeviceId/" + id, "PT-" + id, "HARTNetwork" + id);
             device.HartResponder = hart.AnswerCommand;
             identity = new AMSDeviceIdentity
@@ -27,7 +27,7 @@ namespace DortaTro.Tests
                 AMSTag = "PT-" + id,
                 PlantServer = "localhost",
                 DeviceType = AppConstants.HART_PROTOCOL,
-                VendorCode = 20,
+                VendorCode = 31,
                 DeviceTypeCode = 41,
                 SoftwareRevision = 6
             };
@@ -71,7 +71,7 @@ namespace DortaTro.Tests
                 AMSTag = "FT-" + id,
                 PlantServer = "localhost",
                 DeviceType = AppConstants.FF_PROTOCOL,
-                VendorCode = 20,
+                VendorCode = 31,
                 DeviceTypeCode = 8192,
                 SoftwareRevision = 7
             };
