@@ -170,16 +170,5 @@ namespace MVSnapOnDB.Tests
             using (var reader = new Reader())
                 Assert.Equal(highest.ID, reader.Context.GetCustomerInfoReport("CP-1", "S-17").ID);
         }
-
-        /// <summary>A second context on the same file.</summary>
-        private sealed class Reader : IDisposable
-        {
-            public readonly MeterVerificationContext Context = new MeterVerificationContext();
-
-            public void Dispose()
-            {
-                Context.Dispose();
-            }
-        }
     }
 }

@@ -26,4 +26,15 @@ namespace MVSnapOnDB.Tests
             }
         }
     }
+
+    /// <summary>A second context on the same file.</summary>
+    internal sealed class Reader : IDisposable
+    {
+        public readonly MeterVerificationContext Context = new MeterVerificationContext();
+
+        public void Dispose()
+        {
+            Context.Dispose();
+        }
+    }
 }

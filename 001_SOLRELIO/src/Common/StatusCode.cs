@@ -92,6 +92,37 @@ namespace SOLRELIO.Common
 			return statusCode.Code != GoodCode;
 		}
 
+		/// <summary>
+		/// Two statuses are equal when their codes are (as in "status == StatusCode.Good").
+		/// </summary>
+		public static bool operator ==(StatusCode left, StatusCode right)
+		{
+			if (ReferenceEquals(left, right))
+			{
+				return true;
+			}
+			if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+			{
+				return false;
+			}
+			return left.Code == right.Code;
+		}
+
+		public static bool operator !=(StatusCode left, StatusCode right)
+		{
+			return !(left == right);
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is StatusCode && this == (StatusCode)obj;
+		}
+
+		public override int GetHashCode()
+		{
+			return Code;
+		}
+
 		public static implicit operator StatusCode(int code)
 		{
 			return new StatusCode(code);
