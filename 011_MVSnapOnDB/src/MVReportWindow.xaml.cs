@@ -796,7 +796,7 @@ namespace MVSnapOnDB
                             // Int32 or the call throws.
                             if (Convert.ToInt32(((ElementDefinition)definition3).Value) == unitCode)
                             {
-                                str = ((ConfigurationElement)definition3).Label;
+                                str = definition3.Label;
                                 break;
                             }
                         }

@@ -36,5 +36,11 @@ namespace SOLRELIO.Configuration
 
 		[ConfigXMLField("access")]
 		public string Access { get; set; }
+
+		/// <summary>
+		/// The name of the formatter (formatter section) that shows the value.
+		/// </summary>
+		[ConfigXMLField("formatter")]
+		public string Formatter { get; set; }
 	}
 }
