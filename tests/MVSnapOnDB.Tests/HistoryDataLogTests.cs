@@ -17,18 +17,18 @@ namespace MVSnapOnDB.Tests
     public class HistoryDataLogTests
     {
         /// <summary>
-        /// A 2700 Fieldbus transmitter (offline MV: attached core below 3.5) whose run log holds the
+        /// A 2700 Fieldbus transmitter (offline MV when its attached core is below 3.5) whose run log holds the
         /// given entries, newest first; each entry is run number, status word, start time (seconds
         /// of the power-on counter), LPO and RPO normalized data.
         /// </summary>
-        private static SyncTestApplication StartDevice(string id, out SimulatedDevice simulated, params object[][] log)
+        internal static SyncTestApplication StartDevice(string id, float coreRevision, out SimulatedDevice simulated, params object[][] log)
         {
             simulated = OpcServerSimulator.Instance.AddFieldbusDevice("/DeviceId/" + id, "FT-" + id, "FFNetwork" + id);
             simulated.SetValue("TB/DEVICE_TYPE", 8192);
             simulated.SetValue("TB/SW_REV", 7);
             simulated.SetValue("TB/SENSOR_SN", 1234567);
             simulated.SetValue("TB/FEATURE_KEY", 0);
-            simulated.SetValue("TB/CORE_SW_REV", 3.0f);
+            simulated.SetValue("TB/CORE_SW_REV", coreRevision);
             simulated.SetValue("TB/GSV_ENABLE", false);
             foreach (string var in new[] { "TB/MASS_FLOW", "TB/DENSITY", "TB/TEMPERATURE", "TB/FLOCAL1", "TB/FLOCAL2" })
                 simulated.SetValue(var, 1f);
@@ -65,7 +65,7 @@ namespace MVSnapOnDB.Tests
         {
             ResultsDatabase.Create();
             SimulatedDevice simulated;
-            SyncTestApplication application = StartDevice("501", out simulated,
+            SyncTestApplication application = StartDevice("501", 3.0f, out simulated,
                 new object[] { 12, 0, 9000, 1.25f, -0.5f },
                 new object[] { 11, 0xA3, 8000, 2f, 2f },
                 new object[] { 10, 0, 7000, 0.5f, 0.5f });
@@ -122,7 +122,7 @@ namespace MVSnapOnDB.Tests
         {
             ResultsDatabase.Create();
             SimulatedDevice simulated;
-            SyncTestApplication application = StartDevice("502", out simulated);
+            SyncTestApplication application = StartDevice("502", 3.0f, out simulated);
             simulated.SetValue("TB/MASS_FLOW", 12.5f);
             simulated.SetValue("TB/DENSITY", 0.9982f);
             simulated.SetValue("TB/TEMPERATURE", 21.5f);

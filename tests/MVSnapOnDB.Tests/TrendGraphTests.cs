@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using AMS.OPCServer;
 using Gigasoft.ProEssentials;
 using SOLRELIO.Configuration;
 using SOLRELIO.DortaTro;
@@ -102,6 +103,36 @@ namespace MVSnapOnDB.Tests
             Assert.Equal(new[] { 10000f, 10000f, 6f, 0.25f }, Point(pego, 1));
             Assert.Equal(new[] { 10000f, 10000f, 10000f, 10000f }, Point(pego, 2));
             Assert.Equal(7d, pego.PeGrid.Configure.ManualMaxY, 3);
+            Assert.True(new FileInfo(_Chart).Length > 0);
+        }
+
+        [Fact]
+        public void TestResultDrawsTheRunsSyncedFromAnOnlineDevice()
+        {
+            SimulatedDevice simulated;
+            SyncTestApplication application = HistoryDataLogTests.StartDevice("503", 4.0f, out simulated,
+                new object[] { 3, 0, 9000, 1.25f, -0.5f },
+                new object[] { 2, 0x80, 8000, 3f, 3.5f },
+                new object[] { 1, 0, 7000, -2f, 0.75f });
+            Assert.True(application.SnapOnDevice.IsFeatureEnabled("IsOnlineMV"));
+            var log = new MVHistoryDataLog(_Context, application.SnapOnDevice, false);
+            for (int i = 2; i >= 0; i--)
+            {
+                log.SetDataLogIndex(i);
+                MVReport run = log.SyncData();
+                _Context.AddReport(run);
+                _Context.AddDeviceInfo(new MVDeviceInfo { ReportID = run.ID, TransmitterModel = "2700" });
+                _Context.Save();
+            }
+            var pego = new Pego();
+
+            new MVTestResult(pego, application.SnapOnDevice, null, "CP-503", "1234567", _Context).Load();
+
+            Assert.Equal(new[] { 674, 600 }, new[] { pego.Width, pego.Height });
+            Assert.Equal(4, pego.PeData.Subsets);
+            Assert.Equal(new[] { -2f, 0.75f, 10000f, 10000f }, Point(pego, 0));
+            Assert.Equal(new[] { 3f, 3.5f, 10000f, 10000f }, Point(pego, 1));
+            Assert.Equal(new[] { 1.25f, -0.5f, 10000f, 10000f }, Point(pego, 2));
             Assert.True(new FileInfo(_Chart).Length > 0);
         }
 
