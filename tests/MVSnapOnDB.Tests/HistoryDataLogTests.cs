@@ -47,7 +47,7 @@ namespace MVSnapOnDB.Tests
                 AMSTag = "FT-" + id,
                 PlantServer = "localhost",
                 DeviceType = AppConstants.FF_PROTOCOL,
-                VendorCode = 20,
+                VendorCode = 31,
                 DeviceTypeCode = 8192,
                 SoftwareRevision = 7,
                 DeviceID = "CP-" + id,
