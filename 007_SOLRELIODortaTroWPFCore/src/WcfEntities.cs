@@ -3,7 +3,6 @@ using System;
 using System.Runtime.Serialization;
 using Util = SOLRELIO.Util;
 
-using Logging = SOLRELIO.Logging;
 using DataAccess = SOLRELIO.DataAccess;
 #endregion
 namespace SOLRELIO.DortaTro.WPFCore
@@ -294,6 +293,7 @@ namespace SOLRELIO.DortaTro.WPFCore
             m_DiagnosticInfo = diagnosticInfo;
         }
 
+        [DataMember]
         public uint StatusCode
         {
             get { return m_StatusCode; }
