@@ -4,7 +4,6 @@ using SOLRELIO;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using SOLRELIO.Logging;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 
@@ -95,7 +94,7 @@ namespace SOLRELIO.HART
                 else
                 {
                     // These codes are read from the data source under the same item name.
-                    if (param.Name == "PVCode" || param.Name == "SVCode" || param.Name == "PVCode" || param.Name == "FVCode")
+                    if (param.Name == "PVCode" || param.Name == "SVCode" || param.Name == "TVCode" || param.Name == "FVCode")
                     {
                         ItemValueResult extIntegerEnumeratorDataItemVal;
                         DiagnosticInfo diagnosticInfoExternalIntegerEnumererator= null;
