@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using DPI.Common.Logging;
 using NLog;
 using System.ComponentModel;
+using MVScheduler;
 
 #pragma warning disable 1591
 

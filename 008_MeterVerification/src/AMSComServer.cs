@@ -1,11 +1,10 @@
 using System;
 using System.Threading;
 using System.Runtime.InteropServices;
-using MVComLauncherLib;
-using MVService;
 using Microsoft.Win32;
-using DPI;
+using SOLRELIO;
 using System.Windows;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MeterVerification
 {

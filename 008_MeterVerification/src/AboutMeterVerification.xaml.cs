@@ -3,8 +3,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using DPI.Network;
-using DPI.Localization;
+using SOLRELIO.Network;
+using SOLRELIO.Localization;
 
 namespace MeterVerification
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Threading;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 using MVSnapOnDB;
-using DPI.DeviceUI;
 using SOLRELIO.Data;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 
 

@@ -8,9 +8,8 @@ namespace MeterVerification
     using NLog.Config;
     using NLog.Targets;
     using System.Reflection;
-    using Microsoft.Practices.Unity;
-    using Microsoft.Practices.Composite.Regions;
-    using DPI;
+    using Unity;
+    using SOLRELIO;
     using SOLRELIO.DortaTro;
 
     /// <summary>

@@ -2,12 +2,12 @@ using System;
 using System.Runtime.InteropServices;
 
 
-using DPI;
-using DPI.Common;
-using EmbeddedFparser;
+using SOLRELIO;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
 
 using Velledex.AMS.Public.AmsAtTlb.Interop;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MeterVerification
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows;
-using DPI;
+using SOLRELIO;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.Data;
 using SOLRELIO.Util;
 using System.Runtime.InteropServices;
@@ -60,6 +60,9 @@ namespace MeterVerification
             _SnapOnApplication.InitializeDataSource();
             _SnapOnApplication.BuildDevice();
 
+            // Features are read before the validity check, whose licence bits and validity
+            // groups depend on them (IsITKDevice, IncludeIf).
+            _SnapOnApplication.ReadFeatures();
 
             if (!_SnapOnApplication.CheckDeviceValidity())
             {                
@@ -71,10 +74,6 @@ namespace MeterVerification
                 Splasher.Splash.Close();
                 return null;
             }
-
-            // Features are read only after the validity check, before anything that consults
-            // IsFeatureEnabled.
-            _SnapOnApplication.ReadFeatures();
 
             _SnapOnApplication.Device.ControlFactory = new SnapOnControlFactory();
             Controller = new WidgetController(_SnapOnApplication.Device);

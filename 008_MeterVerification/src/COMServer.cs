@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MeterVerification
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MeterVerification
 {

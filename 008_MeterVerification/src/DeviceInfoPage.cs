@@ -1,10 +1,10 @@
 using System;
-using DPI;
+using SOLRELIO;
 using SOLRELIO.Configuration;
-using DPI.UI;
-using DPI.Controls;
+using SOLRELIO.UI;
+using SOLRELIO.Controls;
 using SOLRELIO.Data;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Core;
 using System.Linq;
 

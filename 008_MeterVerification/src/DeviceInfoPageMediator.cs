@@ -8,21 +8,21 @@ using System.Windows.Threading;
 
 namespace MeterVerification
 {
-    using DPI;
-    using DPI.Common;
-    using DPI.Controls;
+    using SOLRELIO;
+    using SOLRELIO.Common;
+    using SOLRELIO.Controls;
     using SOLRELIO.Data;
     using SOLRELIO.Client;
-    using DPI.DeviceUI.Mediators;
-    using DPI.Localization;
+    using SOLRELIO.DeviceUI.Mediators;
+    using SOLRELIO.Localization;
     using SOLRELIO.DortaTro;
-    using DPI.UI;
+    using SOLRELIO.UI;
     using MVSnapOnDB;
 
     /// <summary>
     /// Mediator for the <see cref="DeviceInfoPage"/> class
     /// </summary>
-    public class DeviceInfoPageMediator : DPI.DeviceUI.Mediators.WidgetMediatorBase
+    public class DeviceInfoPageMediator : SOLRELIO.DeviceUI.Mediators.WidgetMediatorBase
     {
         MVHistoryDataLog _DBData;
         List<MVReport> lstReport = new List<MVReport>();
@@ -69,7 +69,7 @@ namespace MeterVerification
 
         private void UpdateCommunicationStatus()
         {
-            DPI.Controls.StaticTextBlock communicationstatuscontrol = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as DPI.Controls.StaticTextBlock;
+            SOLRELIO.Controls.StaticTextBlock communicationstatuscontrol = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as SOLRELIO.Controls.StaticTextBlock;
             bool TurnOfflineMessageFlag = false;
             while (App.Exit == false)
             {
@@ -78,7 +78,7 @@ namespace MeterVerification
                     // The control may not exist yet when the thread starts from the constructor,
                     // so it is looked up again each pass until found.
                     if (communicationstatuscontrol == null)
-                        communicationstatuscontrol = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as DPI.Controls.StaticTextBlock;
+                        communicationstatuscontrol = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as SOLRELIO.Controls.StaticTextBlock;
 
                    int commstatus = Device.DataSource.GetCommunicationStatus();
                     // Status 1 shows the status text, and any other value hides it.
@@ -190,7 +190,7 @@ namespace MeterVerification
         {
             try
             {
-                DPI.Controls.StaticTextBlock communicationstatuscontrol = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as DPI.Controls.StaticTextBlock;
+                SOLRELIO.Controls.StaticTextBlock communicationstatuscontrol = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as SOLRELIO.Controls.StaticTextBlock;
                 if (communicationstatuscontrol != null)
                 {
                     communicationstatuscontrol.Visible = false;
@@ -403,7 +403,7 @@ namespace MeterVerification
         private void SyncGen5HistoryData()
         {
             AMSDeviceIdentity mIdentity = _Device.Identity as AMSDeviceIdentity;
-            DPI.Controls.StaticTextBlock lblSyncDataWait = this._DeviceWidget.GetControl("SyncDataWait") as DPI.Controls.StaticTextBlock;
+            SOLRELIO.Controls.StaticTextBlock lblSyncDataWait = this._DeviceWidget.GetControl("SyncDataWait") as SOLRELIO.Controls.StaticTextBlock;
             string strResourceString = this._DeviceWidget.ResourceProvider.GetString("SyncData");
             // Index of the newest stored run, which is where the backwards walk starts.
             ushort LastLogNoStored = _Device.ReadValue<UInt16>("LastMVRunIndexNumber");
@@ -482,7 +482,7 @@ namespace MeterVerification
             }
             if (_DBData.RunNumber != 0 || lstReport.Count > 0)
             {
-                DPI.Controls.ButtonControl btnControl = this._DeviceWidget.GetControl("ViewPreviousButtonResults") as DPI.Controls.ButtonControl;
+                SOLRELIO.Controls.ButtonControl btnControl = this._DeviceWidget.GetControl("ViewPreviousButtonResults") as SOLRELIO.Controls.ButtonControl;
                 btnControl.Enabled = true;
             }
             _DeviceWidget.HideControl(_DeviceWidget.GetControl("SyncDataWait"));

@@ -4,11 +4,9 @@ using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
-using DPI.UI;
+using SOLRELIO.UI;
 using MVSnapOnDB;
-using DPI.Common;
-using DPI.DeviceUI;
-using DPI.Translation;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Data;
 
@@ -87,7 +85,7 @@ namespace MeterVerification
             }
             catch (Exception ex)
             {
-                DPI.Log.Error("Error while Exporting Meter Verification data to CSV", ex);
+                SOLRELIO.Log.Error("Error while Exporting Meter Verification data to CSV", ex);
             }
         }
 
@@ -182,7 +180,8 @@ namespace MeterVerification
             // Newest reports are written first.
             foreach (var report in reportList.OrderByDescending(x => x.DateTime))
             {
-                MVDeviceInfo deviceInfo = null, deviceData = null;
+                MVDeviceInfo deviceInfo = null;
+                MVData deviceData = null;
                 if(mvDeviceInfoList!= null && mvDeviceInfoList.Count > 0)
                 {
                     deviceInfo = mvDeviceInfoList.Where(I => I.ReportID == report.ID).FirstOrDefault();

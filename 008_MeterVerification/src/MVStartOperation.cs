@@ -1,15 +1,14 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using DPI;
-using DPI.Common;
+using SOLRELIO;
+using SOLRELIO.Common;
 using SOLRELIO.Data;
-using DPI.DeviceUI;
 using SOLRELIO.Client;
-using DPI.Controls;
-using DPI.Localization;
+using SOLRELIO.Controls;
+using SOLRELIO.Localization;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.Windows;
 
 namespace MeterVerification

@@ -7,15 +7,14 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using DPI;
-using DPI.Controls;
+using SOLRELIO;
+using SOLRELIO.Controls;
 using SOLRELIO.Data;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Windows;
-using Microsoft.Practices.Unity;
-using DPI.UI;
-using DPI.Localization;
+using SOLRELIO.UI;
+using SOLRELIO.Localization;
 using MVSnapOnDB;
 
 namespace MeterVerification
@@ -349,10 +348,10 @@ namespace MeterVerification
 
                 if (_MVState == MVState.Started)
                 {
-                    // For an FF device whose outputs are held at the last value, Start is only
-                    // disabled and Abort is not shown.
+                    // For an FF device that continues measuring, the run cannot be aborted
+                    // (MVStartOperation ignores Abort then): Start is only disabled and Abort is not shown.
                     if ((IsFFDevice)
-                        && (_MVOPeration.MVOutputState == AppConstants.MVOutputState.HeldAtLMV))
+                        && (_MVOPeration.MVOutputState == AppConstants.MVOutputState.Normal))
                     {
                         startMVButton.Enabled = false;
                     }
@@ -756,7 +755,7 @@ namespace MeterVerification
             return string.Empty;
         }
 
-        public override void OnNext(DPI.UI.LoadNextCallback callback)
+        public override void OnNext(SOLRELIO.UI.LoadNextCallback callback)
         {
             var ItemCollection = (Controller as WidgetController).BindableItemCollection;
 

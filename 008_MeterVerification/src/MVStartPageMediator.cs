@@ -1,10 +1,10 @@
-using DPI;
-using DPI.Common;
-using DPI.Controls;
-using DPI.DeviceUI.Mediators;
-using DPI.Localization;
+using SOLRELIO;
+using SOLRELIO.Common;
+using SOLRELIO.Controls;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.Localization;
 using System.Threading;
-using DPI.UI;
+using SOLRELIO.UI;
 using System.Windows.Media.Imaging;
 using System;
 using SOLRELIO.Client;

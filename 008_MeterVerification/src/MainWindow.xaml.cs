@@ -1,6 +1,5 @@
 #region Imports
 
-using MeterVerification.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,13 +14,9 @@ using System.Windows.Media.Imaging;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Controls;
-using SOLRELIO.Crypto;
-using SOLRELIO.Model;
 using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
-using MeterVerification.Reporting;
-using MeterVerification.UserControls;
 
 #endregion
 

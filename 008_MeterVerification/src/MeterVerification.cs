@@ -19,5 +19,5 @@ namespace MeterVerification
     /// <summary>
     /// Represents a method that handles each mv finish event
     /// </summary>
-    public delegate void FinishMethodEventHandler(object sender, DPI.UI.IMethodPage currentPage);
+    public delegate void FinishMethodEventHandler(object sender, SOLRELIO.UI.IMethodPage currentPage);
 }

@@ -2,15 +2,16 @@ namespace MeterVerification
 {
     using System;
     using System.Reflection;
-    using DPI;
-    using DPI.Common;
+    using SOLRELIO;
+    using SOLRELIO.Common;
     using SOLRELIO.Configuration;
-    using DPI.Network;
+    using SOLRELIO.Network;
     using SOLRELIO.DortaTro;
     using SOLRELIO.Util;
     using SOLRELIO.Data;
     using SOLRELIO.Client;
     using System.Windows;
+    using SOLRELIO.Windows;
     /// <summary>
     /// The MeterVerificationApplication class is the application class for the Meter Verification snap-on. The application class initializes
     /// the Device, DataSource, etc, for the Snap-on module.
@@ -89,9 +90,14 @@ namespace MeterVerification
                         this._Identity.DeviceTypeCode.ToString(), this._Identity.SoftwareRevision.ToString(),this._Identity.DeviceType);
             
             // When no definition matches, the container's registered DeviceDefinition is used
-            // instead, so the rest of the method always has a definition to work with.
+            // instead: the registry's first definition of the device type code, whatever its revision.
             if (this._DeviceDefinition == null)
             {
+                DeviceDefinition fallbackDefinition = this.DeviceRegistry.Configuration.GetDeviceInformation(this._Identity.DeviceTypeCode.ToString());
+                if (fallbackDefinition != null)
+                {
+                    this.Container.RegisterInstance<DeviceDefinition>(fallbackDefinition);
+                }
                 this._DeviceDefinition = this.Container.Resolve<DeviceDefinition>();
             }
 
@@ -101,7 +107,7 @@ namespace MeterVerification
             // it.
             if (dataSourceDefinition == null)
             {
-                DPI.Log.Debug("Data Source Definition null");
+                SOLRELIO.Log.Debug("Data Source Definition null");
             }
 
             // Get the Device ID Information for Meter Verification
@@ -130,7 +136,7 @@ namespace MeterVerification
             // The data source is registered so that devices resolved later in BuildDevice can
             // receive it from the container.
             this.Container.RegisterInstance<IDataSource>(this.DataSource);
-            DPI.Log.Debug("InitializeDataSource Stop");
+            SOLRELIO.Log.Debug("InitializeDataSource Stop");
         }
 
         /// <summary>
@@ -145,7 +151,7 @@ namespace MeterVerification
             // and keep their previous values.
             if (!this._ResourceProvider.Load(resourcePath))
             {
-                DPI.Log.WriteErrorMessage(string.Format("MeterVerificationApplication::BuildDevice: Failed to load the resource file for the language ID {0}", this._LanguageID));
+                SOLRELIO.Log.WriteErrorMessage(string.Format("MeterVerificationApplication::BuildDevice: Failed to load the resource file for the language ID {0}", this._LanguageID));
                 return;
             }
 
@@ -161,7 +167,7 @@ namespace MeterVerification
         /// <returns>Always false.</returns>
         public override bool BuildDevice()
         {
-            DPI.Log.Debug("BuildDevice Start");
+            SOLRELIO.Log.Debug("BuildDevice Start");
             // result is never set to true, so every path returns false, including a successful
             // build.
             bool result = false;
@@ -183,7 +189,7 @@ namespace MeterVerification
 
             if (clientDeviceObjectType == null)
             {
-                DPI.Log.WriteErrorMessage(string.Format("MeterVerificationApplication::BuildDevice: Failed to get the object type for {0}", clientDeviceType));
+                SOLRELIO.Log.WriteErrorMessage(string.Format("MeterVerificationApplication::BuildDevice: Failed to get the object type for {0}", clientDeviceType));
                 return result;
             }
 
@@ -206,7 +212,7 @@ namespace MeterVerification
                 this.Container.RegisterInstance<IDevice>(this._DeviceDefinition.Name, this._Device);
 
             }
-            DPI.Log.Debug("BuildDevice Stop");
+            SOLRELIO.Log.Debug("BuildDevice Stop");
             return result;
         }
 
@@ -243,7 +249,7 @@ namespace MeterVerification
                 if (deviceTypeCode == 0)
                 {
                     SOLRELIO.Windows.DPIMessageBox.Show(_ResourceProvider.GetString("Failed_To_Connect"), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, System.Windows.MessageBoxImage.Error);
-                    DPI.Log.Error("Failed to connect to the device!");
+                    SOLRELIO.Log.Error("Failed to connect to the device!");
                     return false;
                 }
 
@@ -284,7 +290,7 @@ namespace MeterVerification
                     if (!IsMeterVerificationEnabled(deviceTypeCode, swRev, featureKey))
                     {
                         SOLRELIO.Windows.DPIMessageBox.Show(_ResourceProvider.GetString("MV_not_enabled"), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, System.Windows.MessageBoxImage.Error);
-                        DPI.Log.Error("Meter Verification not enabled!");
+                        SOLRELIO.Log.Error("Meter Verification not enabled!");
                         return false;
                     }
                 }
@@ -317,7 +323,7 @@ namespace MeterVerification
                     if (!permanentKey && !experienceKey)
                     {
                         SOLRELIO.Windows.DPIMessageBox.Show(_ResourceProvider.GetString("MV_not_enabled"), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, System.Windows.MessageBoxImage.Error);
-                        DPI.Log.Error("Meter Verification not enabled!");
+                        SOLRELIO.Log.Error("Meter Verification not enabled!");
                         return false;
                     }
                 }
@@ -336,7 +342,7 @@ namespace MeterVerification
                     if (eCPdeviceCode != 50)
                     {
                         SOLRELIO.Windows.DPIMessageBox.Show(_ResourceProvider.GetString("ecp_not_connected"), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, System.Windows.MessageBoxImage.Error);
-                        DPI.Log.Error("ECP not connected!");
+                        SOLRELIO.Log.Error("ECP not connected!");
                         return false;
                     }
                 }
@@ -401,7 +407,7 @@ namespace MeterVerification
                 // be only partly updated.
                 if (!featureChecked)
                 {
-                    DPI.Log.Error("Failed to verify that Meter Verification is enabled!");
+                    SOLRELIO.Log.Error("Failed to verify that Meter Verification is enabled!");
                     return false;
                 }
             }

@@ -1,10 +1,9 @@
 using System;
 using System.Text;
-using DPI.UI;
-using DPI.Controls;
+using SOLRELIO.UI;
+using SOLRELIO.Controls;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Controls.Primitives;
 using MVSnapOnDB;
 
 namespace MeterVerification
@@ -21,7 +20,7 @@ namespace MeterVerification
         }
         public override void OnNext(LoadNextCallback callback)
         {
-            ItemCollection ResultCollection = (this.Controller as WidgetController).BindableItemCollection;            
+            var ResultCollection = (this.Controller as WidgetController).BindableItemCollection;            
             callback.Invoke();
         }
 
@@ -106,7 +105,7 @@ namespace MeterVerification
         {
             try
             {               
-                IWidget Wizard = _Controller.Device.GetWidget(_Wizardname);
+                IWidgetController Wizard = _Controller.Device.GetWidget(_Wizardname);
                 IControl Control = _Controller.GetControl(_Controlname);
                 _MvReport = Control as MVReportControl; 
                 // Must come after _MvReport is assigned, because the folder name uses its

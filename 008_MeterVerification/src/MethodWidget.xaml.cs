@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
-using DPI;
-using DPI.Common;
+using SOLRELIO;
+using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using DPI.Controls;
-using DPI.UI;
+using SOLRELIO.Controls;
+using SOLRELIO.UI;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Data;
 using SOLRELIO.Util;
@@ -70,11 +70,11 @@ namespace MeterVerification
 
         public MethodWidgetDefinition MethodWidgetDefinition { get; set; }
         public bool IsMethodAborted { get; set; }      
-        protected override DPI.UI.IWidgetController CreateDeviceWidget()
+        protected override SOLRELIO.UI.IWidgetController CreateDeviceWidget()
         {
             if (Device != null)
             {
-                return new DPI.UI.MethodWidgetController(this.Device);
+                return new SOLRELIO.UI.MethodWidgetController(this.Device);
             }
             else
             {
@@ -578,8 +578,8 @@ namespace MeterVerification
         {
             try
             {
-                DPI.UI.IControl iReport = this.Controller.GetControl("MVReport");
-                DPI.UI.IControl iMVChart = this.Controller.GetControl("MVGraphImg");
+                SOLRELIO.UI.IControl iReport = this.Controller.GetControl("MVReport");
+                SOLRELIO.UI.IControl iMVChart = this.Controller.GetControl("MVGraphImg");
 
                 if (iReport != null)
                 {
@@ -695,7 +695,7 @@ namespace MeterVerification
         {
             if ((_CurrentPage != null) && (_CurrentPage.Value != null) && (_CurrentPage.Value.Page != null))
             {
-                _CurrentPage.Value.Page.OnNext(new DPI.UI.LoadNextCallback(LoadNextCallbackHandler));
+                _CurrentPage.Value.Page.OnNext(new SOLRELIO.UI.LoadNextCallback(LoadNextCallbackHandler));
             }
             
         }

@@ -2,14 +2,14 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DPI;
-using DPI.Common;
+using SOLRELIO;
+using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using DPI.Controls;
-using DPI.Network;
+using SOLRELIO.Controls;
+using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 
 
 namespace MeterVerification
@@ -32,8 +32,8 @@ namespace MeterVerification
         /// </summary>
         private ITabWidgetLauncher _SelectedLauncher;
        
-        public DPI.Common.WidgetDefinition widgetdef { get; set; }
-        public DPI.UI.IDPIContainer _Container { get; set; }
+        public SOLRELIO.Common.WidgetDefinition widgetdef { get; set; }
+        public SOLRELIO.UI.IDPIContainer _Container { get; set; }
         #endregion
 
         /// <summary>

@@ -1,17 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DPI.Controls;
+using SOLRELIO.Controls;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using DPI;
+using SOLRELIO;
 using SOLRELIO.DortaTro;
 using MVSnapOnDB;
 using System.Data;
-using System.Data.SqlClient;
 using SOLRELIO.Client;
-using DPI.UI;
+using SOLRELIO.UI;
 using System.Windows.Media.Imaging;
 
 namespace MeterVerification

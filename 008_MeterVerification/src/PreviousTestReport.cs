@@ -1,6 +1,6 @@
 using System;
-using DPI.Controls;
-using DPI.UI;
+using SOLRELIO.Controls;
+using SOLRELIO.UI;
 using MVSnapOnDB;
 
 namespace MeterVerification

@@ -1,10 +1,9 @@
 using System;
-using DPI.Controls;
+using SOLRELIO.Controls;
 using SOLRELIO.Data;
-using DPI.UI;
-using DPI.Common;
+using SOLRELIO.UI;
+using SOLRELIO.Common;
 using System.Linq;
-using DPI.Translation;
 
 namespace MeterVerification
 {

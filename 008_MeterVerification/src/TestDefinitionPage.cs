@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.DortaTro;
 using MVSnapOnDB;
 using SOLRELIO.Data;
-using DPI.Common;
-using DPI.DeviceUI;
-using DPI.Controls;
+using SOLRELIO.Common;
+using SOLRELIO.Controls;
 namespace MeterVerification
 {
     /// <summary>

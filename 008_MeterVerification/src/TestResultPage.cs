@@ -2,12 +2,11 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Controls;
-using DPI.Controls.Primitives;
-using DPI.Localization;
-using DPI.Network;
+using SOLRELIO.Controls;
+using SOLRELIO.Localization;
+using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 using MVSnapOnDB;
 using System.Windows.Forms;
 

@@ -6,14 +6,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using SOLRELIO.Configuration;
-using DPI.Controls;
+using SOLRELIO.Controls;
 using SOLRELIO.Data;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Core;
-using DPI.Validators;
-using DPI.UI;
-using Velledex.BM.BluemountainAPI;
-using Velledex.BM.BluemountainAPI.DPNamePrefix;
+using SOLRELIO.Validators;
+using SOLRELIO.UI;
 
 namespace MeterVerification
 {
@@ -281,21 +279,21 @@ namespace MeterVerification
         /// Maps the current style to its definition type and copies the control's name, label,
         /// state and include rule into it.
         /// </summary>
-        public override DPI.Common.ControlDefinition CreateControlDefinition()
+        public override SOLRELIO.Common.ControlDefinition CreateControlDefinition()
         {
             ControlDefinition controlDefinition = null;
             switch (ControlType)
             {
                 case ControlStyle.Line:
-                    controlDefinition = new DPI.Common.LineTextDefinition();
+                    controlDefinition = new SOLRELIO.Common.LineTextDefinition();
                     break;
 
                 case ControlStyle.Wave:
-                    controlDefinition = new DPI.Common.WaveTextDefinition();
+                    controlDefinition = new SOLRELIO.Common.WaveTextDefinition();
                     break;
 
                 case ControlStyle.Plain:
-                    controlDefinition = new DPI.Common.TextDefinition();
+                    controlDefinition = new SOLRELIO.Common.TextDefinition();
                     break;
             }
             controlDefinition.Name = this.ControlName;

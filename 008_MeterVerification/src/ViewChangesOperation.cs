@@ -1,11 +1,10 @@
 using System;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Data;
-using DPI.DeviceUI;
 using SOLRELIO.Client;
-using DPI.Localization;
+using SOLRELIO.Localization;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.Windows;
 using System.Windows;
 

@@ -21,7 +21,7 @@ namespace MVScheduler
         // it into the caller.
         mainKey.DeleteSubKeyTree("InprocServer32");
         using (var mainKeySub = mainKey.CreateSubKey("LocalServer32"))
-          mainKeySub.SetValue("", SOLRELIO.DortaTro.SnapOnApplication.Path + @"\MVScheduler.exe", RegistryValueKind.String);
+          mainKeySub.SetValue("", t.Assembly.Location, RegistryValueKind.String);
       }
     }
 

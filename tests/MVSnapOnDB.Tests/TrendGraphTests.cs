@@ -116,6 +116,11 @@ namespace MVSnapOnDB.Tests
             {
                 return "[" + key + "]";
             }
+
+            public bool Load(string path)
+            {
+                return false;
+            }
         }
     }
 }

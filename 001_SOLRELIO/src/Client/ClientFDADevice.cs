@@ -5,12 +5,14 @@ using System.Linq;
 using System.Threading;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
+using SOLRELIO.Controls;
 using SOLRELIO.Data;
 using SOLRELIO.Feature;
 using SOLRELIO.Localization;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
 using SOLRELIO.Util;
+using SOLRELIO.Validators;
 
 namespace SOLRELIO.Client
 {
@@ -21,7 +23,7 @@ namespace SOLRELIO.Client
 	/// the features; the FDA configuration (FDADeviceConfigurationPath, the client device
 	/// definition's file) holds the variables, enumerations, formatters and subscriptions.
 	/// </summary>
-	public class ClientFDADevice : IDevice
+	public class ClientFDADevice : Device, IDevice
 	{
 		public const string VariableSectionName = "variableSection";
 		public const string FeatureSectionName = "featureSection";
@@ -55,7 +57,7 @@ namespace SOLRELIO.Client
 
 		#region Properties
 
-		public DeviceIdentity Identity
+		public override DeviceIdentity Identity
 		{
 			get { return _DataSource == null ? null : _DataSource.Identity; }
 		}
@@ -89,6 +91,13 @@ namespace SOLRELIO.Client
 		{
 			get { return _FDADeviceConfiguration; }
 		}
+
+		public string DeviceName
+		{
+			get { return Identity == null ? null : Identity.DeviceName; }
+		}
+
+		public IControlFactory ControlFactory { get; set; }
 
 		#endregion
 
@@ -516,7 +525,7 @@ namespace SOLRELIO.Client
 				{
 					ItemResultCollection results;
 					DiagnosticInfoCollection diagnosticInfos;
-					Write(context, items, out results, out diagnosticInfos);
+					response.Status = Write(context, items, out results, out diagnosticInfos);
 					response.ResultCollection = results ?? new ItemResultCollection();
 				}
 				catch (Exception exception)
@@ -528,6 +537,35 @@ namespace SOLRELIO.Client
 					callback(response);
 				}
 			});
+		}
+
+		#endregion
+
+		#region Widgets and validators
+
+		/// <summary>
+		/// The controller of the widget of that name that the control factory built, or null.
+		/// </summary>
+		public IWidgetController GetWidget(string widgetName)
+		{
+			return ControlFactory == null ? null : ControlFactory.GetWidget(widgetName);
+		}
+
+		public void RemoveWidget(IWidgetController controller)
+		{
+			if (ControlFactory != null)
+			{
+				ControlFactory.RemoveWidget(controller);
+			}
+		}
+
+		/// <summary>
+		/// A new validator of the type a validator definition names, or null when the type is not found.
+		/// </summary>
+		public IValidator GetValidator(string type)
+		{
+			Type validatorType = TypeLoader.LoadType(type);
+			return validatorType == null ? null : (IValidator)Activator.CreateInstance(validatorType);
 		}
 
 		#endregion

@@ -1,3 +1,5 @@
+using SOLRELIO.Common;
+
 namespace SOLRELIO.Configuration
 {
 	/// <summary>
@@ -5,5 +7,15 @@ namespace SOLRELIO.Configuration
 	/// </summary>
 	public class DeviceConfiguration : Configuration
 	{
+		public const string WidgetSectionName = "widgetSection";
+
+		/// <summary>
+		/// The widget of the name in the widget section, or null.
+		/// </summary>
+		public WidgetDefinition GetWidgetDefinition(string name)
+		{
+			Section section = GetSection(WidgetSectionName);
+			return section == null ? null : section.GetElement(name) as WidgetDefinition;
+		}
 	}
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using SOLRELIO.Common;
 
 namespace SOLRELIO.Configuration
@@ -8,6 +10,7 @@ namespace SOLRELIO.Configuration
 	public class FDADeviceConfiguration : Configuration
 	{
 		public const string EnumerationSectionName = "enumerationSection";
+		public const string ValidatorSectionName = "validatorSection";
 
 		/// <summary>
 		/// The enumeration of the name in the enumeration section, or null.
@@ -16,6 +19,17 @@ namespace SOLRELIO.Configuration
 		{
 			Section section = GetSection(EnumerationSectionName);
 			return section == null ? null : section.GetElement(name) as EnumerationDefinition;
+		}
+
+		/// <summary>
+		/// The validators listed under the control's name in the validator section (none when
+		/// the control has no entry).
+		/// </summary>
+		public List<ValidatorDefinition> GetValidators(string name)
+		{
+			Section section = GetSection(ValidatorSectionName);
+			ConfigurationElement element = section == null ? null : section.GetElement(name) as ConfigurationElement;
+			return element == null ? new List<ValidatorDefinition>() : element.GetChildren().OfType<ValidatorDefinition>().ToList();
 		}
 	}
 }

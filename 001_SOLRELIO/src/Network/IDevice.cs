@@ -2,8 +2,11 @@ using System;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
+using SOLRELIO.Controls;
 using SOLRELIO.Data;
 using SOLRELIO.Localization;
+using SOLRELIO.UI;
+using SOLRELIO.Validators;
 
 namespace SOLRELIO.Network
 {
@@ -26,6 +29,19 @@ namespace SOLRELIO.Network
 		string DeviceConfigurationPath { get; set; }
 
 		string FDADeviceConfigurationPath { get; set; }
+
+		string DeviceName { get; }
+
+		/// <summary>
+		/// Builds the device's widgets and keeps them by name.
+		/// </summary>
+		IControlFactory ControlFactory { get; set; }
+
+		IWidgetController GetWidget(string widgetName);
+
+		void RemoveWidget(IWidgetController controller);
+
+		IValidator GetValidator(string type);
 
 		IValueFormatter GetFormatter(string name);
 

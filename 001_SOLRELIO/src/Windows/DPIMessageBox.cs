@@ -13,6 +13,11 @@ namespace SOLRELIO.Windows
     /// </summary>
     public static class DPIMessageBox
     {
+        public static DPIMessageBoxResults Show(string messageText, string caption)
+        {
+            return Show(messageText, caption, DPIMessageBoxButtons.OK, MessageBoxImage.None);
+        }
+
         public static DPIMessageBoxResults Show(string messageText, string caption, DPIMessageBoxButtons buttons, MessageBoxImage image)
         {
             DPIMessageBoxResults result = DPIMessageBoxResults.Close;

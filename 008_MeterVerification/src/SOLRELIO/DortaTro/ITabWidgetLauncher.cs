@@ -2,8 +2,8 @@ namespace SOLRELIO.DortaTro
 {
 	using System.Collections.Generic;
 	using System.Windows.Controls;
-	using DPI.Controls;
-	using DPI.UI;
+	using SOLRELIO.Controls;
+	using SOLRELIO.UI;
 
 	/// <summary>
 	/// Interface defining the contract for launching dynamic widgets

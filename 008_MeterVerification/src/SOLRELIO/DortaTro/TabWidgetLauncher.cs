@@ -14,7 +14,6 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Controls;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
-using MeterVerification.Extensions;
 using NLog;
 
 
