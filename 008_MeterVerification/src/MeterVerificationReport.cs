@@ -5,6 +5,7 @@ using SOLRELIO.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using MVSnapOnDB;
+using SOLRELIO.DortaTro;
 
 namespace MeterVerification
 {
