@@ -15,7 +15,7 @@ namespace MeterVerification
     /// Builds an AddTask XML message from the device identity and the wizard's test fields, then
     /// passes it to the scheduler COM server.
     /// </summary>
-    public class AddthisTestToSchedulerOperation : OperationBase
+    public class AddthisTestToSchedulerOperation : OperationBase, IOperation
     {
         public string ZeroChangeDetails;
         IWidgetController _Controller;

@@ -16,7 +16,7 @@ namespace MeterVerification
     /// Writes the verification history of the controller's device to a tab-separated file with a
     /// localized title line, a header row and one row per report.
     /// </summary>
-    public class ExportDataToCSVfile : OperationBase
+    public class ExportDataToCSVfile : OperationBase, IOperation
     {
         public string ZeroChangeDetails;
         IWidgetController _Controller;
@@ -51,7 +51,7 @@ namespace MeterVerification
             saveFileDialog1.AddExtension = true;
             saveFileDialog1.RestoreDirectory = true;
 
-            saveFileDialog1.Title = ResourceProvider.GetString(ResourceProvider.GetString("SaveAs"));
+            saveFileDialog1.Title = ResourceProvider.GetString("SaveAs");
             saveFileDialog1.FileName = ResourceProvider.GetString("MVData");
             saveFileDialog1.InitialDirectory = System.Windows.Forms.Application.StartupPath;
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)

@@ -1237,8 +1237,7 @@ namespace MeterVerification
                         string itemlabel =
                             _ResourceProvider.GetString("FactoryFlowSignalOffsetAtZeroFlow");
 
-                        string unit =
-                            _ResourceProvider.GetString("FactoryFlowSignalOffsetAtZeroFlow");
+                        string unit = GetUnitforItem("FactoryFlowSignalOffsetAtZeroFlow");
 
                         string formattedstr = string.Format(infoFormatStr, itemlabel, curValue, unit,
                                                             factoryValue.Value, unit);

@@ -167,7 +167,8 @@ namespace MeterVerification
                     MVData abortdata = null;
                     if (abortDatas != null && abortDatas.Count > 0)
                         abortdata = abortDatas.Where(I => I.ReportID == rep.ID).FirstOrDefault();
-                    int abortCode = Convert.ToInt16(abortdata.Value);
+                    // A report without an AbortCode row reads as code 0, as an empty value does.
+                    int abortCode = Convert.ToInt16(abortdata == null ? null : abortdata.Value);
                     bool? result = rep.Result;
                     // Online verification accepts any completed run (abort code 0). Otherwise the
                     // run must also have passed.

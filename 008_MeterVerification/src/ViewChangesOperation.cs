@@ -5,6 +5,7 @@ using SOLRELIO.Client;
 using SOLRELIO.Localization;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
+using SOLRELIO.Controls;
 using SOLRELIO.Windows;
 using System.Windows;
 
@@ -136,6 +137,9 @@ namespace MeterVerification
             // The popup gets a new window for each call, so no state is carried from one view to
             // the next.
             PopupWindow pw = new PopupWindow(_DeviceWidget.Device);
+            // The popup builds its widget with the main window's container.
+            MainWindow mainWindow = ((WidgetControl)_DeviceWidget.Widget).ParentWindow as MainWindow;
+            pw._Container = mainWindow == null ? null : mainWindow._Container;
             // The owning widget is deactivated while the popup is open and activated again after
             // it closes.
             _DeviceWidget.Widget.DeactivateWidget();
