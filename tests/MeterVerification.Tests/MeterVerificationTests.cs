@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using AMS.OPCServer;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.DortaTro;
+using SOLRELIO.UI;
+using Xunit;
+
+namespace MeterVerification.Tests
+{
+    /// <summary>
+    /// The MV application's jobs that run without WPF, on the XML it ships and a simulated Fieldbus
+    /// transmitter.
+    /// </summary>
+    public class MeterVerificationTests
+    {
+        [Fact]
+        public void SessionOnTheShippedXmlReadsFeaturesAndIdentityAndRefusesAnUnlicensedDevice()
+        {
+            SimulatedDevice simulated;
+            MeterVerificationSession session = MeterVerificationSession.Start("S1", out simulated);
+            simulated.SetValue("TB/DEVICE_ID", "CP-S1");
+            simulated.SetValue("TB/TAG", "FT-S1");
+
+            Assert.True(session.Device.IsFeatureEnabled("IsFFDevice"));
+            Assert.False(session.Device.IsFeatureEnabled("IsHARTDevice"));
+            Assert.Equal("2700 Transmitter", session.Device.DeviceName);
+            ItemCollection validity = session.SnapOnDevice.GetItemCollectionFromGroup("DeviceValidityVars");
+            Assert.Contains(validity, item => item.Name == "FeatureKeyCode");
+            Assert.Contains(validity, item => item.Name == "DeviceID");
+
+            // The licence check itself (the feature key bits) is in force: the simulated device carries no key.
+            MethodInfo isEnabled = typeof(MeterVerificationApplication).GetMethod("IsMeterVerificationEnabled", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.False((bool)isEnabled.Invoke(session, new object[] { 8192, 7, session.Device.ReadValue<int>("FeatureKeyCode") }));
+        }
+
+        [Fact]
+        public void WizardOperationsAreOneIOperationEachOfTheShippedWidget()
+        {
+            SimulatedDevice simulated;
+            MeterVerificationSession session = MeterVerificationSession.Start("S2", out simulated);
+            WidgetDefinition definition = session.Device.DeviceConfiguration.GetWidgetDefinition("MeterWidgetVerification");
+            WidgetController controller = new WidgetController(session.Device) { Definition = definition };
+
+            foreach (Type type in new[] { typeof(MVStartOperation), typeof(ViewConfigChanges), typeof(ViewZeroChanges), typeof(ViewPreviousButtonResults), typeof(ExportDataToCSVfile), typeof(AddthisTestToSchedulerOperation) })
+            {
+                IOperation operation = controller.GetOrCreateOperation(type.Name);
+                Assert.IsType(type, operation);
+                Assert.Same(operation, controller.GetOrCreateOperation(type.Name));
+            }
+            Assert.Same(controller.GetOrCreateOperation("MVStartOperation"), controller.GetOperation("MVStartOperation"));
+        }
+
+        [Fact]
+        public void OutputModeRadioGivesTheStoredOutputStateTheCloseAndAbortRulesTest()
+        {
+            SimulatedDevice simulated;
+            MeterVerificationSession session = MeterVerificationSession.Start("S3", out simulated);
+            WidgetController controller = new WidgetController(session.Device) { Definition = session.Device.DeviceConfiguration.GetWidgetDefinition("MeterWidgetVerification") };
+            MVStartOperation operation = (MVStartOperation)controller.GetOrCreateOperation("MVStartOperation");
+
+            controller.SetValue("ContinueMeasuring", true);
+            operation.SetUserOutputType();
+            Assert.Equal(AppConstants.MVOutputState.ContinueMeasuring, operation.MVOutputState);
+            Assert.Equal(AppConstants.MVOutputState.FixedCurrent, operation.MVOutputState);
+            Assert.Equal(2, (int)operation.MVOutputState);
+
+            controller.SetValue("OutputsHeldatLMV", true);
+            operation.SetUserOutputType();
+            Assert.Equal(0, (int)operation.MVOutputState);
+
+            controller.SetValue("OutputsatFault", true);
+            operation.SetUserOutputType();
+            Assert.Equal(1, (int)operation.MVOutputState);
+        }
+
+        [Fact]
+        public void HistoryExportWritesTheTitleAndLocalizedHeaderAsUtf16()
+        {
+            SimulatedDevice simulated;
+            MeterVerificationSession session = MeterVerificationSession.Start("S4", out simulated);
+            WidgetController controller = new WidgetController(session.Device) { Definition = session.Device.DeviceConfiguration.GetWidgetDefinition("MeterWidgetVerification") };
+            ExportDataToCSVfile export = (ExportDataToCSVfile)controller.GetOrCreateOperation("ExportDataToCSVfile");
+            typeof(ExportDataToCSVfile).GetField("DELIMETER", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(export, "\t");
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            try
+            {
+                typeof(ExportDataToCSVfile).GetMethod("CreateHeader", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, new object[] { path });
+                ((IDisposable)typeof(ExportDataToCSVfile).GetField("writer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(export)).Dispose();
+
+                string[] lines = File.ReadAllLines(path, Encoding.Unicode);
+                Assert.Equal("\"Meter Verification History\"", lines[0]);
+                string[] columns = lines[1].Split('\t');
+                Assert.Equal(13, columns.Length);
+                Assert.Equal("\"Run Number\"", columns[0]);
+                Assert.Equal("\"Sensor Type\"", columns[11]);
+                Assert.Equal(string.Empty, columns[12]);
+
+                StatusCode status;
+                Assert.Equal("1234567", export.GetDataItemValue(null, new MVSnapOnDB.MVData { Name = "FCFVDatalog_TimeInitiated", Value = "1234567" }, out status));
+                Assert.Equal(string.Empty, export.GetDataItemValue(null, null, out status));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
