@@ -5,7 +5,7 @@ using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
 using MVSnapOnDB;
 using SOLRELIO.Data;
-using SOLRELIO.DortaTro.WPFCore.COMWrapper;
+using Microsoft.VisualBasic;
 
 
 
@@ -90,15 +90,10 @@ namespace MeterVerification
                     Telephone = Convert.ToString(dataitem.Value);
                 }
 
-                Guid GuidOfStorageClass;
-                int hresult = COMNative.CLSIDFromProgID("MVScheduler.AMSComLaunch", out GuidOfStorageClass);
-                // Returns false only when the scheduler ProgID cannot be resolved.
-                if (hresult != 0)
-                {
-                    return false;
-                }
-                Type typeOfStorageClass = Type.GetTypeFromCLSID(GuidOfStorageClass);
-                object storageObject = Activator.CreateInstance(typeOfStorageClass);
+                // The scheduler's COM object, created by its ProgID; one that is not registered
+                // throws into the catch below.
+                object storageObject = Interaction.CreateObject("MVScheduler.AMSComLaunch");
+                Type typeOfStorageClass = storageObject.GetType();
 
                 object[] args = new object[2];
 

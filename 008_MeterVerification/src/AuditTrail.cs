@@ -7,7 +7,7 @@ using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
 
 using Velledex.AMS.Public.AmsAtTlb.Interop;
-using SOLRELIO.DortaTro.WPFCore.COMWrapper;
+using Microsoft.VisualBasic;
 
 namespace MeterVerification
 {
@@ -75,23 +75,10 @@ namespace MeterVerification
                     tag = Identity.AMSTag;
                 }
 
-                Type type;
-                Guid clsid;
-                // The class is resolved from its ProgID so the component is bound late. A nonzero
-                // HRESULT means the lookup failed, and the exception thrown here ends the method
-                // through the catch below.
-                int hr = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteIter", out clsid);
-
-                if (hr != 0)
-                {
-                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x"
-                   + hr.ToString("X"));
-                }
-
-                type = Type.GetTypeFromCLSID(clsid);
                 object objectX;
-                // Instantiate and call the object. 
-                objectX = Activator.CreateInstance(type);
+                // The object is created from its ProgID so the component is bound late. A ProgID
+                // that is not registered throws, which ends the method through the catch below.
+                objectX = Interaction.CreateObject("AmsAtInter.EvtWriteIter");
 
                 IIterByName eventIter = (IIterByName)objectX;
 
@@ -145,20 +132,10 @@ namespace MeterVerification
                     Log.Error(logMessage);
                 }
 
-                // The broker proxy is resolved the same way. A failed lookup here means the event
-                // is never sent, even though all its fields were set.
-                hr = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteBrokerProxy", out clsid);
-
-                if (hr != 0)
-                {
-                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x"
-                   + hr.ToString("X"));
-                }
-
-                type = Type.GetTypeFromCLSID(clsid);
+                // The broker proxy is created the same way. A failure here means the event is
+                // never sent, even though all its fields were set.
                 objectX = null;
-                // Instantiate and call the object. 
-                objectX = Activator.CreateInstance(type);
+                objectX = Interaction.CreateObject("AmsAtInter.EvtWriteBrokerProxy");
 
                 IEventWriteBrokerProxy eventWriter = (IEventWriteBrokerProxy)objectX;
 

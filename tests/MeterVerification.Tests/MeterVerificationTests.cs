@@ -109,5 +109,19 @@ namespace MeterVerification.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void AuditEventCarriesTheUserTagAndReasonToTheAuditTrail()
+        {
+            AuditTrail.Identity = new AMSDeviceIdentity { AMSUserName = "operator", AMSTag = "FT-101" };
+            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", "Meter Verification launched");
+
+            var logged = Emerson.AMS.Public.AmsAtTlb.Interop.EvtWriteBrokerProxy.Events.Last();
+            Assert.Equal("operator", logged["AmsUserName"]);
+            Assert.Equal("FT-101", logged["950E42B3-FC4F-11d4-A746-006008AF8F0C"]);
+            Assert.Equal("Meter Verification launched", logged["EventReason"]);
+            Assert.Equal("82A7A793-91C7-11d5-A5B6-006008AF8E7D", logged["EventGroupProgID"]);
+            Assert.Equal("Meter Verification", logged["EventSourceApplication"]);
+        }
     }
 }
