@@ -11,7 +11,8 @@ namespace HART.Tests
 {
     public class HartTests
     {
-        private static readonly string Directory = AppDomain.CurrentDomain.BaseDirectory;
+        // 002 ships its configuration and registry in Hart/ beside its assembly; their paths are relative to it.
+        private static readonly string Directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart");
         private static readonly TestApplication Application;
         private const int DeviceId = 0x123456;
 
@@ -91,11 +92,29 @@ namespace HART.Tests
             Assert.Equal("FT-101", Read(ds, "DeviceTag").ToString().Trim());
             Assert.Equal(new DateTime(2000, 1, 1), Read(ds, "Date"));
 
+            // device variables by code, three reply parameters each
+            device.Set("DeviceVariableValue", 12.5f);
+            Assert.Equal(12.5f, Read(ds, "Density"));
+            Assert.Equal((byte)4, Read(ds, "DensityVariableCode"));
+            device.Set("DeviceVariableStatus", 0xC0);
+            Assert.Equal(12.5f, Read(ds, "PVValue"));
+            Assert.Equal(3, Read(ds, "PVStatus"));
+
             // set/index: each value under its own index code
             WriteGood(ds, "DensityOffset", 1.5f);
             WriteGood(ds, "ViscosityOffset", 2.5f);
             Assert.Equal(1.5f, Read(ds, "DensityOffset"));
             Assert.Equal(2.5f, Read(ds, "ViscosityOffset"));
+            Assert.Equal(2.5f, Read(ds, "ViscosityOffsetByIndex"));
+
+            // a unit read for the tertiary variable code kept in the configuration
+            Assert.Equal((byte)4, Read(ds, "TertiaryVariableCode"));
+
+            // matrix entries by curve and data index, read by a transaction taking the indexes from the data source
+            WriteGood(ds, "Curve2Point3", 4.5f);
+            WriteGood(ds, "Curve1Point1", 1.25f);
+            Assert.Equal(4.5f, Read(ds, "Curve2Point3"));
+            Assert.Equal(1.25f, Read(ds, "Curve1Point1"));
 
             // severity of the selected alarm, and a transaction read taking the alarm index from the data source
             WriteGood(ds, "AlarmIndexCode", 7);
@@ -117,6 +136,7 @@ namespace HART.Tests
             Assert.Equal(true, Read(ds, "EventNotifyEnabled"));
             Assert.Equal(true, Read(ds, "EventLatched"));
         }
+
         [Fact]
         public void ReadsAndWritesModbusRegistersThroughHart()
         {
