@@ -42,7 +42,10 @@ namespace MeterVerification.Tests
                 DeviceType = "ff",
                 VendorCode = 31,
                 DeviceTypeCode = 8192,
-                SoftwareRevision = 7
+                SoftwareRevision = 7,
+                // As the validity check reads them from the device.
+                DeviceID = "CP-" + id,
+                SensorSerialNumber = "1234567"
             });
             session.LoadResourceFile();
             session.InitializeDataSource();

@@ -111,6 +111,46 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void RunsOfTheDeviceLogNotYetStoredAreSyncedThroughTheShippedRunLogItems()
+        {
+            string folder = Path.Combine(SnapOnApplication.Path, "Database");
+            File.Delete(Path.Combine(folder, "MVSnapOnDB.db"));
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(folder, "MVSnapOnDB.db") + ";"))
+            {
+                connection.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand(File.ReadAllText(Path.Combine(folder, "MVSnapOnDB.sql")), connection))
+                    command.ExecuteNonQuery();
+            }
+            SimulatedDevice simulated;
+            MeterVerificationSession session = MeterVerificationSession.Start("S5", out simulated);
+            simulated.SetValue("TB/POWER_ON_TIME", 10000u);
+            simulated.SetValue("TB/FCFV_INDEX", 0);
+            object[][] entries = { new object[] { 12, 0, 9000, 1.25f, -0.5f }, new object[] { 11, 0xA3, 8000, 2f, 2f } };
+            string[] vars = { "TB/FCFV_RUN", "TB/FCFV_STATUS", "TB/FCFV_TIME", "TB/FCFV_LPO", "TB/FCFV_RPO" };
+            for (int index = 0; index < 20; index++)
+                for (int v = 0; v < vars.Length; v++)
+                    simulated.SetIndexedValue(vars[v], "TB/FCFV_INDEX", index, index < entries.Length ? entries[index][v] : (v < 3 ? (object)0 : 0f));
+
+            var context = new MVSnapOnDB.MeterVerificationContext();
+            {
+                // As the device-info page walks the log: newest first, up to a stored run or an empty entry.
+                var log = new MVSnapOnDB.MVHistoryDataLog(context, session.SnapOnDevice, false);
+                var runs = new System.Collections.Generic.List<MVSnapOnDB.MVReport>();
+                for (int i = 0; i < 20; i++)
+                {
+                    Assert.True(StatusCode.IsGood(log.SetDataLogIndex(i)));
+                    MVSnapOnDB.MVReport run = log.SyncData();
+                    if (log.IsReportExists || log.RunNumber == 0)
+                        break;
+                    runs.Add(run);
+                }
+                Assert.Equal(new int?[] { 12, 11 }, runs.Select(r => r.RunNumber));
+                Assert.Equal(new bool?[] { true, false }, runs.Select(r => r.Result));
+                Assert.All(runs, r => Assert.Equal("CP-S5", r.CPHartUniqueID));
+            }
+        }
+
+        [Fact]
         public void AuditEventCarriesTheUserTagAndReasonToTheAuditTrail()
         {
             AuditTrail.Identity = new AMSDeviceIdentity { AMSUserName = "operator", AMSTag = "FT-101" };
