@@ -26,6 +26,11 @@ namespace SOLRELIO.Tests
             public DeviceConfiguration DeviceConfiguration { get { throw new NotSupportedException(); } }
             public string DeviceConfigurationPath { get; set; }
             public string FDADeviceConfigurationPath { get; set; }
+            public string DeviceName { get { throw new NotSupportedException(); } }
+            public SOLRELIO.Controls.IControlFactory ControlFactory { get; set; }
+            public SOLRELIO.UI.IWidgetController GetWidget(string widgetName) { throw new NotSupportedException(); }
+            public void RemoveWidget(SOLRELIO.UI.IWidgetController controller) { throw new NotSupportedException(); }
+            public SOLRELIO.Validators.IValidator GetValidator(string type) { throw new NotSupportedException(); }
             public IValueFormatter GetFormatter(string name) { throw new NotSupportedException(); }
             public StatusCode Read(OperationContext context, ItemCollection items, out ItemValueResultCollection results, out DiagnosticInfoCollection diagnosticInfos) { throw new NotSupportedException(); }
             public StatusCode Write(string name, object value) { throw new NotSupportedException(); }
