@@ -8,6 +8,7 @@ using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
+using SOLRELIO.Util;
 using Xunit;
 
 namespace MeterVerification.Tests
@@ -53,6 +54,17 @@ namespace MeterVerification.Tests
                 Assert.Same(operation, controller.GetOrCreateOperation(type.Name));
             }
             Assert.Same(controller.GetOrCreateOperation("MVStartOperation"), controller.GetOperation("MVStartOperation"));
+
+            // The pages and mediators the wizard is built from name 008's classes.
+            MethodWidgetDefinition wizard = (MethodWidgetDefinition)definition;
+            Assert.Equal(new[] { "DeviceInfoPage", "TestDefinitionPage", "MVStartPage", "MVResultPage", "MVReportPage" },
+                ((MethodPathDefinition)((MethodPathCollectionDefinition)wizard.GetElement("methodPaths")).GetElement(wizard.DefaultMethodPath)).Children.Select(page => page.Name));
+            // (The page classes hold WPF fields, so Mono finds them but cannot load them.)
+            Assert.Equal(new[] { "DeviceInfoPage", "TestDefinitionPage", "MVStartPage", "TestResultPage", "TestReportPage" },
+                wizard.View.Children.Cast<MethodPageDefinition>().Select(page => TypeLoader.LoadType(page.Type).Name));
+            Assert.True(((MethodPageDefinition)wizard.View.GetElement("MVReportPage")).IsLast);
+            foreach (MediatorDefinition mediator in ((SOLRELIO.Configuration.ConfigurationElement)wizard.GetElement("mediators")).Children)
+                Assert.True(typeof(SOLRELIO.DeviceUI.Mediators.WidgetMediatorBase).IsAssignableFrom(TypeLoader.LoadType(mediator.Type)), mediator.Type);
         }
 
         [Fact]
