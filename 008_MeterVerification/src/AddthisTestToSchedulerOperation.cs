@@ -1,11 +1,11 @@
 using System;
 using System.Threading;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
-using DPI.UI;
+using SOLRELIO.UI;
 using MVSnapOnDB;
-using DPI.DeviceUI;
 using SOLRELIO.Data;
+using Microsoft.VisualBasic;
 
 
 
@@ -15,7 +15,7 @@ namespace MeterVerification
     /// Builds an AddTask XML message from the device identity and the wizard's test fields, then
     /// passes it to the scheduler COM server.
     /// </summary>
-    public class AddthisTestToSchedulerOperation : OperationBase
+    public class AddthisTestToSchedulerOperation : OperationBase, IOperation
     {
         public string ZeroChangeDetails;
         IWidgetController _Controller;
@@ -90,15 +90,10 @@ namespace MeterVerification
                     Telephone = Convert.ToString(dataitem.Value);
                 }
 
-                Guid GuidOfStorageClass;
-                int hresult = COMNative.CLSIDFromProgID("MVScheduler.AMSComLaunch", out GuidOfStorageClass);
-                // Returns false only when the scheduler ProgID cannot be resolved.
-                if (hresult != 0)
-                {
-                    return false;
-                }
-                Type typeOfStorageClass = Type.GetTypeFromCLSID(GuidOfStorageClass);
-                object storageObject = Activator.CreateInstance(typeOfStorageClass);
+                // The scheduler's COM object, created by its ProgID; one that is not registered
+                // throws into the catch below.
+                object storageObject = Interaction.CreateObject("MVScheduler.AMSComLaunch");
+                Type typeOfStorageClass = storageObject.GetType();
 
                 object[] args = new object[2];
 
