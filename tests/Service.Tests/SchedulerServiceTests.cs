@@ -236,6 +236,15 @@ namespace Service.Tests
             Assert.Equal("Test FT-9004", kept.MeterVerificationTestInfo.TestName);
             Assert.True(kept.Trigger.TriggerTime > DateTime.Now.AddHours(12));
 
+            // A task found more than a minute overdue, and one due while the scheduler is off, end with their own results.
+            var device = new AMSDeviceInfo { AMSTag = "FT-9007", AMSId = "0003102000-9007", Protocol = "FF", DevRev = "7" };
+            Assert.True(Client.AddTask(NewTask("FT-9007", DateTime.Now.AddMinutes(-5), 1, device)));
+            Assert.NotNull(_Fixture.Callbacks.WaitFor("FT-9007: " + TaskResultCodes.GetResult(TaskResultCodes.DueTimeInPast), RunTimeout));
+            Client.SetSchedulerSate(false);
+            Assert.True(Client.AddTask(NewTask("FT-9008", DateTime.Now.AddSeconds(1), 1, device)));
+            Assert.NotNull(_Fixture.Callbacks.WaitFor("FT-9008: " + TaskResultCodes.GetResult(TaskResultCodes.SchedulerNotEnabled), RunTimeout));
+            Client.SetSchedulerSate(true);
+
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
             {
                 connection.Open();
