@@ -264,7 +264,8 @@ namespace Service.Tests
         {
             AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9006");
             SimulatedDevice simulated = OpcServerSimulator.Instance.GetDevice("/DeviceId/" + device.AMSId);
-            var executer = new Executer(_Fixture.Scheduler, NewTask("FT-9006", DateTime.Now, 1, device));
+            var task = NewTask("FT-9006", DateTime.Now, 1, device);
+            var executer = new Executer(_Fixture.Scheduler, task);
             Assert.True((bool)executer.Call("ConnectToService"));
 
             Assert.True((bool)executer.Call("StartMeterVerification"));
@@ -290,6 +291,21 @@ namespace Service.Tests
             // A passed run is stored: report, test and device info, data and the task's history.
             executer.Set("MVTaskStatusCode", TaskResultCodes.MVPassed);
             Assert.True((bool)executer.Call("UpdateDatabase"));
+            // ...and mailed (the task has no account of its own: the global one) with the device and the result.
+            var smtp = new SmtpListener();
+            Client.UpdateGlobalSettings(new GlobalSettingsDefinition
+            {
+                MeterVerificationEmailAccountInfo = new MeterVerificationEmailAccountInfo
+                {
+                    AccountName = "mv", EmailAddress = "mv@example.org", Password = Client.Base64Encode("secret"),
+                    SMTPServerName = "127.0.0.1", PortNumber = smtp.Port, ToList = "ops@example.org"
+                }
+            });
+            task.MeterVerificationEmailAccountInfo = null;
+            executer.Call("SendMail");
+            Assert.True(smtp.Mail.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Contains("Device: FT-9006, Type: 2700, Revision: 7", smtp.Mail.Result);
+            Assert.Contains(TaskResultCodes.GetResult(TaskResultCodes.MVPassed), smtp.Mail.Result);
             executer.Call("Dispose");
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
             {
