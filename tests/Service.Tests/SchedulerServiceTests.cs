@@ -236,7 +236,16 @@ namespace Service.Tests
             Assert.Equal("Test FT-9004", kept.MeterVerificationTestInfo.TestName);
             Assert.True(kept.Trigger.TriggerTime > DateTime.Now.AddHours(12));
 
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";"))
+            // A task found more than a minute overdue, and one due while the scheduler is off, end with their own results.
+            var device = new AMSDeviceInfo { AMSTag = "FT-9007", AMSId = "0003102000-9007", Protocol = "FF", DevRev = "7" };
+            Assert.True(Client.AddTask(NewTask("FT-9007", DateTime.Now.AddMinutes(-5), 1, device)));
+            Assert.NotNull(_Fixture.Callbacks.WaitFor("FT-9007: " + TaskResultCodes.GetResult(TaskResultCodes.DueTimeInPast), RunTimeout));
+            Client.SetSchedulerSate(false);
+            Assert.True(Client.AddTask(NewTask("FT-9008", DateTime.Now.AddSeconds(1), 1, device)));
+            Assert.NotNull(_Fixture.Callbacks.WaitFor("FT-9008: " + TaskResultCodes.GetResult(TaskResultCodes.SchedulerNotEnabled), RunTimeout));
+            Client.SetSchedulerSate(true);
+
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
             {
                 connection.Open();
                 var command = new SQLiteCommand("SELECT TaskStatusCode, TaskGroupName FROM MVSchedulerHistory WHERE AMSTag = @tag", connection);
@@ -255,7 +264,8 @@ namespace Service.Tests
         {
             AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9006");
             SimulatedDevice simulated = OpcServerSimulator.Instance.GetDevice("/DeviceId/" + device.AMSId);
-            var executer = new Executer(_Fixture.Scheduler, NewTask("FT-9006", DateTime.Now, 1, device));
+            var task = NewTask("FT-9006", DateTime.Now, 1, device);
+            var executer = new Executer(_Fixture.Scheduler, task);
             Assert.True((bool)executer.Call("ConnectToService"));
 
             Assert.True((bool)executer.Call("StartMeterVerification"));
@@ -277,6 +287,39 @@ namespace Service.Tests
 
             Assert.True((bool)executer.Call("ResetDiagnosticTargetModeToOOS"));
             Assert.Equal(8, simulated.GetValue("DB/MODE_BLK_TARGET"));
+
+            // A passed run is stored: report, test and device info, data and the task's history.
+            executer.Set("MVTaskStatusCode", TaskResultCodes.MVPassed);
+            Assert.True((bool)executer.Call("UpdateDatabase"));
+            // ...and mailed (the task has no account of its own: the global one) with the device and the result.
+            var smtp = new SmtpListener();
+            Client.UpdateGlobalSettings(new GlobalSettingsDefinition
+            {
+                MeterVerificationEmailAccountInfo = new MeterVerificationEmailAccountInfo
+                {
+                    AccountName = "mv", EmailAddress = "mv@example.org", Password = Client.Base64Encode("secret"),
+                    SMTPServerName = "127.0.0.1", PortNumber = smtp.Port, ToList = "ops@example.org"
+                }
+            });
+            task.MeterVerificationEmailAccountInfo = null;
+            executer.Call("SendMail");
+            Assert.True(smtp.Mail.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Contains("Device: FT-9006, Type: 2700, Revision: 7", smtp.Mail.Result);
+            Assert.Contains(TaskResultCodes.GetResult(TaskResultCodes.MVPassed), smtp.Mail.Result);
+            executer.Call("Dispose");
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
+            {
+                connection.Open();
+                var command = new SQLiteCommand("SELECT r.SensorSerialNumber, t.TestName, d.Protocol, (SELECT COUNT(*) FROM MVData m WHERE m.ReportID = r.ID), h.TaskStatusCode " +
+                    "FROM MVReport r JOIN MVTestInfo t ON t.ReportID = r.ID JOIN MVDeviceInfo d ON d.ReportID = r.ID JOIN MVSchedulerHistory h ON h.AMSTag = r.AMSTag WHERE r.AMSTag = @tag", connection);
+                command.Parameters.AddWithValue("@tag", "FT-9006");
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(new object[] { "1234567", "Test FT-9006", "FF", true, (long)TaskResultCodes.MVPassed },
+                        new object[] { reader.GetString(0), reader.GetString(1), reader.GetString(2), reader.GetInt64(3) > 0, reader.GetInt64(4) });
+                }
+            }
         }
 
         /// <summary>An MV task executer of the service, its private steps called by name.</summary>
@@ -291,15 +334,30 @@ namespace Service.Tests
                 Set("MVDefinition", definition);
             }
 
+            /// <summary>
+            /// Runs the step on a thread of its own, as the executer runs (a WCF client call leaves an
+            /// ambient transaction on the test thread under Mono, which the database writes would join).
+            /// </summary>
             public object Call(string step)
             {
-                object result = _Executer.GetType().GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(_Executer, null);
+                object result = null;
+                Exception error = null;
+                var thread = new System.Threading.Thread(() =>
+                {
+                    try { result = _Executer.GetType().GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, Type.EmptyTypes, null).Invoke(_Executer, null); }
+                    catch (TargetInvocationException e) { error = e.InnerException; }
+                });
+                thread.Start();
+                thread.Join();
+                if (error != null)
+                    throw error;
                 if (step == "ConnectToService" && (bool)result)
                 {
                     object scheduler = Get("Service");
                     var device = (SnapOnDevice)scheduler.GetType().GetMethod("GetDevice").Invoke(scheduler, new[] { Get("ConnnectionID") });
-                    device.ReadFeatures();
                     Set("Device", device);
+                    Call("IsDeviceConnected");
+                    device.ReadFeatures();
                     Set("_AuditTrail", new AuditTrail((AMSDeviceIdentity)device.Identity));
                 }
                 return result;
@@ -310,7 +368,7 @@ namespace Service.Tests
                 return _Executer.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_Executer);
             }
 
-            private void Set(string field, object value)
+            public void Set(string field, object value)
             {
                 _Executer.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_Executer, value);
             }

@@ -34,12 +34,19 @@ namespace SOLRELIO.Common
 		}
 
 		/// <summary>
-		/// The first item whose value is the number the text gives, or null.
+		/// The first item whose value is the given text, or null.
 		/// </summary>
 		public EnumItemDefinition GetItemMatchingValue(string value)
 		{
-			int number;
-			return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? GetItemMatchingValue(number) : null;
+			foreach (IConfigurationElement element in Children)
+			{
+				EnumItemDefinition item = element as EnumItemDefinition;
+				if (item != null && item.Value == value)
+				{
+					return item;
+				}
+			}
+			return null;
 		}
 	}
 }

@@ -11,9 +11,6 @@ namespace SOLRELIO.Localization
 
 		IDPIPackage Package { get; set; }
 
-		/// <summary>
-		/// Loads the strings of a language file; false when it cannot be read.
-		/// </summary>
-		bool Load(string fileName);
+		bool Load(string langFile);
 	}
 }
