@@ -56,16 +56,7 @@ namespace SOLRELIO.Localization
 			{
 				return false;
 			}
-			Dictionary<string, string> strings = new Dictionary<string, string>();
-			foreach (string line in File.ReadAllLines(langFile))
-			{
-				int separator = line.IndexOf('=');
-				if (separator > 0)
-				{
-					strings[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
-				}
-			}
-			_Strings = strings;
+			_Strings = ReadStrings(langFile);
 			return true;
 		}
 
@@ -82,6 +73,12 @@ namespace SOLRELIO.Localization
 				Log.Error("Language file " + path + " not found");
 				return strings;
 			}
+			return ReadStrings(path);
+		}
+
+		private static Dictionary<string, string> ReadStrings(string path)
+		{
+			Dictionary<string, string> strings = new Dictionary<string, string>();
 			foreach (string line in File.ReadAllLines(path))
 			{
 				int separator = line.IndexOf('=');
