@@ -18,12 +18,7 @@ namespace SOLRELIO.Data
 		/// The value shown: the last one from the device or from the user.
 		/// </summary>
 		protected object _UserValue;
-		/// <summary>
-		/// The last value that came from the device.
-		/// </summary>
-		protected object _DeviceValue;
 		private VariableDefinition _Definition;
-		private string _Text;
 
 		public DataItem(VariableDefinition dataItemDefinition, IDevice device, IResourceProvider stringProvider)
 		{
@@ -70,7 +65,6 @@ namespace SOLRELIO.Data
 			get { return GetFormatedText(); }
 			set
 			{
-				_Text = value;
 				OnPropertyChanged("Text");
 			}
 		}
@@ -114,7 +108,6 @@ namespace SOLRELIO.Data
 		/// </summary>
 		protected void ForceSetDeviceValue(object value)
 		{
-			_DeviceValue = value;
 			SetValue(value);
 		}
 
