@@ -3,7 +3,7 @@ using SOLRELIO.Common;
 namespace SOLRELIO.Configuration
 {
 	/// <summary>
-	/// The configuration of a client device: its groups and features.
+	/// The configuration of a client device's UI: its groups, features and widgets.
 	/// </summary>
 	public class DeviceConfiguration : Configuration
 	{

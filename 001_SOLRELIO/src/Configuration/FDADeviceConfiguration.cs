@@ -5,7 +5,8 @@ using SOLRELIO.Common;
 namespace SOLRELIO.Configuration
 {
 	/// <summary>
-	/// The configuration of a device's UI: variables, enumerations, groups and features.
+	/// The configuration of a device's data: variables, enumerations, validators, formatters and
+	/// subscriptions.
 	/// </summary>
 	public class FDADeviceConfiguration : Configuration
 	{
