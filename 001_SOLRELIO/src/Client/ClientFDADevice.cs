@@ -560,12 +560,11 @@ namespace SOLRELIO.Client
 		}
 
 		/// <summary>
-		/// A new validator of the type a validator definition names, or null when the type is not found.
+		/// A new validator of the type a validator definition names; a type that is not found throws.
 		/// </summary>
 		public IValidator GetValidator(string type)
 		{
-			Type validatorType = TypeLoader.LoadType(type);
-			return validatorType == null ? null : (IValidator)Activator.CreateInstance(validatorType);
+			return (IValidator)Activator.CreateInstance(TypeLoader.LoadType(type));
 		}
 
 		#endregion
