@@ -3,7 +3,8 @@ using System;
 namespace SOLRELIO.Configuration
 {
 	/// <summary>
-	/// A configuration element with the common attributes value, type, typeOf, dataType and access.
+	/// A configuration element with the common attributes value, type, typeOf, dataType, access and
+	/// formatter.
 	/// </summary>
 	[Serializable]
 	public class ElementDefinition : ConfigurationElement
