@@ -61,17 +61,24 @@ namespace SOLRELIO.DortaTro.Service
         }
 
         /// <summary>
-        /// Creates both AMS audit-trail objects from their ProgIDs; a ProgID that is not registered
-        /// throws out of the constructor.
+        /// Returns false if either ProgID is missing; the members then stay null and WriteEventLog
+        /// fails into its catch.
         /// </summary>
         private bool InitializeObjects()
         {
-            _IIterByNameForEvtWriteIter = (IIterByName)Interaction.CreateObject("AmsAtInter.EvtWriteIter");
-            // The same COM object serves as both the name setter and the data passed to LogEvent,
-            // so values set by name are what gets logged.
-            _IDataForEvtWriteIter = (IData)this._IIterByNameForEvtWriteIter;
+            try
+            {
+                _IIterByNameForEvtWriteIter = (IIterByName)Interaction.CreateObject("AmsAtInter.EvtWriteIter");
+                // The same COM object serves as both the name setter and the data passed to LogEvent,
+                // so values set by name are what gets logged.
+                _IDataForEvtWriteIter = (IData)this._IIterByNameForEvtWriteIter;
 
-            _IEventWriteBrokerProxy = (IEventWriteBrokerProxy)Interaction.CreateObject("AmsAtInter.EvtWriteBrokerProxy");
+                _IEventWriteBrokerProxy = (IEventWriteBrokerProxy)Interaction.CreateObject("AmsAtInter.EvtWriteBrokerProxy");
+            }
+            catch (Exception)
+            {
+                return false;
+            }
 
 
             return true;
