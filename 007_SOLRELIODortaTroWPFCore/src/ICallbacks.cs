@@ -57,7 +57,6 @@ namespace SOLRELIO.DortaTro.WPFCore
         AMSDeviceInfoList GetAvailableDeviceList();
 
         [OperationContract]
-        [ServiceKnownType(typeof(SnapOnTaskDefinition))]
         SnapOnTaskDefinition GetTask(string taskID);
 
         [OperationContract]
