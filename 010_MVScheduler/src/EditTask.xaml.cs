@@ -178,7 +178,7 @@ namespace MVScheduler
             foreach (string day in TxtDays.Text.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int index = repeat == TaskBuilder.Weekly ? Array.FindIndex(dayNames, name => string.Compare(name, day, true) == 0) : -1;
-                if (index < 0 && (!int.TryParse(day, out index) || index < 0 || index >= days.Length))
+                if (index < 0 && (!int.TryParse(day, out index) || index < (repeat == TaskBuilder.Monthly ? 1 : 0) || index >= days.Length))
                 {
                     DPIMessageBox.Show(Global.GetString("InvalidSchedule"), Global.GetString("MVSchedulerTitle"), DPIMessageBoxButtons.OK, MessageBoxImage.Warning);
                     return false;
