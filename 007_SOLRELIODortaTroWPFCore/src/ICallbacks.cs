@@ -57,6 +57,7 @@ namespace SOLRELIO.DortaTro.WPFCore
         AMSDeviceInfoList GetAvailableDeviceList();
 
         [OperationContract]
+        [ServiceKnownType(typeof(SnapOnTaskDefinition))]
         SnapOnTaskDefinition GetTask(string taskID);
 
         [OperationContract]
