@@ -22,13 +22,8 @@ namespace SOLRELIO.DortaTro.Service
             {
                 if (string.IsNullOrEmpty(_Path))
                 {
-                    // CodeBase is a URI, so its local path gives a plain file system path; a
-                    // "file:\" prefix left on it is stripped.
+                    // CodeBase is a URI, so its local path gives a plain file system path.
                     _Path = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-                    if (_Path.Contains("file:\\"))
-                    {
-                        _Path = _Path.Replace("file:\\", "");
-                    }
                 }
 
                 return _Path;

@@ -45,10 +45,6 @@ namespace SOLRELIO.DortaTro.Service
                 if (_ResourceProvider == null)
                 {
                     string filePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-                    if (filePath.Contains("file:\\"))
-                    {
-                        filePath = filePath.Replace("file:\\", "");
-                    }
                     DPIPackage package = new DPIPackage(filePath);
 
                     _ResourceProvider = new ResourceProvider();

@@ -93,10 +93,6 @@ namespace MVScheduler
                 if (_ResourceProvider == null)
                 {
                     string path = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-                    if (path.Contains(@"file:\"))
-                    {
-                        path = path.Replace(@"file:\", "");
-                    }
                     SOLRELIO.Core.DPIPackage package = new SOLRELIO.Core.DPIPackage(path);
                     _ResourceProvider = new SOLRELIO.Localization.ResourceProvider() { Package = package };
                     // The language is fixed at 1033 and is the ID written in the log message on
