@@ -83,6 +83,9 @@ namespace MVScheduler
                     catch (Exception ex)
                     {
                         SOLRELIO.Log.Error("WCFClient::Connect: the scheduler service could not be reached (attempt " + _RetryCount + ")", ex);
+                        // The next attempt makes a new factory; this one is let go with its channel.
+                        if (_ChannelFactory != null)
+                            _ChannelFactory.Abort();
                         SetConnectionStatus(false);
                     }
                 }
