@@ -245,8 +245,6 @@ public override StatusCode Read(OperationContext context, ItemCollection itemsTo
                             DDCommand ddCommand = new DDCommand(this, _Channel);
                             if (ddCommand != null)
                             {
-                                ItemValueCollection newItems = new ItemValueCollection();
-
                                 ItemResultCollection tempResult = null;
                                 statusCode = ddCommand.Write(context, itemsToWrite, out tempResult, out diagnosticInfo);
                                 if (!StatusCode.IsGood(statusCode))
