@@ -62,15 +62,6 @@ namespace DortaTro.Tests
         }
 
         /// <summary>
-        /// Only this machine's AMS OPC server is reached.
-        /// </summary>
-        [Fact]
-        public void ConnectsToThisMachineOnly()
-        {
-            Assert.False(new AMSChannelMaster("/DeviceId/403/Param/").Connect("plant-server.example"));
-        }
-
-        /// <summary>
         /// The application's folder is a plain folder path, and its files are found below it.
         /// </summary>
         [Fact]

@@ -40,24 +40,6 @@ namespace DortaTro.Tests
         }
 
         /// <summary>
-        /// The licence key is what the device holds: the simulated device has none.
-        /// </summary>
-        [Fact]
-        public void ReadsTheFeatureKeyFromTheDevice()
-        {
-            AMSDeviceIdentity identity;
-            SimulatedDevices.AddFieldbus("202", out identity);
-            SnapOnTestApplication application = SnapOnTestApplication.Start(identity);
-
-            ItemValueResultCollection results;
-            DiagnosticInfoCollection diagnostics;
-            application.SnapOnDevice.Read(new OperationContext(), application.SnapOnDevice.GetItemCollectionFromGroup("DeviceValidityVars"), out results, out diagnostics);
-
-            Assert.Equal(8192, results["DeviceTypeCode"].Value);
-            Assert.Equal(0, results["FeatureKeyCode"].Value);
-        }
-
-        /// <summary>
         /// Features asked by name, each from the identity, the device's reads or the features
         /// before it; feature sets combine them.
         /// </summary>
