@@ -75,25 +75,6 @@ namespace AMS.OPCServer
             }
         }
 
-        public void RemoveDevice(string moniker)
-        {
-            lock (Lock)
-            {
-                _Devices.RemoveAll(d => d.Moniker == moniker);
-            }
-        }
-
-        /// <summary>
-        /// Removes every device.
-        /// </summary>
-        public void Clear()
-        {
-            lock (Lock)
-            {
-                _Devices.Clear();
-            }
-        }
-
         private SimulatedDevice Add(SimulatedDevice device)
         {
             lock (Lock)
@@ -147,7 +128,7 @@ namespace AMS.OPCServer
                     resultID = ResultID.Da.E_RANGE;
                     return null;
                 }
-                quality = item.Quality;
+                quality = Quality.Good;
                 resultID = ResultID.S_OK;
                 return value;
             }
@@ -342,17 +323,6 @@ namespace AMS.OPCServer
             SetError(varName, 0);
         }
 
-        /// <summary>
-        /// The quality a successful read of the variable reports (Good unless set).
-        /// </summary>
-        public void SetQuality(string varName, Quality quality)
-        {
-            lock (_Server.Lock)
-            {
-                GetItem(varName).Quality = quality;
-            }
-        }
-
         private SimulatedItem GetItem(string varName)
         {
             SimulatedItem item;
@@ -416,7 +386,6 @@ namespace AMS.OPCServer
             Device = device;
             VarName = varName;
             ItemName = itemName;
-            Quality = Quality.Good;
         }
 
         public SimulatedDevice Device { get; private set; }
@@ -425,7 +394,6 @@ namespace AMS.OPCServer
         public bool IsHartFrame { get; set; }
         public byte[] LastAnswer { get; set; }
         public int ErrorCode { get; set; }
-        public Quality Quality { get; set; }
         public string IndexVarName { get; set; }
         public Dictionary<int, object> IndexedValues = new Dictionary<int, object>();
         private object _Value;

@@ -63,7 +63,6 @@ namespace Opc
     public struct ResultID
     {
         public static readonly ResultID S_OK = new ResultID("S_OK", 0);
-        public static readonly ResultID E_FAIL = new ResultID("E_FAIL", unchecked((int)0x80004005));
 
         /// <summary>
         /// Result codes of the data access specification.

@@ -21,8 +21,6 @@ namespace Opc.Da
             _Url = url;
         }
 
-        public URL Url { get { return _Url; } }
-
         public bool IsConnected { get { return _Server != null; } }
 
         /// <summary>
@@ -271,8 +269,6 @@ namespace Opc.Da
             _QualityBits = quality;
         }
 
-        public qualityBits QualityBits { get { return _QualityBits; } }
-
         public static bool operator ==(Quality a, Quality b) { return a._QualityBits == b._QualityBits; }
         public static bool operator !=(Quality a, Quality b) { return a._QualityBits != b._QualityBits; }
         public override bool Equals(object obj) { return obj is Quality && ((Quality)obj)._QualityBits == _QualityBits; }
@@ -294,12 +290,7 @@ namespace Opc.Da
     {
         public BrowsePosition(ItemIdentifier itemID, BrowseFilters filters)
         {
-            ItemID = itemID;
-            Filters = filters;
         }
-
-        public ItemIdentifier ItemID { get; private set; }
-        public BrowseFilters Filters { get; private set; }
     }
 
     /// <summary>
