@@ -33,7 +33,7 @@ namespace DortaTro.Tests
         }
 
         /// <summary>
-        /// A write reaches the device; an indexed write goes to the index last written.
+        /// A write of DD items reaches the device, each item with its own status.
         /// </summary>
         [Fact]
         public void WritesDDItems()
