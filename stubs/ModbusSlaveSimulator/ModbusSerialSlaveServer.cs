@@ -254,10 +254,7 @@ namespace ModbusSlaveSimulator
         {
             _Stopping = true;
             _Thread.Join(1000);
-            if (_Terminal != null)
-                _Terminal.Dispose();
-            else
-                PseudoTerminal.Close(_Fd);
+            _Terminal.Dispose();
         }
     }
 }

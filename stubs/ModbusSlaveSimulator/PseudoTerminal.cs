@@ -1,10 +1,12 @@
 // Stand-in for a Modbus slave device: the serial line of the simulated slave used by tests and
 // tries of the Modbus master (003). A pseudo-terminal pair made through libc (posix_openpt,
 // grantpt, unlockpt, ptsname); the slave serves the master side and the Modbus master opens the
-// slave side (/dev/pts/N) as its serial port. Both sides are set raw (no echo, no CR/LF mapping).
+// slave side (/dev/pts/N) as its serial port. The slave side is set raw (no echo, no CR/LF
+// mapping) through the stand-in serial port, which this class holds open on it.
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
+using SerialPortStandIn;
 
 namespace ModbusSlaveSimulator
 {
@@ -12,7 +14,6 @@ namespace ModbusSlaveSimulator
     {
         private const int O_RDWR = 0x2;
         private const int O_NOCTTY = 0x100;
-        private const int TCSANOW = 0;
         private const short POLLIN = 0x1;
 
         [StructLayout(LayoutKind.Sequential)]
@@ -36,19 +37,7 @@ namespace ModbusSlaveSimulator
         private static extern IntPtr ptsname(int fd);
 
         [DllImport("libc", SetLastError = true)]
-        private static extern int open(string path, int flags);
-
-        [DllImport("libc", SetLastError = true)]
         private static extern int close(int fd);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int tcgetattr(int fd, byte[] termios);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int tcsetattr(int fd, int optionalActions, byte[] termios);
-
-        [DllImport("libc")]
-        private static extern void cfmakeraw(byte[] termios);
 
         [DllImport("libc", SetLastError = true)]
         private static extern int poll([In, Out] PollFd[] fds, UIntPtr count, int timeout);
@@ -59,7 +48,7 @@ namespace ModbusSlaveSimulator
         [DllImport("libc", SetLastError = true)]
         private static extern IntPtr write(int fd, byte[] buffer, UIntPtr count);
 
-        private int _SlaveKeepFd = -1;
+        private PtySerialPort _SlaveKeep;
 
         private PseudoTerminal()
         {
@@ -86,7 +75,9 @@ namespace ModbusSlaveSimulator
                 if (name == IntPtr.Zero)
                     throw new Win32Exception(Marshal.GetLastWin32Error(), "ptsname failed");
                 terminal.SlavePath = Marshal.PtrToStringAnsi(name);
-                terminal._SlaveKeepFd = OpenRaw(terminal.SlavePath);
+                terminal._SlaveKeep = new PtySerialPort(terminal.SlavePath);
+                if (!terminal._SlaveKeep.BeginCommStateUpdate() || !terminal._SlaveKeep.CompleteCommStateUpdate())
+                    throw new Win32Exception(Marshal.GetLastWin32Error(), "cannot set " + terminal.SlavePath + " raw");
                 return terminal;
             }
             catch
@@ -94,28 +85,6 @@ namespace ModbusSlaveSimulator
                 terminal.Dispose();
                 throw;
             }
-        }
-
-        /// <summary>
-        /// Opens a terminal device for reading and writing and sets it raw.
-        /// </summary>
-        public static int OpenRaw(string path)
-        {
-            int fd = Check(open(path, O_RDWR | O_NOCTTY), "open " + path);
-            var termios = new byte[256];
-            if (tcgetattr(fd, termios) != 0 || MakeRaw(fd, termios) != 0)
-            {
-                int error = Marshal.GetLastWin32Error();
-                close(fd);
-                throw new Win32Exception(error, "cannot set " + path + " raw");
-            }
-            return fd;
-        }
-
-        private static int MakeRaw(int fd, byte[] termios)
-        {
-            cfmakeraw(termios);
-            return tcsetattr(fd, TCSANOW, termios);
         }
 
         /// <summary>
@@ -171,8 +140,8 @@ namespace ModbusSlaveSimulator
 
         public void Dispose()
         {
-            Close(_SlaveKeepFd);
-            _SlaveKeepFd = -1;
+            if (_SlaveKeep != null)
+                _SlaveKeep.Close();
             Close(MasterFd);
             MasterFd = -1;
         }

@@ -36,7 +36,6 @@ namespace ModbusSlaveSimulator
         private readonly bool[] _Coils;
         private readonly bool[] _DiscreteInputs;
         private readonly List<IDisposable> _Servers = new List<IDisposable>();
-        private int _RequestCount;
 
         public SimulatedModbusSlave()
             : this(1, DefaultTableSize)
@@ -61,14 +60,6 @@ namespace ModbusSlaveSimulator
         /// TCP the slave also answers 0 and 255 ("the device itself") and stays silent for others.
         /// </summary>
         public byte UnitId { get; set; }
-
-        /// <summary>
-        /// Number of requests addressed to this slave that it has processed (answered or broadcast).
-        /// </summary>
-        public int RequestCount
-        {
-            get { lock (_TableLock) { return _RequestCount; } }
-        }
 
         #region Table access for tests
 
@@ -133,17 +124,6 @@ namespace ModbusSlaveSimulator
         }
 
         /// <summary>
-        /// Serves RTU or ASCII on an existing terminal device, e.g. one end of a pty pair made by
-        /// `socat -d -d pty,raw,echo=0 pty,raw,echo=0`, the master opening the other end.
-        /// </summary>
-        public void StartSerial(string path, ModbusSerialMode mode)
-        {
-            int fd = PseudoTerminal.OpenRaw(path);
-            var server = new ModbusSerialSlaveServer(this, fd, mode, null);
-            lock (_Servers) { _Servers.Add(server); }
-        }
-
-        /// <summary>
         /// Stops every TCP and serial server of this slave; the tables are kept.
         /// </summary>
         public void Stop()
@@ -188,7 +168,6 @@ namespace ModbusSlaveSimulator
         {
             lock (_TableLock)
             {
-                _RequestCount++;
                 byte functionCode = pdu.Length > 0 ? pdu[0] : (byte)0;
                 byte exceptionCode;
                 byte[] response;
