@@ -99,8 +99,8 @@ namespace SOLRELIO.Modbus
                 return;
             }
             DiagnosticInfo errorInfo;
-            // The channel is obtained only to check that this connection type can be opened, and
-            // it is not used later. A null errorInfo with a non-null channel counts as success.
+            // The channel is obtained only to check that this connection type can be opened; it
+            // is given back below. A null errorInfo with a non-null channel counts as success.
             var channel = SOLRELIO.Network.ChannelFactory.GetChannel(new OperationContext(), ConnectionProperties, SOLRELIOApplication, out errorInfo);
             if (channel == null || (errorInfo != null && StatusCode.IsError(errorInfo.StatusCode)))
             {
