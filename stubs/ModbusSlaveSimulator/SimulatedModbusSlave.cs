@@ -4,7 +4,7 @@
 // request and the tables; writes change the tables. Anything else gets an exception reply
 // (0x80|fc with 01 illegal function, 02 illegal data address or 03 illegal data value).
 // It serves Modbus TCP on 127.0.0.1 (StartTcp) and RTU or ASCII on a serial line (StartSerial),
-// by default on a pseudo-terminal it creates itself.
+// on a pseudo-terminal it creates itself.
 using System;
 using System.Collections.Generic;
 
