@@ -123,6 +123,49 @@ namespace DortaTro.Tests
         }
 
         /// <summary>
+        /// The meter verification items of a HART transmitter as 008's and 009's run and 011's
+        /// history sync use them: run control written in one frame, the run status read in one,
+        /// and the run log entry read by the index the run selects (kept in the index cache and
+        /// carried by the log read's request).
+        /// </summary>
+        [Fact]
+        public void RunsMeterVerificationItemsOverHart()
+        {
+            AMSDeviceIdentity identity;
+            SimulatedHartDevice hart = SimulatedDevices.AddHart("506", out identity);
+            List<byte[]> frames = new List<byte[]>();
+            OpcServerSimulator.Instance.GetDevice("/DeviceId/506").HartResponder = frame => { frames.Add(frame); return hart.AnswerCommand(frame); };
+            SnapOnDevice device = SnapOnTestApplication.Start(identity).SnapOnDevice;
+
+            ItemValueCollection start = new ItemValueCollection { new ItemValue("EnableFCFVerification", 6), new ItemValue("StiffnessLimitSetpoint", .04), new ItemValue("OutputStateDuringFCFV", 0) };
+            ItemResultCollection written;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(device.Write(new OperationContext(), start, out written, out diagnostics)));
+            Assert.Equal(205, frames.Single()[0]);
+            Assert.Equal(6, device.ReadValue<int>("EnableFCFVerification"));
+            Assert.Equal(.04f, device.ReadValue<float>("StiffnessLimitSetpoint"));
+
+            hart.Set("StateAtAbort", 3);
+            hart.Set("StiffnessOutOfLimitsRPO", 1);
+            frames.Clear();
+            ItemValueResultCollection status;
+            ItemCollection result = new ItemCollection { new Item("AbortCode"), new Item("StateAtAbort"), new Item("StiffnessOutOfLimitsLPO"), new Item("StiffnessOutOfLimitsRPO") };
+            Assert.True(StatusCode.IsGood(device.MsgRead(new OperationContext(), result, out status, out diagnostics)));
+            Assert.Equal(new[] { 0, 3, 0, 1 }, status.Cast<ItemValueResult>().Select(r => System.Convert.ToInt32(r.Value)));
+            Assert.Equal(206, frames.Single()[0]);
+
+            hart.Set("FCFVDatalog_RunNumber", 12);
+            hart.Set("FCFVDatalog_TimeInitiated", 86400);
+            hart.Set("FCFVDatalog_LPONormalizedData", 0.25f);
+            frames.Clear();
+            Assert.True(StatusCode.IsGood(device.MsgWrite("FCFVDatalog_Index", 1)));
+            Assert.Equal(12, device.ReadValue<int>("FCFVDatalog_RunNumber"));
+            Assert.Equal(new byte[] { 207, 1, 1 }, frames.Single());
+            Assert.Equal(86400u, device.ReadValue<uint>("FCFVDatalog_TimeInitiated"));
+            Assert.Equal(0.25f, device.ReadValue<float>("FCFVDatalog_LPONormalizedData"));
+        }
+
+        /// <summary>
         /// HART never uses the DD configuration: without one (as the scheduler app sets up its
         /// HART source) the HART setup still goes on.
         /// </summary>
