@@ -124,12 +124,13 @@ namespace MVScheduler
         {
             if (Interlocked.Exchange(ref _Reconnecting, 1) == 1)
                 return;
-            ThreadPool.QueueUserWorkItem(state =>
+            // A thread of its own: the loop sleeps, and pool threads are what WCF answers on.
+            new Thread(() =>
             {
                 while (!Open())
                     Thread.Sleep(5000);
                 Interlocked.Exchange(ref _Reconnecting, 0);
-            });
+            }) { IsBackground = true }.Start();
         }
 
         private void SetConnectionStatus(bool status)

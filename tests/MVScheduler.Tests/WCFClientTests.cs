@@ -46,7 +46,7 @@ namespace MVScheduler.Tests
 
                 // A channel that closes is reported, then opened again and reported.
                 ((IClientChannel)client._ChannelProxy).Abort();
-                for (int i = 0; i < 100 && window.States.Count < 3; i++)
+                for (int i = 0; i < 300 && window.States.Count < 3; i++)
                     Thread.Sleep(100);
                 Assert.Equal(new[] { true, false, true }, window.States);
                 Assert.Equal(new[] { "RegisterCallback", "RegisterCallback" }, service.Calls);

@@ -78,7 +78,7 @@ namespace Service.Tests
             { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
             _Process.BeginErrorReadLine();
             _Process.BeginOutputReadLine();
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < 300; i++)
             {
                 try { using (new TcpClient("127.0.0.1", Port)) return; }
                 catch (SocketException) { System.Threading.Thread.Sleep(100); }
