@@ -267,6 +267,8 @@ namespace Service.Tests
             var task = NewTask("FT-9006", DateTime.Now, 1, device);
             var executer = new Executer(_Fixture.Scheduler, task);
             Assert.True((bool)executer.Call("ConnectToService"));
+            var identity = (AMSDeviceIdentity)executer.Get("Identity");
+            Assert.Equal(new[] { "FT9006", "319006", "779006", "CMF025" }, new[] { identity.DeviceTag, identity.DeviceID, identity.TransmitterSerialNumber, identity.SensorModel });
 
             Assert.True((bool)executer.Call("StartMeterVerification"));
             Assert.Equal(new object[] { 1, 1, 128 }, new[] { "DB/FCF_VERIFY_ENABLE", "DB/FCF_OUTPUT_STATE", "DB/MODE_BLK_TARGET" }.Select(simulated.GetValue));
@@ -363,7 +365,7 @@ namespace Service.Tests
                 return result;
             }
 
-            private object Get(string field)
+            public object Get(string field)
             {
                 return _Executer.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_Executer);
             }

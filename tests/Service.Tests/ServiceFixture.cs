@@ -96,6 +96,11 @@ namespace Service.Tests
             device.SetValue("TB/SW_REV", 7);
             device.SetValue("TB/SENSOR_SN", 1234567);
             device.SetValue("TB/FEATURE_KEY", 0);
+            device.SetValue("TB/DEVICE_ID", "31" + serial);
+            device.SetValue("TB/TAG", "FT" + serial);
+            device.SetValue("TB/LONG_TAG", "Flow transmitter " + serial);
+            device.SetValue("TB/FINAL_ASSEMBLY", "77" + serial);
+            device.SetValue("TB/SENSOR_TYPE", "CMF025 ");
             device.SetValue("TB/DENSITY", 0.9982f);
             device.SetValue("TB/MASS_FLOW", 12.5f);
             device.SetValue("TB/TEMPERATURE", 21.5f);
