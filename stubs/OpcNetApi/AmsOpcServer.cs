@@ -6,10 +6,16 @@
 //   <moniker>/Param/HART_Frame        the raw HART command item of a HART device.
 // Variable values live here: a write changes them, a read returns them. A write of HART_Frame hands
 // the request bytes to the device's HartResponder and a later read returns what it answered.
+// The server starts with the devices of the file AMSOPCServerDevices.xml beside this assembly, when
+// it is there (see LoadDevices); other devices are added in code.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using HartDeviceSimulator;
 using Opc;
 using Opc.Da;
 
@@ -36,7 +42,10 @@ namespace AMS.OPCServer
         public const string ProgId = "AMS.OPCServer.1";
         public const string HartFrameItem = "HART_Frame";
 
-        private static readonly OpcServerSimulator _Instance = new OpcServerSimulator();
+        public const string DeviceFileName = "AMSOPCServerDevices.xml";
+
+        private static readonly OpcServerSimulator _Instance = LoadDevices(new OpcServerSimulator(), Path.Combine(
+            Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), DeviceFileName));
         public static OpcServerSimulator Instance { get { return _Instance; } }
 
         internal readonly object Lock = new object();
@@ -57,6 +66,47 @@ namespace AMS.OPCServer
         public SimulatedDevice AddFieldbusDevice(string moniker, string tag, string networkName)
         {
             return Add(new SimulatedDevice(this, moniker, tag, networkName, "BLOCK", false));
+        }
+
+        /// <summary>
+        /// Adds the devices of the file, if it is there:
+        ///   &lt;Device Moniker=".." Tag=".." Network=".." Protocol="HART|Fieldbus" Manufacturer=".."
+        ///           DeviceType=".." DeviceRevision=".."&gt;
+        ///     &lt;Variable Name=".." Type="Int32|Single|String|Boolean|.." Value=".."/&gt;
+        /// A HART device also names its HART configuration (HartConfiguration, relative to the file)
+        /// and its identity (ManufacturerId, DeviceTypeCode, DeviceId): a simulated HART device
+        /// (stubs/HartDeviceSimulator) holds its variables and answers its HART_Frame item.
+        /// </summary>
+        private static OpcServerSimulator LoadDevices(OpcServerSimulator server, string path)
+        {
+            if (!File.Exists(path))
+                return server;
+            foreach (XElement element in XDocument.Load(path).Root.Elements("Device"))
+            {
+                bool isHart = (string)element.Attribute("Protocol") == "HART";
+                SimulatedDevice device = server.Add(new SimulatedDevice(server, (string)element.Attribute("Moniker"), (string)element.Attribute("Tag"),
+                    (string)element.Attribute("Network"), isHart ? "Param" : "BLOCK", isHart));
+                device.Manufacturer = (string)element.Attribute("Manufacturer");
+                device.DeviceTypeName = (string)element.Attribute("DeviceType");
+                device.DeviceRevision = (int)element.Attribute("DeviceRevision");
+                SimulatedHartDevice hart = null;
+                if (isHart)
+                {
+                    hart = new SimulatedHartDevice(Path.Combine(Path.GetDirectoryName(path), (string)element.Attribute("HartConfiguration")), 0,
+                        (byte)(int)element.Attribute("ManufacturerId"), (byte)(int)element.Attribute("DeviceTypeCode"), (int)element.Attribute("DeviceId"));
+                    device.HartResponder = hart.AnswerCommand;
+                }
+                foreach (XElement variable in element.Elements("Variable"))
+                {
+                    object value = Convert.ChangeType((string)variable.Attribute("Value"),
+                        Type.GetType("System." + ((string)variable.Attribute("Type") ?? "String")), CultureInfo.InvariantCulture);
+                    if (hart != null)
+                        hart.Set((string)variable.Attribute("Name"), value);
+                    else
+                        device.SetValue((string)variable.Attribute("Name"), value);
+                }
+            }
+            return server;
         }
 
         /// <summary>

@@ -167,15 +167,7 @@ namespace Service.Tests
         {
             AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9002");
             Client.SetAMSUserName("operator");
-            var properties = new NamedProperties();
-            properties["CONNECTION_TYPE"] = "solrelio.SnapOn.Fieldbus";
-            properties["Protocol"] = "ff";
-            properties["AMSTag"] = device.AMSTag;
-            properties["AMSDeviceID"] = device.AMSId;
-            properties["VENDOR_NAME"] = device.Manufacturer;
-            properties["DEVICE_NAME"] = device.DevType;
-            properties["VERSION"] = device.DevRev;
-            properties["PlantServerName"] = "localhost";
+            NamedProperties properties = ConnectionProperties(device, "solrelio.SnapOn.Fieldbus");
             string connectionId, again;
             Assert.Equal(0u, Client.Connect(new WcfOperationContext(), properties.ToString(), out connectionId).StatusCode.Code);
             Assert.Equal("/DeviceId/0003102000-9002/BLOCK/", connectionId);
@@ -204,6 +196,44 @@ namespace Service.Tests
 
             Client.Disconnect(connectionId);
             Assert.Equal((uint)StatusCodes.BadNotConnected, Client.Read(connectionId, new WcfOperationContext(), new WcfItem("DeviceTypeCode"), out value, out diagnostic).Code);
+        }
+
+        private static NamedProperties ConnectionProperties(AMSDeviceInfo device, string connectionType)
+        {
+            var properties = new NamedProperties();
+            properties["CONNECTION_TYPE"] = connectionType;
+            properties["Protocol"] = device.Protocol;
+            properties["AMSTag"] = device.AMSTag;
+            properties["AMSDeviceID"] = device.AMSId;
+            properties["VENDOR_NAME"] = device.Manufacturer;
+            properties["DEVICE_NAME"] = device.DevType;
+            properties["VERSION"] = device.DevRev;
+            properties["PlantServerName"] = device.PlantServer;
+            return properties;
+        }
+
+        /// <summary>
+        /// The HART transmitter of the shipped AMSOPCServerDevices.xml, answered through its
+        /// HART_Frame item by the simulated HART device.
+        /// </summary>
+        [Fact]
+        public void ShippedHartTransmitterIsListedReadWrittenAndRunsIntoTheLicenceCheck()
+        {
+            AMSDeviceInfo device = Client.GetAvailableDeviceList().Single(d => d.AMSTag == "PT-1001");
+            string connectionId;
+            Assert.Equal(0u, Client.Connect(new WcfOperationContext(), ConnectionProperties(device, "solrelio.SnapOn.Hart").ToString(), out connectionId).StatusCode.Code);
+            WcfItemValueResult value;
+            WcfDiagnosticInfo diagnostic;
+            WcfItemResult written;
+            Assert.Equal(0u, Client.Read(connectionId, new WcfOperationContext(), new WcfItem("SensorSerialNumber"), out value, out diagnostic).Code);
+            Assert.Equal(7654321, Convert.ToInt32(value.Value));
+            Assert.Equal(0u, Client.Write(connectionId, new WcfOperationContext(), new WcfItemValue("StiffnessLimitSetpoint", 0.05f), out written, out diagnostic).Code);
+            Client.Read(connectionId, new WcfOperationContext(), new WcfItem("StiffnessLimitSetpoint"), out value, out diagnostic);
+            Assert.Equal(0.05f, Convert.ToSingle(value.Value));
+            Client.Disconnect(connectionId);
+
+            Assert.True(Client.AddTask(NewTask("PT-1001", DateTime.Now.AddSeconds(1), 1, device)));
+            Assert.NotNull(_Fixture.Callbacks.WaitFor("PT-1001: " + TaskResultCodes.GetResult(TaskResultCodes.MVNotEnabled), RunTimeout));
         }
 
         [Fact]
