@@ -408,7 +408,15 @@ namespace SOLRELIO.DortaTro.Service
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.MVProgressUpdate(mvTaskDef, message, progress, status);
+                        try
+                        {
+                            callback.MVProgressUpdate(mvTaskDef, message, progress, status);
+                        }
+                        catch (Exception ex)
+                        {
+                            _Log.Error("Exception at MVProgressUpdate", ex);
+                            CallbackList.Remove(callback);
+                        }
                     }
                     else
                     {
@@ -435,7 +443,15 @@ namespace SOLRELIO.DortaTro.Service
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.MVCurrentTabRefresh(TaskList);
+                        try
+                        {
+                            callback.MVCurrentTabRefresh(TaskList);
+                        }
+                        catch (Exception ex)
+                        {
+                            _Log.Error("Exception at MVCurrentTabRefresh", ex);
+                            CallbackList.Remove(callback);
+                        }
                     }
                     else
                     {

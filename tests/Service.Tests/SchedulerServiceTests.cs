@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.ServiceModel;
 using AMS.OPCServer;
 using Emerson.AMS.Public.AmsAtTlb.Interop;
 using SOLRELIO.Common;
@@ -160,6 +161,25 @@ namespace Service.Tests
             Assert.True(Client.SendMail(task, 0, "", true));
             Assert.True(smtp.Mail.Wait(TimeSpan.FromSeconds(20)));
             Assert.Contains("Subject: Meter Verification Test E-mail", smtp.Mail.Result);
+        }
+
+        [Fact]
+        public void ClientsGetCallbacksAfterAnotherClientHasLeft()
+        {
+            var gone = new DuplexChannelFactory<ISchedulerService>(new ClientCallbacks(), "SOLRELIOServiceEndpoint");
+            Assert.True(gone.CreateChannel().RegisterCallback());
+            gone.Abort();
+            var third = new ClientCallbacks();
+            var client = new DuplexChannelFactory<ISchedulerService>(third, "SOLRELIOServiceEndpoint").CreateChannel();
+            Assert.True(client.RegisterCallback());
+
+            object scheduler = _Fixture.Scheduler;
+            scheduler.GetType().GetMethod("MVProgressUpdate").Invoke(scheduler, new object[] { NewTask("Left", DateTime.Now, 1), "running", 10, 0 });
+            scheduler.GetType().GetMethod("MVCurrentTabRefresh").Invoke(scheduler, new object[] { new SnapOnTaskDefinitionList() });
+            Assert.NotNull(third.WaitFor("Left: running", RunTimeout));
+            Assert.NotNull(third.WaitFor("TabRefresh: 0", RunTimeout));
+            Assert.NotNull(_Fixture.Callbacks.WaitFor("TabRefresh: 0", RunTimeout));
+            ((IClientChannel)client).Abort();
         }
 
         [Fact]
