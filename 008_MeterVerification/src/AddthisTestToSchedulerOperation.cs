@@ -101,7 +101,7 @@ namespace MeterVerification
                 args[1] = string.Format(AddTaskXMLData, tagName, AMSUserName, protocol, testName, noteText, ownerName, compName, contName, Telephone);
                 // Waits two seconds after creating the COM object and before calling it.
                 Thread.Sleep(2000);
-                typeOfStorageClass.InvokeMember("AddTasktoSchedule", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.IgnoreReturn, null, storageObject, args);
+                typeOfStorageClass.InvokeMember("AddTasktoSchedule", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.IgnoreReturn, null, storageObject, args);
                 // Releases the COM object right away instead of waiting for the garbage collector.
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(storageObject);
             }

@@ -91,6 +91,21 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void AddThisTestToSchedulerHandsTheTaskXmlToTheScheduler()
+        {
+            SimulatedDevice simulated;
+            MeterVerificationSession session = MeterVerificationSession.Start("S6", out simulated);
+            WidgetController controller = new WidgetController(session.Device) { Definition = session.Device.DeviceConfiguration.GetWidgetDefinition("MeterWidgetVerification") };
+            controller.SetValue("TestName", "Weekly check");
+            // The scheduler's object is made in this process; its finalizer unlocks the COM server,
+            // whose last unlock calls user32: a lock held here keeps the count above zero.
+            MVScheduler.AMSComServer.Instance.Lock();
+
+            Assert.True(((AddthisTestToSchedulerOperation)controller.GetOrCreateOperation("AddthisTestToSchedulerOperation")).Execute());
+            Assert.Contains("<AmsTag>FT-S6</AmsTag><AmsUsername></AmsUsername><Protocol>ff</Protocol><TestName>Weekly check</TestName>", MVScheduler.AMSComLaunch.AmsData);
+        }
+
+        [Fact]
         public void HistoryExportWritesTheTitleAndLocalizedHeaderAsUtf16()
         {
             SimulatedDevice simulated;
