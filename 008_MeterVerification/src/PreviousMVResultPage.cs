@@ -107,7 +107,7 @@ namespace MeterVerification
             if (report == null)
                 return;
             MVData abortdata = App.MeterVerificationContext.GetMVData(report, "AbortCode");
-            int abortCode = Convert.ToInt16(abortdata.Value);
+            int abortCode = Convert.ToInt16(abortdata == null ? null : abortdata.Value);
             bool? result = report.Result;
 
             string ResultTxt = "";
