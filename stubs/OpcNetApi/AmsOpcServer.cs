@@ -84,8 +84,8 @@ namespace AMS.OPCServer
             foreach (XElement element in XDocument.Load(path).Root.Elements("Device"))
             {
                 bool isHart = (string)element.Attribute("Protocol") == "HART";
-                SimulatedDevice device = server.Add(new SimulatedDevice(server, (string)element.Attribute("Moniker"), (string)element.Attribute("Tag"),
-                    (string)element.Attribute("Network"), isHart ? "Param" : "BLOCK", isHart));
+                string moniker = (string)element.Attribute("Moniker"), tag = (string)element.Attribute("Tag"), network = (string)element.Attribute("Network");
+                SimulatedDevice device = isHart ? server.AddHartDevice(moniker, tag, network) : server.AddFieldbusDevice(moniker, tag, network);
                 device.Manufacturer = (string)element.Attribute("Manufacturer");
                 device.DeviceTypeName = (string)element.Attribute("DeviceType");
                 device.DeviceRevision = (int)element.Attribute("DeviceRevision");
