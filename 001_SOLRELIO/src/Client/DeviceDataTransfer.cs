@@ -36,6 +36,7 @@ namespace SOLRELIO.Client
         }
         public void Start()
         {
+            _isStopThread = false;
             _thread = new Thread(new ThreadStart(Run));
             _thread.Start();
         }
