@@ -39,6 +39,7 @@ namespace SOLRELIO.HART
             diagnosticInfo = null;
 
             // Every request parameter is sent with the value 0.
+            _Request.Parameters = new HartParameterCollection();
             foreach (HartParameterTag tag in _Tag.Request)
             {
                 var p = new HartParameter(tag.Name, tag.Length, tag.DataType);
