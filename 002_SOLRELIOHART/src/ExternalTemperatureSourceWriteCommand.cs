@@ -47,7 +47,6 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(context, "context");
             Guard.ArgumentNotNull(itemToWrite, "itemToWrite");
 
-            StatusCode stat = StatusCode.Good;
             result = new ItemResult(new WI(itemToWrite.Name), StatusCode.Good);
             diagnosticInfo = new DiagnosticInfo(StatusCode.Good);
 
@@ -82,11 +81,15 @@ namespace SOLRELIO.HART
                     holdStatus = _HartDataSource.Write(context, new V("EnableExternalTemperatureforGasCalc", false), out holdResult, out diagnosticInfo);
                 }
 
+                result.StatusCode = holdStatus;
+
                 if (StatusCode.IsGood(holdStatus))
                 {
                     holdResult = null;
                     holdStatus = _HartDataSource.Write(context, new V("EnableExternalTempVisc", false), out holdResult, out diagnosticInfo);
                 }
+
+                result.StatusCode = holdStatus;
             }
 
             if (Convert.ToInt32 (itemToWrite.Value) == 0)   // 0 = Clear Polling Slots
@@ -95,9 +98,8 @@ namespace SOLRELIO.HART
                 result.StatusCode = holdStatus;
             }
 
-            // Always returns Good. The outcome of the device writes is reported only through
-            // result.StatusCode.
-            return stat;
+            // The outcome of the device writes, as also given in result.StatusCode.
+            return result.StatusCode;
         }   
 
         public override StatusCode Write(OperationContext context, VC itemsToWrite, out ItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfo)
@@ -115,6 +117,8 @@ namespace SOLRELIO.HART
             foreach (V value in itemsToWrite)
             {
                 stat = Write(context, value, out holdResult, out holdDiag);
+                resultCollection.Add(holdResult);
+                diagnosticInfo.Add(holdDiag);
             }
 
             return stat;
