@@ -113,9 +113,12 @@ namespace SOLRELIO.HART
             {
                 ItemValueResultCollection values = null;
                 DiagnosticInfoCollection diagnostics = null;
-                // If this read is not good, the pending parameters keep no value, and result is
-                // overwritten by ExecuteCommand anyway.
+                // If this read is not good, the command is not sent and the read status is returned.
                 result = _HartDataSource.Read(context, itemsToRead, out values, out diagnostics);
+                if (!StatusCode.IsGood(result))
+                {
+                    return result;
+                }
 
                 if (StatusCode.IsGood(result))
                 {
