@@ -39,6 +39,10 @@ namespace SOLRELIO.HART
             itemCollection.Add(new Item("EventStatus"));
             // The current value is read first so that the write below changes only the enable bit.
             StatusCode sCode = _HartDataSource.Read(context, itemCollection, out itemvaluerescoll, out diagnosticInfo);
+            if (sCode != StatusCode.Good)
+            {
+                return sCode;
+            }
             int b = enableBit;
             var itemValColl = new ItemValueCollection();
             var itemValue = new ItemValue();
@@ -61,8 +65,8 @@ namespace SOLRELIO.HART
 
         #region Base Class Methods
         /// <summary>
-        /// The single-item form wraps the item in a collection and delegates. It returns new empty
-        /// result and diagnostic objects and always returns Good.
+        /// The single-item form wraps the item in a collection and delegates. It returns the first
+        /// item result, a new diagnostic object and the status of the delegated write.
         /// </summary>
         public override SOLRELIO.Common.StatusCode Write(SOLRELIO.Common.OperationContext context, SOLRELIO.Data.ItemValue itemToWrite, out SOLRELIO.Data.ItemResult result, out SOLRELIO.Common.DiagnosticInfo diagnosticInfo)
         {
@@ -73,7 +77,11 @@ namespace SOLRELIO.HART
             diagnosticInfo = new DiagnosticInfo();
             var itemResCol = new ItemResultCollection();
             var diagCol = new DiagnosticInfoCollection();
-            Write(context, itemValColl, out itemResCol, out diagCol);
+            sCode = Write(context, itemValColl, out itemResCol, out diagCol);
+            if (itemResCol != null && itemResCol.Count > 0)
+            {
+                result = itemResCol[0];
+            }
             return sCode;
         }
         #endregion
