@@ -82,9 +82,14 @@ namespace SOLRELIO.HART
                             ItemCollection itemsToRead = new ItemCollection();
                             itemsToRead.Add(new Item(groupTag.Name));
 
-                            // If this read fails or returns no value for the group, the group is
-                            // left out of dataDic and the bit change is dropped.
+                            // If this read fails the write stops with the read's status. If it
+                            // returns no value for the group, the group is left out of dataDic
+                            // and the bit change is dropped.
                             result = this._HartDataSource.Read(context, itemsToRead, out values, out diagnostics);
+                            if (!StatusCode.IsGood(result))
+                            {
+                                return result;
+                            }
                             if (StatusCode.IsGood(result))
                             {
                                 if (values.Contains(groupTag.Name))
@@ -223,7 +228,15 @@ namespace SOLRELIO.HART
             ItemResultCollection results = new ItemResultCollection();
             DiagnosticInfoCollection diagnostics = new DiagnosticInfoCollection();
 
-            Write(context, itemValues, out results, out diagnostics);
+            stat = Write(context, itemValues, out results, out diagnostics);
+            if (results != null && results.Count > 0)
+            {
+                result = results[0];
+            }
+            if (diagnostics != null && diagnostics.Count > 0)
+            {
+                diagnosticInfo = diagnostics[0];
+            }
 
             return stat;        
         }
