@@ -42,6 +42,13 @@ namespace SOLRELIO.HART
 			// Type and address are written before ModbusDataValue is read, so the value read comes
 			// from the register set here.
 			StatusCode retVal = _HartDataSource.Write(context, setTypeAndAddress, out results, out diagnosticInfo);
+			if (retVal.Code != StatusCode.Good.Code)
+			{
+				ItemValueResult failedResult = new ItemValueResult("UserDefinedCompressibility");
+				failedResult.StatusCode = retVal;
+				values.Add(failedResult);
+				return retVal;
+			}
 
 			ItemValueResult itemResult = new ItemValueResult();
 			DiagnosticInfo diagnosticInfo1 = new DiagnosticInfo();
@@ -308,6 +315,13 @@ namespace SOLRELIO.HART
 				ItemResultCollection results = new ItemResultCollection();
 
 				retVal = _HartDataSource.Write(context, itemValues, out results, out diagnosticInfo);
+				if (retVal.Code != StatusCode.Good.Code)
+				{
+					ItemValueResult failedResult = new ItemValueResult(itemTag.Name);
+					failedResult.StatusCode = retVal;
+					values.Add(failedResult);
+					continue;
+				}
 
 				// we can now read the value set.
 				ItemValueResult itemResult = new ItemValueResult();
