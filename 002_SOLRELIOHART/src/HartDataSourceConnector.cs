@@ -156,6 +156,12 @@ namespace SOLRELIO.HART
                 // The out parameter replaces diag, so the status returned from here on comes from
                 // GetChannel.
                 channel = SOLRELIO.Network.ChannelFactory.GetChannel(new OperationContext(), ConnectionProperties, this.SOLRELIOApplication, out diag);
+                if (diag.StatusCode == StatusCode.Bad)
+                {
+                    this.IsConnected = false;
+                    this._IsInProgress = false;
+                    return diag;
+                }
                 DecreaseTimeRemaining(1);
                 DataSourceDefinition @datadefinition;
                 @datadefinition = devicedef.GetDataSource(Identity.ConnectionType);
