@@ -49,8 +49,6 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(context, "context"); 
             Guard.ArgumentNotNull(itemToWrite, "itemToWrite");  
 
-            StatusCode status = StatusCode.Good;
-
             result = new ItemResult(new ItemIdentifier(itemToWrite.Name), 0);
             diagnosticInfo = new DiagnosticInfo(0);
 
@@ -91,7 +89,7 @@ namespace SOLRELIO.HART
                 }
                 result.StatusCode = tempstatus;
             }
-            return status;
+            return result.StatusCode;
         }
 
         /// <summary>
@@ -117,6 +115,8 @@ namespace SOLRELIO.HART
                 // Items are written in sequence, and the status of the last item is what the
                 // caller receives.
                 status = Write(context, itemToWrite, out tempResult, out tempDiag);
+                resultCollection.Add(tempResult);
+                diagnosticInfo.Add(tempDiag);
             }
             return status;
         }
@@ -165,8 +165,6 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(context, "context"); 
             Guard.ArgumentNotNull(itemToWrite, "itemToWrite");  
 
-            StatusCode status = StatusCode.Good;
-
             result = new ItemResult(new ItemIdentifier(itemToWrite.Name), 0);
             diagnosticInfo = new DiagnosticInfo(0);
 
@@ -207,7 +205,7 @@ namespace SOLRELIO.HART
                 }
                 result.StatusCode = tempstatus;
             }
-            return status;
+            return result.StatusCode;
         }
 
         /// <summary>
@@ -232,6 +230,8 @@ namespace SOLRELIO.HART
             {
                 // Writes go in order, and the returned status is the last item's status.
                 status = Write(context, itemToWrite, out tempResult, out tempDiag);
+                resultCollection.Add(tempResult);
+                diagnosticInfo.Add(tempDiag);
             }
             return status;
         }
@@ -279,8 +279,6 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(context, "context"); 
             Guard.ArgumentNotNull(itemToWrite, "itemToWrite");  
 
-            StatusCode status = StatusCode.Good;
-
             result = new ItemResult(new ItemIdentifier(itemToWrite.Name), 0);
             diagnosticInfo = new DiagnosticInfo(0);
 
@@ -321,7 +319,7 @@ namespace SOLRELIO.HART
                 }
                 result.StatusCode = tempstatus;
             }
-            return status;
+            return result.StatusCode;
         }
 
         /// <summary>
@@ -347,6 +345,8 @@ namespace SOLRELIO.HART
                 // Each item goes through the single-item Write in order. Only the last item's
                 // status is returned.
                 status = Write(context, itemToWrite, out tempResult, out tempDiag);
+                resultCollection.Add(tempResult);
+                diagnosticInfo.Add(tempDiag);
             }
             return status;
         }
