@@ -54,9 +54,17 @@ namespace SOLRELIO.HART
             var diagnostics = new DiagnosticInfo();
             
             // Curve index (tag.Index) then data index (tag.Value) select the entry before the
-            // tag.Group item is read. The statuses of these two writes are overwritten unchecked.
+            // tag.Group item is read. A failed write is reported as the item's status.
             status = _HartDataSource.Write(context, new ItemValue("CMMatrixCurveIndex", tag.Index), out result, out diagnostics);
-            status = _HartDataSource.Write(context, new ItemValue("CMMatrixDataIndex", tag.Value), out result, out diagnostics);
+            if (status.Code == StatusCode.Good.Code)
+              status = _HartDataSource.Write(context, new ItemValue("CMMatrixDataIndex", tag.Value), out result, out diagnostics);
+            if (status.Code != StatusCode.Good.Code)
+            {
+              ItemValueResult failedResult = new ItemValueResult(new ItemIdentifier(item.Name));
+              failedResult.StatusCode = status.Code;
+              values.Add(failedResult);
+              continue;
+            }
 
             ItemValueResult response = null;
             status = _HartDataSource.Read(context, new Item( tag.Group ), out response, out diagnostics);
