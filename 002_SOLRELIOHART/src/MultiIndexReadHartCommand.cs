@@ -107,6 +107,24 @@ namespace SOLRELIO.HART
           }
 
           //after packing all the extended replies
+          // Only request parameters without a fixed value can consume index values; other entries
+          // would never be emptied.
+          var indexableRequestNames = new HashSet<string>();
+          foreach (HartParameterTag requestTag in _Tag.Request)
+          {
+            if (requestTag.Value == null)
+            {
+              indexableRequestNames.Add(requestTag.Name);
+            }
+          }
+          foreach (var key in itemIndexMap.Keys.ToList())
+          {
+            if (!indexableRequestNames.Contains(key))
+            {
+              itemIndexMap.Remove(key);
+            }
+          }
+
           bool build = true;
           // Each pass is one device transaction that consumes one index value per request
           // parameter. At least one pass always runs, even with no extended items.
