@@ -103,6 +103,8 @@ namespace SOLRELIO.HART
             foreach (V value in itemsToWrite)
             {
                 stat = Write(context, value, out holdResult, out holdDiag);
+                resultCollection.Add(holdResult);
+                diagnosticInfo.Add(holdDiag);
             }
 
             return stat;
