@@ -69,7 +69,7 @@ namespace SOLRELIO.HART
                         // diagnosticInfo, so only the last read's diagnostics are returned.
                         if ((itemToRead.Name == "TemparatureSource") ||
                              (itemToRead.Name == "TemparatureSource_BaseDen") ||  ( itemToRead.Name == "LineTemparatureSource")
-                            || itemToRead.Name == "RefViscosityTempSource")
+                            || itemToRead.Name == "RefViscosityTempSource" || itemToRead.Name == "TemparatureSourceExt")
                         {
                             diagnosticInfo = new SOLRELIO.Common.DiagnosticInfoCollection();
                             ItemCollection itemCollectionFlag = new ItemCollection();
