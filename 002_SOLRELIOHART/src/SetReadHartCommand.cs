@@ -59,6 +59,7 @@ namespace SOLRELIO.HART
                             replyParameterWithRevisionNo.Add(defaultParameter);
                             continue;
                         }
+                        continue;
                     }
 
                     // Index defaults to 0 when the tag value does not parse or the parameter is
