@@ -182,7 +182,7 @@ namespace SOLRELIO.HART
         }
 
         // Request parameters are only filled when something is read and that read succeeds. The
-        // command is executed either way.
+        // command is skipped for this group when that read fails.
         if (itemsToRead.Count > 0)
         {
           ItemValueResultCollection values;
@@ -227,6 +227,11 @@ namespace SOLRELIO.HART
                 hartParam.Value = 0;
               }
             }
+          }
+          else
+          {
+            rc = acquireStatus;
+            continue;
           }
         }
         // Reset before each execution so replies from one group don't carry into the next.
