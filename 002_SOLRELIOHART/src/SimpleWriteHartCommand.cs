@@ -104,6 +104,7 @@ namespace SOLRELIO.HART
                 /*
                 Define command request
                  */
+                _Request.Parameters.Clear();
                 foreach (HartParameterTag paramTag in _Tag.Request)
                 {
                     object val = null;
@@ -187,6 +188,7 @@ namespace SOLRELIO.HART
                 /*
                 Define command response
                  */
+                _Response.Parameters.Clear();
                 foreach (HartParameterTag paramTag in _Tag.Reply)
                 {
                     // Reply parameters are added with no value, in reply definition order.
