@@ -48,8 +48,6 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(context, "context"); 
             Guard.ArgumentNotNull(itemToWrite, "itemToWrite");  
 
-            StatusCode status = StatusCode.Good;
-
             result = new ItemResult(new ItemIdentifier(itemToWrite.Name), 0);
             diagnosticInfo = new DiagnosticInfo(0);
 
@@ -89,7 +87,7 @@ namespace SOLRELIO.HART
                 }
                 result.StatusCode = tempstatus;
             }
-            return status;
+            return result.StatusCode;
         }
 
         /// <summary>
@@ -114,6 +112,8 @@ namespace SOLRELIO.HART
             {
                 // Items are written in order, and the returned status is the last item's status.
                 status = Write(context, itemToWrite, out tempResult, out tempDiag);
+                resultCollection.Add(tempResult);
+                diagnosticInfo.Add(tempDiag);
             }
             return status;
         }
