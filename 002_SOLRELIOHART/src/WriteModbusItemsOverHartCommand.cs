@@ -111,7 +111,8 @@ namespace SOLRELIO.HART
                 HartParameter request = new HartParameter(tag.Name, tag.Length, tag.DataType, tag.Value);
 
                 // add the parameter to request parameters
-                this._Request.Parameters.Add(request);
+                if (this._Request.Parameters.Find(tag.Name) == null)
+                    this._Request.Parameters.Add(request);
             }
 
             // iterate through each requested item
@@ -141,19 +142,19 @@ namespace SOLRELIO.HART
 
                     // call into ourselves to setup the Modbus read information
                     ItemResultCollection resultCollection = null;
-                    // The status of this Write becomes Read's return value, and Write sets
-                    // diagnosticInfo to null.
+                    // The status of this Write is replaced by that of the read below, and Write
+                    // sets diagnosticInfo to null.
                     result = this.Write(context, hartRequest_HartDataType_Address, out resultCollection, out diagnosticInfo);
 
                     // Go get the addressed value and place it in a result.
                     // 1. Go to the real DataSource 
                     ItemValueResult resultModbus = null;
-                    // The status of the following read is not kept.
+                    // The status of the following read becomes Read's return value.
                     DiagnosticInfo diag = null;
-                    ((DataSource)this._HartDataSource).Read(context, new SOLRELIO.Data.Item("ModbusDataValue"), out resultModbus, out diag);
+                    result = ((DataSource)this._HartDataSource).Read(context, new SOLRELIO.Data.Item("ModbusDataValue"), out resultModbus, out diag);
 
                     ItemValueResult itemvalue = new ItemValueResult(new ItemIdentifier(item.Name));
-                    itemvalue.Value = resultModbus.Value;
+                    itemvalue.Value = resultModbus != null ? resultModbus.Value : null;
                     values.Add(itemvalue);
                     continue;
                 }
