@@ -62,7 +62,7 @@ namespace SOLRELIO.HART
                 if (_Response.Parameters.Contains("ModbusUInt16Value"))
                 {
                     HartParameter hp = _Response.Parameters.Find("ModbusUInt16Value");
-                    value = Convert.ToInt16(hp.Value);
+                    value = Convert.ToUInt16(hp.Value);
                 }
             }
             if (hdtp.Value != null && hdtp.Value.ToString() == "3")
@@ -188,7 +188,7 @@ namespace SOLRELIO.HART
                     case "3":
                         // Splits into two 16-bit words, e.g. 0x12345678 gives hi 0x1234 and lo
                         // 0x5678; -1 gives 0xFFFF for both.
-                        int nModbusUInt32Value = Convert.ToInt32(modbusDataCommandValue);
+                        int nModbusUInt32Value = unchecked((int)Convert.ToInt64(modbusDataCommandValue));
                         HartParameter hpHiWord = _Request.Parameters.Find("ModbusUInt32Value_HiWord");
                         if (hpHiWord != null)
                         {
