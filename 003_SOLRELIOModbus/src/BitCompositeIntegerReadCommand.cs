@@ -150,8 +150,16 @@ namespace SOLRELIO.Modbus
 
                 IVR = RunExpression(exprn);
 
-                // A failed expression yields a null Value and is left out of the bit list, which
-                // shifts every later bit down one position.
+                // A failed expression yields a null Value; the whole item is then reported as Bad
+                // rather than packing the remaining bits into shifted positions.
+                if (IVR == null || IVR.Value == null)
+                {
+                    return new ItemValueResult()
+                    {
+                        StatusCode = StatusCode.Bad,
+                        Name = compositeIntDataItemDef.Name
+                    };
+                }
                 if (IVR != null && IVR.Value != null)
                 {
                     BitItemDefinition bdef = new BitItemDefinition();
@@ -480,7 +488,7 @@ namespace SOLRELIO.Modbus
             };
 
             // Any failure while building, compiling or running the expression leaves the status as
-            // Bad with a null Value, which makes the caller drop that bit.
+            // Bad with a null Value, which makes the caller report the whole item as Bad.
             try
             {
                 Expression validationExpression = BuildExpression(expressionDefinition);
