@@ -75,6 +75,12 @@ namespace SOLRELIO.Modbus
                             modbusItemValues.Add(modbusItem);
 
                             ModbusItemValueResult modbusItemResult = modbusItemResultCollection.Where(RC => RC.Tag.Name == bitItemDefinition.Register).FirstOrDefault();
+                            if (modbusItemResult == null)
+                            {
+                                Log.Error(string.Format("BitCompositeIntegerWriteCommand::Write: Register {0} was not read for {1}.", bitItemDefinition.Register, itemToWrite.Name));
+                                return StatusCode.Bad;
+                            }
+
                             byte[] returnValue = modbusItemResult.Value as byte[];
                             modbusItem.Value = this.ConvertToInteger(returnValue);
                         }
@@ -89,12 +95,16 @@ namespace SOLRELIO.Modbus
                     }
                 }
 
-                // Each write overwrites statusCode and result, so after the loop they report the
-                // last register written.
+                // Every register is written; statusCode and result report the first failed write,
+                // or the last register written when all succeed.
                 foreach (ModbusItemValue item in modbusItemValues)
                 {
-                    statusCode = this._DataSource.Write(context, item, out modbusResult, out diagnosticInfo);
-                    result.StatusCode = modbusResult.StatusCode;
+                    StatusCode writeStatus = this._DataSource.Write(context, item, out modbusResult, out diagnosticInfo);
+                    if (StatusCode.IsGood(statusCode))
+                    {
+                        statusCode = writeStatus;
+                        result.StatusCode = modbusResult.StatusCode;
+                    }
                 }
 
                 if (!StatusCode.IsGood(statusCode))
