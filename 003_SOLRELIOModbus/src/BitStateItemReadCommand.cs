@@ -115,7 +115,8 @@ namespace SOLRELIO.Modbus
                 catch (ConfigurationException modbusException)
                 {
                     Log.Error("Failed to Configure BitStateItemReadCommand", modbusException);
-                    value.StatusCode = modbusException.StatusCode;
+                    if (value != null)
+                        value.StatusCode = modbusException.StatusCode;
                     diagnosticInfo = modbusException.DiagnosticInfo;
                 }
                 catch (Exception ex)
