@@ -83,7 +83,7 @@ namespace SOLRELIO.Modbus
         /// </summary>
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
-            StatusCode result = StatusCode.Bad;
+            StatusCode result = StatusCode.Good;
             values = new ItemValueResultCollection();
             diagnosticInfoCollection = new DiagnosticInfoCollection(itemsToRead.Count);
 
@@ -125,6 +125,12 @@ namespace SOLRELIO.Modbus
                     {
                         ModbusItemValueResult modbusValue = this._modbusItemResultCollection.Where(MC => MC.Tag.Name == relationalItem.Value).FirstOrDefault();
 
+                        if (modbusValue == null)
+                        {
+                            Log.Error(string.Format("BitwiseIndexReadCommand::Read: {0} is failed to read", relationalItem.Value));
+                            continue;
+                        }
+
                         diagnosticInfo.StatusCode = modbusValue.StatusCode;
 
                         value.Name = item.Name;
@@ -157,6 +163,11 @@ namespace SOLRELIO.Modbus
                 {
                     values.Add(value);
                     diagnosticInfoCollection.Add(diagnosticInfo);
+
+                    if (diagnosticInfo.StatusCode.Code != StatusCode.Good.Code)
+                    {
+                        result = StatusCode.Bad;
+                    }
                 }
             }
 
