@@ -27,11 +27,11 @@ namespace SOLRELIO.Modbus
                     Log.Debug(String.Format("CompositeIntegerReadCommand::GetModbusItemCollection. ModbusCommandDefinition is not found for {0} ",I.Name));
                     continue;
                 }
-                 // Every child is cast to BitItemDefinition; a child of another type throws
-                 // InvalidCastException, which is not caught here.
+                 // Every child is read as BitItemDefinition; a child of another type is skipped.
                  foreach(var child in def.GetChildren())
                 {
-                   var BitDef=(BitItemDefinition)child;
+                   var BitDef=child as BitItemDefinition;
+                   if (BitDef == null) continue;
                     try
                     {
                         ModbusCommandDefinition defItem = _DataSource.ModbusConfiguration.GetDataItemDefinition(BitDef.Register);
@@ -113,8 +113,8 @@ namespace SOLRELIO.Modbus
 
             foreach (var BitItem in compositeIntDataItemDef.BitItemDefinitions)
             {
-                // Registers absent from the read results are skipped, leaving that child's Data
-                // from any earlier read.
+                // Registers absent from the read results clear that child's Data, so earlier
+                // reads are not reused.
                 var itemValueResultIndex = _modbusItemResultCollection.IndexOf(BitItem.Register);
                 if (itemValueResultIndex >= 0)
                 {
@@ -130,6 +130,8 @@ namespace SOLRELIO.Modbus
                     //read the indiviudla item and assign the data in bitset format for each child bititemdefinition 
                     SetCompositeChildItemData(BitItem, modbusItemValueResult);
                 }
+                else
+                    BitItem.Data = null;
             }
             //convert the complete item composite node as integer
             itemValueResult = GetCompositeDataItemValueResult(compositeIntDataItemDef);
