@@ -99,12 +99,16 @@ namespace SOLRELIO.Modbus
 						positionInValue++;
 					}
 				}
-				// Each changed register is written whole; the result keeps the status of the last
-				// write only.
+				// Each changed register is written whole; writing stops at the first failed register
+				// and the result keeps the status of the last write attempted.
 				foreach (ModbusItemValue modbusItemValue in modbusItemColl)
 				{
 					statusCode = _DataSource.Write(context, modbusItemValue, out itemResult, out diagnosticInfo);
 					result.StatusCode = itemResult.StatusCode;
+					if (!StatusCode.IsGood(statusCode))
+					{
+						break;
+					}
 				}
 				if (!StatusCode.IsGood(statusCode))
 				{
