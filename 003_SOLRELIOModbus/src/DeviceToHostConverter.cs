@@ -194,11 +194,12 @@ namespace SOLRELIO.Modbus
             Int32 value = 0;
             for (int i = 0; i < 3; i++)
             {
-                // Big-endian into an Int32 with no sign extension: bytes 0xFF, 0xFF, 0xFF give
-                // 16777215, not -1.
+                // Big-endian into an Int32, sign-extended after the loop: bytes 0xFF, 0xFF, 0xFF
+                // give -1.
                 value = (Int32)(value << 8);
                 value = (Int32)(value | (byte)messageStream.ReadByte());
             }
+            value = (value << 8) >> 8;
             dataItem.Value = value;
         }
     }
@@ -312,12 +313,12 @@ namespace SOLRELIO.Modbus
 
         public void Convert(System.IO.MemoryStream messageStream, ref ModbusItemValueResult dataItem)
         {
-            // Only seven stream bytes are read, written in reverse into slots 7 down to 1, so the
-            // first stream byte becomes the most significant. Slot 0 stays zero.
+            // Eight stream bytes are read, written in reverse into slots 7 down to 0, so the
+            // first stream byte becomes the most significant.
             byte[] bytes = new byte[8];
             int i=7;
-            //Double is 7 bytes + 1 byte of Count = 8 bytes
-            for (int x = 0;x<7;x++)
+            //Double is 8 bytes
+            for (int x = 0;x<8;x++)
             {
                 bytes[i--] = (byte)messageStream.ReadByte();
             }
