@@ -10,8 +10,7 @@ namespace SOLRELIO.Modbus
         #region IHostToDeviceConverter Members
         public void Convert(ModbusItemValue modbusItem, ref MemoryStream memStream)
         {
-            // Conversion failures are swallowed and write nothing, so the stream gets zero bytes
-            // instead of two for this item.
+            // A value that does not convert is passed on, so the write fails and nothing is sent.
             try
             {
                 // Modbus registers are stored in big endian format ... hoowerver .... x86 is little endian
@@ -27,6 +26,7 @@ namespace SOLRELIO.Modbus
             }
             catch (Exception)
             {
+                throw;
             }
 
         }
