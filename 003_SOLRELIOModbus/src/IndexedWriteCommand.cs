@@ -58,6 +58,7 @@ namespace SOLRELIO.Modbus
             {
                 Log.Error("Configuration Exception in Write", ce);
                 result.StatusCode = ce.StatusCode;
+                statusCode = ce.StatusCode;
                 diagnosticInfo = ce.DiagnosticInfo;
             }
 
