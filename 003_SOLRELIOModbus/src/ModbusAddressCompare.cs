@@ -15,17 +15,18 @@ namespace SOLRELIO.Modbus
         /// <returns>Value according to Location</returns>
         public int Compare(ModbusItem x, ModbusItem y)
         {
-            // Orders by the midpoint of x against the start of y, for example address 10 with
+            // Orders by the midpoint of x against the midpoint of y, for example address 10 with
             // length 4 gives midpoint 12.
             int MiddleAddress = x.Tag.Address + (x.Tag.Length / 2);
-            // Ties and lower midpoints both sort x first, so this never returns 0, even when x and
-            // y are the same item.
-            if (MiddleAddress == y.Tag.Address)
+            int OtherMiddleAddress = y.Tag.Address + (y.Tag.Length / 2);
+            // Equal midpoints fall back to the name, so only the same item compares equal; lower
+            // midpoints sort x first.
+            if (MiddleAddress == OtherMiddleAddress)
             {
-                return -1;
+                return string.CompareOrdinal(x.Tag.Name, y.Tag.Name);
             }
 
-            if (MiddleAddress < y.Tag.Address)
+            if (MiddleAddress < OtherMiddleAddress)
             {
                 return -1;
             }
