@@ -98,13 +98,17 @@ namespace SOLRELIO.Modbus
 
             DiagnosticInfo diagnosticInfo =null;
 
-            // When no channel is returned, initialisation still goes on, but later reads and
-            // writes use _Channel without a null check.
+            // When no channel is returned, initialisation still goes on, and later reads and
+            // writes fail with a bad status.
             _Channel = ChannelFactory.GetChannel(new OperationContext(),base.ConnectionProperties, base.SOLRELIOApplication,out diagnosticInfo);
 
             if (_Channel != null)
             {
                 _Channel.RequestChannel(this);
+            }
+            else
+            {
+                Log.Error("Could not get channel for " + base.Identity + " " + diagnosticInfo);
             }
             
             // The configuration must be loaded and initialised before any handler is registered,
@@ -437,6 +441,13 @@ namespace SOLRELIO.Modbus
             
             channelQuery.Data = _ReadMessageBuilder.BuildMessage(reqFrame);
 
+            if (_Channel == null)
+            {
+                Log.Debug("Failed to get data from device.. No channel available");
+                diagnosticInfo = new DiagnosticInfo(statusCode);
+                return statusCode;
+            }
+
             IChannelResponse response = _Channel.ExecuteQuerySync(channelQuery);
             statusCode = response.StatusCode;
             diagnosticInfo = response.DiagnosticInfo;
@@ -605,6 +616,12 @@ namespace SOLRELIO.Modbus
                 RetryDelay = base.RetryDelay
             };
             IChannelResponse response = null;
+            if (_Channel == null)
+            {
+                Log.Error("Failed to write data to device.. No channel available");
+                diagnosticInfo = new DiagnosticInfo(result);
+                return result;
+            }
             try
             {                
                 channelQuery.Data = _WriteMessageBuilder.BuildMessage(reqFrame);
