@@ -69,8 +69,8 @@ namespace SOLRELIO.Modbus
                 return diagnosticInfo;
             }
 
-            // From here on, diagnosticInfo is the object GetChannel returned, and the later early
-            // returns hand back that object.
+            // From here on, diagnosticInfo is the object GetChannel returned: a channel failure
+            // hands it back, and each later failure returns a new Bad diagnostic.
             IChannel channelObj = ChannelFactory.GetChannel(new OperationContext(), this.ConnectionProperties, this.DPIApplication, out diagnosticInfo);
 
             if (channelObj == null)
@@ -85,7 +85,7 @@ namespace SOLRELIO.Modbus
             if (dataSourceDefinition == null)
             {
                 Log.Error(string.Format("Failed to Initialize DataSourceDefinition for the device {0}.", deviceIdentity.DeviceModel));
-                return diagnosticInfo;
+                return new DiagnosticInfo { StatusCode = StatusCode.Bad };
             }
 
             IModbusDeviceConfiguration modbusConfiguration = new ModbusDeviceConfiguration(dataSourceDefinition.ConfigurationPath);
@@ -93,7 +93,7 @@ namespace SOLRELIO.Modbus
             if (modbusConfiguration == null)
             {
                 Log.Error(string.Format("Failed to get ModbusDeviceConfiguration for the device {0}.", deviceIdentity.DeviceModel));
-                return diagnosticInfo;
+                return new DiagnosticInfo { StatusCode = StatusCode.Bad };
             }
 
             // The configured type needs a constructor taking IDPIApplication, or
@@ -106,7 +106,7 @@ namespace SOLRELIO.Modbus
             if (modbusDataSource == null)
             {
                 Log.Error(string.Format("Failed to initialize ModbusDataSource for the device {0}.", deviceIdentity.DeviceModel));
-                return diagnosticInfo;
+                return new DiagnosticInfo { StatusCode = StatusCode.Bad };
             }
 
             modbusDataSource.Identity = deviceIdentity;
