@@ -98,6 +98,13 @@ namespace SOLRELIO.Modbus
                 _IsInProgress = false;
                 return;
             }
+            // _IPAddress is null if parsing failed in Initialize, and the search then stops here.
+            if (_IPAddress == null)
+            {
+                Log.Error("Error. No valid IP address found..");
+                _IsInProgress = false;
+                return;
+            }
             DiagnosticInfo errorInfo;
             // The channel is obtained only to check that this connection type can be opened; it
             // is given back below. A null errorInfo with a non-null channel counts as success.
@@ -112,7 +119,6 @@ namespace SOLRELIO.Modbus
             if (ConnectionProperties.ContainsKey("MAX_TIMEOUT"))
                 ConnectionProperties.GetAsInteger("MAX_TIMEOUT");
 
-            // _IPAddress is null if parsing failed in Initialize, and ToString then throws here.
             ConnectionProperties["IPADDRESS"] = _IPAddress.ToString();
             ConnectionProperties["PORT"] = _Port.ToString();
 
@@ -168,6 +174,7 @@ namespace SOLRELIO.Modbus
             catch (Exception e)
             {
                 Log.Error("Exception Captured", e);
+                _IPAddress = null;
             }
         }
 
