@@ -163,10 +163,10 @@ namespace SOLRELIO.Modbus
 
                     // Only error statuses lower the overall status; the last failing item's code
                     // is the one returned.
-                    if (StatusCode.IsError(modbusValueResult.StatusCode))
+                    if (StatusCode.IsError(value.StatusCode))
                     {
                         // Set the Over All Status Code
-                        overAllStatusCode = modbusValueResult.StatusCode;                        
+                        overAllStatusCode = value.StatusCode;                        
                     }   
                 }
                 catch (ConfigurationException confEx)
@@ -189,16 +189,14 @@ namespace SOLRELIO.Modbus
 
         protected virtual DataItemValueResult GetItemValueResult(ModbusItemValueResult itemValueResult)
         {
-            // The null check below comes too late: itemValueResult.Tag is read here first. An
-            // unknown item therefore throws NullReferenceException, which the
-            // ConfigurationException catch does not handle.
+            // An unknown item (null result) yields a Bad result with no value.
             DataItemValueResult temp = new DataItemValueResult
             {
                 Timestamp = DateTime.Now,
                 TimestampSpecified = true,
                 QualitySpecified = false,
-                Name = itemValueResult.Tag.Name,
-                StatusCode = itemValueResult.StatusCode
+                Name = itemValueResult != null ? itemValueResult.Tag.Name : null,
+                StatusCode = itemValueResult != null ? itemValueResult.StatusCode : StatusCode.Bad
             };
              DataItemValueResult result = temp ; 
 
