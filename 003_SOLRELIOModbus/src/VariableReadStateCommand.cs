@@ -161,15 +161,15 @@ namespace SOLRELIO.Modbus
             {
                 return exprn;
             }
-            // Extra children chain from left to right, each comparing the previous comparison's
-            // result with the next operand.
+            // Extra children chain from left to right, each requiring the previous operand to be
+            // greater than the next one.
             exprn = Expression.GreaterThan(BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(0) as ExpressionDefinition), BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(1) as ExpressionDefinition));
 
             if (greaterThanExprn.Children.Count > 2)
             {
                 for (int i = 2; i < greaterThanExprn.Children.Count; i++)
                 {
-                    exprn = Expression.GreaterThan(exprn, BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(i) as ExpressionDefinition));
+                    exprn = Expression.AndAlso(exprn, Expression.GreaterThan(BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(i - 1) as ExpressionDefinition), BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(i) as ExpressionDefinition)));
                 }
             }
             return exprn;
