@@ -32,10 +32,11 @@ namespace SOLRELIO.Modbus
 			try
 			{
 				ModbusCommandDefinition modbusCmdDefn = _DataSource.ModbusConfiguration.GetDataItemDefinition(itemToWrite.Name);
-				// A missing definition is only logged; execution continues with a null definition.
+				// A missing definition is logged and the write returns a bad status.
 				if (modbusCmdDefn == null)
 				{
 					Log.Error(String.Format( "WriteCommand::Write: ModbusCommandDefinition is not found for {0}",itemToWrite.Name));
+					return statusCode;
 				}
 
 				ModbusItemValue modbusWriteItem = new ModbusItemValue(modbusCmdDefn) { Value = itemToWrite.Value };
