@@ -224,11 +224,15 @@ namespace SOLRELIO.DortaTro
                         }
                         catch (Exception exc)
                         {
+                            Log.Error("Failed to read group " + opcGroupName + ": " + exc.Message);
+                            resultStatus = StatusCode.Bad;
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Log.Error("Failed to read group " + opcGroupName + ": " + exc.Message);
+                    resultStatus = StatusCode.Bad;
                 }
             }
             // Only the status of the last index write or group read is returned; per-item status
