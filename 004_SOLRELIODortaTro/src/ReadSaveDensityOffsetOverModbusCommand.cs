@@ -38,16 +38,23 @@ namespace SOLRELIO.DortaTro
             ItemResultCollection results = new ItemResultCollection();
             // Stages type and address first; the following read of ModbusDataValue depends on this
             // order.
-            this._HartDataSource.Write(context, itemValCol, out results, out diagnosticInfo);
+            status = this._HartDataSource.Write(context, itemValCol, out results, out diagnosticInfo);
+            if (status != StatusCode.Good)
+            {
+                return status;
+            }
             ItemValueResult result = new ItemValueResult();
             DiagnosticInfo diagnosticData = new DiagnosticInfo();
-            this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
+            status = this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
+            if (status != StatusCode.Good)
+            {
+                return status;
+            }
             ItemValueResult valRes = new ItemValueResult("UserDefinedCompressibility");
             valRes.Value = result.Value;
             values.Add(valRes);
 
-            // The status is never changed from Good, so callers cannot tell a failed exchange from
-            // success.
+            // The status reflects the outcome of the staging write and the value read.
             return status;
         }
     }
