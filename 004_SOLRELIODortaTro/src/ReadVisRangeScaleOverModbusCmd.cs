@@ -40,8 +40,12 @@ namespace SOLRELIO.DortaTro
             itemValCol.Add(itemValTemp);
             ItemResultCollection results = new ItemResultCollection();
             // The type and address must be written before the read, since the read uses whatever
-            // request was last staged. The write results are not checked.
-            this._HartDataSource.Write(context, itemValCol, out results, out diagnosticInfo);
+            // request was last staged. If the write fails, its status is returned and nothing is read.
+            StatusCode writeStatus = this._HartDataSource.Write(context, itemValCol, out results, out diagnosticInfo);
+            if (!writeStatus.Equals(StatusCode.Good))
+            {
+                return writeStatus;
+            }
             ItemValueResult result = new ItemValueResult();
             DiagnosticInfo diagnosticData = new DiagnosticInfo();
             this._HartDataSource.Read(context, new Item("ModbusFloatValue"), out result, out diagnosticData);
@@ -49,7 +53,7 @@ namespace SOLRELIO.DortaTro
             valRes.Value = result.Value;
             values.Add(valRes);
 
-            // Always Good; a failed write or read still shows only through result.Value.
+            // Good once the request is staged; a failed read still shows only through result.Value.
             return status;
         }
     }
