@@ -39,7 +39,11 @@ namespace SOLRELIO.DortaTro
             ItemResultCollection results = new ItemResultCollection();
             // Type and address must reach the data source before ModbusDataValue is read, or the
             // read uses the previous request.
-            this._HartDataSource.Write(context, itemValCol, out results, out diagnosticInfo);
+            StatusCode writeStatus = this._HartDataSource.Write(context, itemValCol, out results, out diagnosticInfo);
+            if (writeStatus != StatusCode.Good)
+            {
+                return writeStatus;
+            }
             ItemValueResult result = new ItemValueResult();
             DiagnosticInfo diagnosticData = new DiagnosticInfo();
             this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
@@ -47,7 +51,7 @@ namespace SOLRELIO.DortaTro
             valRes.Value = result.Value;
             values.Add(valRes);
 
-            // Always Good; errors from the write or read are not propagated.
+            // Good once the write succeeded; errors from the read are not propagated.
             return status;
         }
     }
