@@ -39,8 +39,8 @@ namespace SOLRELIO.DortaTro
                 HartParameterTag tag = this._Tag.Request.Find(tempItem.Name);
 
                 // Selects the index before the Modbus request, so the register read below applies
-                // to this tag's index. Only this write's status is returned.
-                status = this._HartDataSource.Write(context, new ItemValue("TimePeriodCoeffIndex", tag.Index), out itemRes, out diaginostics);
+                // to this tag's index.
+                StatusCode itemStatus = this._HartDataSource.Write(context, new ItemValue("TimePeriodCoeffIndex", tag.Index), out itemRes, out diaginostics);
                 // variable.Value holds the starting register address; variable.DataType picks the
                 // register format.
                 VariableDefinition variable = _Configuration.GetDataItemDefinition(tag.Name);
@@ -53,15 +53,22 @@ namespace SOLRELIO.DortaTro
                 ItemResultCollection results = new ItemResultCollection();
                 // Stages type and address for this item; each pass overwrites the previous item's
                 // request.
-                this._HartDataSource.Write(context, itmValCol, out results, out diagnosticInfo);
+                StatusCode stageStatus = this._HartDataSource.Write(context, itmValCol, out results, out diagnosticInfo);
+                if (itemStatus.Equals(StatusCode.Good))
+                    itemStatus = stageStatus;
                 ItemValueResult result = new ItemValueResult();
                 DiagnosticInfo diagnosticData = new DiagnosticInfo();
-                this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
+                StatusCode readStatus = this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
+                if (itemStatus.Equals(StatusCode.Good))
+                    itemStatus = readStatus;
                 ItemValueResult valRes = new ItemValueResult(tag.Name);
-                valRes.Value = result.Value;
+                if (itemStatus.Equals(StatusCode.Good))
+                    valRes.Value = result.Value;
                 values.Add(valRes);
+                if (status.Equals(StatusCode.Good))
+                    status = itemStatus;
             }
-            // Holds the status of the last index write only; earlier items' failures are lost.
+            // Holds the first failing status of any item, or Good.
             return status;
 
         }
