@@ -51,11 +51,17 @@ namespace SOLRELIO.DortaTro
                 ItemResultCollection results = new ItemResultCollection();
                 // Type and address must be staged before the read, or the previous item's request
                 // is read again.
-                this._HartDataSource.Write(context, itmValCol, out results, out diagnosticInfo);
+                StatusCode writeStatus = this._HartDataSource.Write(context, itmValCol, out results, out diagnosticInfo);
                 ItemValueResult result = new ItemValueResult();
                 DiagnosticInfo diagnosticData = new DiagnosticInfo();
-                this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
+                StatusCode readStatus = this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
                 ItemValueResult valRes = new ItemValueResult(tag.Name);
+                if (writeStatus != StatusCode.Good || readStatus != StatusCode.Good)
+                {
+                    status = writeStatus != StatusCode.Good ? writeStatus : readStatus;
+                    values.Add(valRes);
+                    continue;
+                }
                 // 24-bit values travel as 32-bit registers; the top byte is masked off, e.g.
                 // 0x12ABCDEF becomes 0x00ABCDEF. int24 is not sign-extended, so negatives come
                 // back as large positives.
@@ -65,7 +71,7 @@ namespace SOLRELIO.DortaTro
                     valRes.Value = result.Value;
                 values.Add(valRes);
             }
-            // Always Good; exchange failures are not reported.
+            // Good unless an item's exchange failed.
             return status;
         }
 
