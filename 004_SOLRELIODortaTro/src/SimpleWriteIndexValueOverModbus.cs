@@ -48,7 +48,7 @@ namespace SOLRELIO.DortaTro
 
                 // Items without a configuration entry get no register write but still get a result
                 // entry.
-                VariableDefinition variable = _Configuration.GetDataItemDefinition(tag.Name);
+                VariableDefinition variable = tag != null ? _Configuration.GetDataItemDefinition(tag.Name) : null;
                 
 
                 if (variable != null)
@@ -71,9 +71,12 @@ namespace SOLRELIO.DortaTro
                     itmValCol.Add(itemValTemp);
 
 
-                    // Replaces the index-write status, so an index failure is hidden if this write
-                    // succeeds.
-                    status = this._HartDataSource.Write(context, itmValCol, out resultsSub, out diagnosticInfo);
+                    // Runs only after a successful index write, and then replaces the index-write
+                    // status.
+                    if (status.Code == StatusCode.Good.Code)
+                    {
+                        status = this._HartDataSource.Write(context, itmValCol, out resultsSub, out diagnosticInfo);
+                    }
                 }
 
                 ItemResult itmResult = new ItemResult(new ItemIdentifier(tempItmeValue.Name));
