@@ -51,7 +51,7 @@ namespace SOLRELIO.DortaTro
                 }
                 HartParameterTag tag = this._Tag.Request.Find(tempItmeValue.Name);
 
-                VariableDefinition variable = Hartconfig.GetDataItemDefinition(tag.Name);
+                VariableDefinition variable = tag != null ? Hartconfig.GetDataItemDefinition(tag.Name) : null;
 
 
                 // Unconfigured items skip the register write yet still get a result below.
