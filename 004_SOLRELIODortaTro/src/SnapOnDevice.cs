@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading;
 using SOLRELIO.Client;
 using SOLRELIO.Network;
 using SOLRELIO.Core;
@@ -19,6 +20,7 @@ namespace SOLRELIO.DortaTro
     public class SnapOnDevice : ClientFDADevice
     {
         private static readonly string GroupSectionName = "groupSection"; 
+        private const int CommunicationRetries = 5;
         private object _MsgWindow;
 
         public SnapOnDevice(IDPIContainer container, IDataSource dataSource)
@@ -106,15 +108,16 @@ namespace SOLRELIO.DortaTro
             }
             if (!StatusCode.IsGood(status))
             {
-                // Code 5101 is treated as a communication fault: the read is repeated until it
-                // returns a good status, with no limit on attempts.
-                while (status.Code == 5101)
+                // Code 5101 is treated as a communication fault: the read is repeated, a second
+                // apart, until it returns a good status or CommunicationRetries reads have failed.
+                if (status.Code == 5101)
                 {
                     Log.Error("Communication error Occured!!");
-                    do
+                    for (int retry = 0; retry < CommunicationRetries && !StatusCode.IsGood(status); retry++)
                     {
-                        status = base.Read(context, itemsToRead, out valueResultCollection, out diagnosticInfoCollection);                       
-                    } while (!StatusCode.IsGood(status));
+                        Thread.Sleep(1000);
+                        status = base.Read(context, itemsToRead, out valueResultCollection, out diagnosticInfoCollection);
+                    }
                 }
             }
             return status;
