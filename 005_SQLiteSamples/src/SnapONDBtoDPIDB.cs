@@ -383,6 +383,9 @@ namespace SQLiteSamples
                         logMessage("Generated GUID");
 
                         //the first three databases don't need all the data from MS access database. these are filtered needed fields and perform an insert opertion
+                        MVTestInfo_Cmd.Parameters.Clear();
+                        MVDeviceInfoCmd.Parameters.Clear();
+                        MVReportMVDeviceInfoCmd.Parameters.Clear();
                         MVTestInfo_Cmd.Parameters.AddWithValue("@RReportID", "");
                         MVTestInfo_Cmd.Parameters.AddWithValue("@RInstrumentOwner", "");
                         MVTestInfo_Cmd.Parameters.AddWithValue("@RCompanyName", "");
@@ -473,9 +476,9 @@ namespace SQLiteSamples
                                 // last row's values.
                                 DicDataMigrate[DPIKey] = migrationCheck;
 
-                                // These parameters are added again for each mapped column. Only
-                                // the first entry of each name is set by the indexer, so the extra
-                                // entries grow with the number of columns.
+                                // These parameters are cleared and added again for each mapped
+                                // column, so only one entry of each name exists.
+                                MVData_cmd.Parameters.Clear();
                                 MVData_cmd.Parameters.AddWithValue("@RID", "");
                                 MVData_cmd.Parameters.AddWithValue("@RName", "");
                                 MVData_cmd.Parameters.AddWithValue("@RValue", "");
