@@ -28,7 +28,7 @@ namespace SOLRELIO.DortaTro.WPFCore
 
         #endregion
         /// <summary>
-        /// Reads only the attributes of the current element and never moves past it. A key that
+        /// Reads only the attributes of the current element, then moves past it. A key that
         /// appears again overwrites the earlier value.
         /// </summary>
         public void ReadXml(System.Xml.XmlReader reader)
@@ -37,6 +37,8 @@ namespace SOLRELIO.DortaTro.WPFCore
             {
                 this[reader.Name] = reader.Value;
             }
+            reader.MoveToElement();
+            reader.Skip();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
