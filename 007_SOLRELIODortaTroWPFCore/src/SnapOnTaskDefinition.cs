@@ -53,6 +53,7 @@ namespace SOLRELIO.DortaTro.WPFCore
     /// </summary>
     [Serializable]
     [DataContract()]
+    [System.Xml.Serialization.XmlInclude(typeof(MeterVerificationGroupTaskDefinition))]
     public class MeterVerificationTaskDefinition : SnapOnTaskDefinition, ICloneable, IDisposable
     {
         [DataMember]
