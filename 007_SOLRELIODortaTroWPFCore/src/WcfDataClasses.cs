@@ -712,6 +712,7 @@ namespace SOLRELIO.DortaTro.WPFCore
                 Active = Active,
                 ActiveSpecified = ActiveSpecified,
                 ClientHandle = ClientHandle,
+                ServerHandle = ServerHandle,
                 Deadband = Deadband,
                 DeadbandSpecified = DeadbandSpecified,
                 ItemPath = ItemPath,
