@@ -162,7 +162,7 @@ namespace SOLRELIO.DortaTro.WPFCore
         {
             Guard.StringNotNullOrEmpty(format, "format");
 
-            if (format != null)
+            if (format == null)
             {
                 throw new FormatException("Invalid format string");
             }
