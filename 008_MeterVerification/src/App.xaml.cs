@@ -73,8 +73,10 @@ namespace MeterVerification
 
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                _Log.Error("Startup failed: " + ex);
+                this.Shutdown();
             }
         }
 
@@ -135,7 +137,7 @@ namespace MeterVerification
             if (device.DeviceType == "HART")
             {
                 // A missing element gives null, which Convert turns into 0. Malformed text throws,
-                // and OnStartup then swallows the exception.
+                // and OnStartup then logs the exception and shuts down.
                 device.DeviceTypeCode = Convert.ToInt16(GetDataFromXml(amsData, "HART_DEVICE_TYPE"));
                 device.SoftwareRevision = Convert.ToInt16(GetDataFromXml(amsData, "HART_DEVICE_REVISION"));
                 // The moniker suffix differs by protocol, and AMSChannelMaster receives the
