@@ -402,6 +402,8 @@ namespace MeterVerification
 
         private void SyncGen5HistoryData()
         {
+            try
+            {
             AMSDeviceIdentity mIdentity = _Device.Identity as AMSDeviceIdentity;
             SOLRELIO.Controls.StaticTextBlock lblSyncDataWait = this._DeviceWidget.GetControl("SyncDataWait") as SOLRELIO.Controls.StaticTextBlock;
             string strResourceString = this._DeviceWidget.ResourceProvider.GetString("SyncData");
@@ -490,6 +492,11 @@ namespace MeterVerification
             // Puts the device's data log index back to the slot that was newest before the scan.
             _DBData.SetDataLogIndex(LastLogNoStored);
             SyncCompleted = true;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Exception Captured", ex);
+            }
         }
     }
 }
