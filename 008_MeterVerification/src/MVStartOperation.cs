@@ -114,7 +114,11 @@ namespace MeterVerification
                 abortCtrl.Enabled = false;
 
                 Mouse.OverrideCursor = Cursors.Wait;
-                AbortMV();
+                if (!AbortMV())
+                {
+                    Mouse.OverrideCursor = Cursors.Arrow;
+                    abortCtrl.Enabled = true;
+                }
             }
 
             return true;
@@ -282,7 +286,7 @@ namespace MeterVerification
                     itemValues.Add(new ItemValue("EnableFCFVerification", fcfMode));
 
                     // On FF the block is switched to OOS before the warning is shown, so if the
-                    // user then declines, the block stays out of service.
+                    // user then declines or the start fails, the saved target mode is written back.
                     if (!SetDiagnosticTargetModeToOOS()) { return false; }
                 }
             }
@@ -294,6 +298,7 @@ namespace MeterVerification
                     new Action(() => results = DPIMessageBox.Show(strWarningMsg, _MsgBoxTitle, DPIMessageBoxButtons.YesNo, MessageBoxImage.Warning)));
                 if (results == DPIMessageBoxResults.No)
                 {
+                    if (IsFFDevice && this.MVOutputState != AppConstants.MVOutputState.Normal) { ResetDiagnosticTargetModeToOOS(); }
                     return false;
                 }
             }
@@ -318,6 +323,7 @@ namespace MeterVerification
                        System.Windows.Input.Mouse.OverrideCursor = Cursors.Arrow;
                        DPIMessageBox.Show(base.ResourceProvider.GetString("WriteAccessDeniedError"), base.ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, MessageBoxImage.Error);
                    }));
+                if (IsFFDevice && this.MVOutputState != AppConstants.MVOutputState.Normal) { ResetDiagnosticTargetModeToOOS(); }
                 return false;
             }
 
@@ -332,6 +338,7 @@ namespace MeterVerification
                 sMsg = _ResourceProvider.GetString("MVFailedToStartMsg");
                 // A failed start is written to the audit trail with the same text the user sees.
                 AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", sMsg);
+                if (IsFFDevice && this.MVOutputState != AppConstants.MVOutputState.Normal) { ResetDiagnosticTargetModeToOOS(); }
                 return false;
             }
 
