@@ -877,8 +877,7 @@ namespace MeterVerification
 
             _MethodWidget.SetDataSavingState(false);
 
-            // The change flags are recomputed against the report just saved. IsConfigChanged and
-            // IsZeroChanged are never cleared here, so a true value stays true.
+            // The change flags are recomputed against the report just saved.
             SetConfigurationChangeStatus();
             return true;
         }
@@ -914,6 +913,10 @@ namespace MeterVerification
                         Log.Error("Meter Verification--Value not added to dataBase because of null value");
                     }
                 }
+            }
+            else
+            {
+                itemCollValue = new ItemValueResultCollection();
             }
 
             if (IsOnlineMV)
@@ -1167,6 +1170,8 @@ namespace MeterVerification
         {
             string cfgChangeDetails = "";
             string zeroChangeDetails = "";
+            IsConfigChanged = false;
+            IsZeroChanged = false;
 
             try
             {
