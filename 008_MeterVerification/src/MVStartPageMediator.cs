@@ -132,7 +132,7 @@ namespace MeterVerification
                         break;
                     }
                 default:
-                    break;
+                    return;
             }
             Source.EndInit();
             OutputBehaviourImage.Source = Source;
