@@ -103,8 +103,8 @@ namespace MeterVerification
 
             // Get the data source definition
             DataSourceDefinition dataSourceDefinition = this._DeviceDefinition.GetDataSource(dataSourceProperties["CONNECTION_TYPE"]);
-            // A missing data source definition is only logged here. Line 101 still dereferences
-            // it.
+            // A missing data source definition is only logged here. The configuration path is
+            // then left unset.
             if (dataSourceDefinition == null)
             {
                 SOLRELIO.Log.Debug("Data Source Definition null");
@@ -116,7 +116,10 @@ namespace MeterVerification
             // Initialize runs twice in a fixed order. The definition goes in first and the paths
             // are set from it, and only then is the shared channel attached.
             dataSource.Initialize(this._DeviceDefinition);
-            dataSource.ConfigurationPath = this._Package.GetFileAbsoultePath(dataSourceDefinition.ConfigurationPath);
+            if (dataSourceDefinition != null)
+            {
+                dataSource.ConfigurationPath = this._Package.GetFileAbsoultePath(dataSourceDefinition.ConfigurationPath);
+            }
             dataSource.DDConfigurationPath = this._Package.GetFileAbsoultePath(this._DeviceDefinition.ClientDeviceDefinition.DeviceConfigurationPath);
 
 
