@@ -120,9 +120,9 @@ namespace MeterVerification
                 AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D",
                    "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", _Controller.ResourceProvider.GetString("AuditTrailReportSaved"));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message, _Wizardname, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
