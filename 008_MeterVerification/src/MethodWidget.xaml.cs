@@ -416,10 +416,8 @@ namespace MeterVerification
                         PageNode node = createPageNode(page.Name);
 
                         _PageList.AddLast(node);
-                        // Finds the null match from the earlier search instead of the node just
-                        // added, so _MethodCompletePage stays null in this branch and Load returns
-                        // without navigating.
-                        _MethodCompletePage = _PageList.Find(methodCompletePage);
+                        // Points at the node just added, so Load navigates to the completion page.
+                        _MethodCompletePage = _PageList.Find(node);
                     }                    
                 }
             }
