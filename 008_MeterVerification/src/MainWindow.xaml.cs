@@ -377,8 +377,7 @@ namespace MeterVerification
             if (_SelectedLauncher != null)
             {
                 ((TabWidgetLauncher)_SelectedLauncher).Items.Clear();
-                // The tab items are cleared before the selected widget is closed, because this
-                // launcher's RemoveAll only closes the selected widget.
+                // The tab items are cleared before the launcher's RemoveAll closes its widgets.
                 _SelectedLauncher.RemoveAll();
             }
         }

@@ -144,14 +144,28 @@ namespace SOLRELIO.DortaTro
 
         public void Remove(string widgetName)
         {
-            _SelectedWidget.DeactivateWidget();
-            _SelectedWidget.Close();
+            foreach (IWidget widget in _WidgetStack.Union(new[] { _SelectedWidget }).Where(w => w != null && w.WidgetName == widgetName).ToList())
+                RemoveWidget(widget);
         }
 
         public void RemoveAll()
         {
-            _SelectedWidget.DeactivateWidget();
-            _SelectedWidget.Close();
+            foreach (IWidget widget in _WidgetStack.Union(new[] { _SelectedWidget }).Where(w => w != null).ToList())
+                RemoveWidget(widget);
+        }
+
+        private void RemoveWidget(IWidget widget)
+        {
+            if (widget == _SelectedWidget)
+            {
+                widget.DeactivateWidget();
+                _SelectedWidget = null;
+            }
+            _WidgetStack.Remove(widget);
+            TabItem tabwidget = Items.Cast<TabItem>().FirstOrDefault(t => t.Content == widget);
+            if (tabwidget != null)
+                Items.Remove(tabwidget);
+            widget.Close();
         }
 
         public void ClearHotItemTabStyle()
