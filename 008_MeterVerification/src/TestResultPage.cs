@@ -117,8 +117,8 @@ namespace MeterVerification
             string text = "";
             ImageControl _Image = this.Controller.GetControl("LastMVResultImg") as ImageControl;
             System.Windows.Media.Imaging.BitmapImage mboBitmapImage = new System.Windows.Media.Imaging.BitmapImage();
-            // UriSource can only be assigned between BeginInit and EndInit, so every branch sets
-            // it before EndInit below.
+            // UriSource can only be assigned between BeginInit and EndInit, so each branch sets
+            // it before EndInit below, which runs only when a branch has set it.
             mboBitmapImage.BeginInit();
 
             StaticTextBlock _ResutTxt = this.Controller.GetControl("LastMVResultTxt") as StaticTextBlock;
@@ -140,8 +140,15 @@ namespace MeterVerification
                 text = this.Controller.ResourceProvider.GetString("Meter_Abort_Result_Text");
                 mboBitmapImage.UriSource = new Uri("/MeterVerification;component/AppData/Images/ErrorIcon.png", UriKind.Relative);
             }
-            mboBitmapImage.EndInit();
-            _Image.Source = mboBitmapImage;
+            if (mboBitmapImage.UriSource != null)
+            {
+                mboBitmapImage.EndInit();
+                _Image.Source = mboBitmapImage;
+            }
+            else
+            {
+                _Image.Source = null;
+            }
             _ResutTxt.SetLabelText(text); 
             
         }
