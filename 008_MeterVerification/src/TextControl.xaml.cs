@@ -165,7 +165,7 @@ namespace MeterVerification
             {
                 this.IsControlKeyDown = false;
             }
-            if (IsControlKeyDown && Key.V == e.Key)
+            if (Key.V == e.Key && Keyboard.Modifiers == ModifierKeys.Control)
             {
                 OnDataChanged();
             }
@@ -255,9 +255,9 @@ namespace MeterVerification
                         foreach (ValidatorDefinition d in validators)
                         {
                             validator = this.Device.GetValidator(d.Type);
-                            validator.Definition = d;
                             if (validator != null)
                             {
+                                validator.Definition = d;
                                 v = validator.isValid(Text.Text);
                                 if (!v)
                                 {
