@@ -49,19 +49,28 @@ namespace SOLRELIO.DortaTro.Service
             const string AMSGenericExports = "AMSGenericExports.DeviceParams";
             Guid paramsClsid;
             Int32 hr = COMNative.CLSIDFromProgID(AMSGenericExports, out paramsClsid);
-            // A nonzero HRESULT means the ProgID is not registered; the exception is thrown on the
-            // worker thread, not back to the caller of Start.
-            if (hr != 0)
-                throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + hr.ToString("X"));
-            System.Type amsClassFactory = System.Type.GetTypeFromCLSID(new Guid("29719664-DEA3-4C9E-B69B-BBA5E05B6927"));
-            System.Object ckFactory = System.Activator.CreateInstance(amsClassFactory);
-            amsgenericexports.DeviceParams ck = (amsgenericexports.DeviceParams)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(paramsClsid));
+            // A nonzero HRESULT means the ProgID is not registered; the failure is logged on the
+            // worker thread and no file is written.
+            amsgenericexports.DeviceParams ck;
+            try
+            {
+                if (hr != 0)
+                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + hr.ToString("X"));
+                System.Type amsClassFactory = System.Type.GetTypeFromCLSID(new Guid("29719664-DEA3-4C9E-B69B-BBA5E05B6927"));
+                System.Object ckFactory = System.Activator.CreateInstance(amsClassFactory);
+                ck = (amsgenericexports.DeviceParams)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(paramsClsid));
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Error while creating AMS DeviceParams object " + ex);
+                return;
+            }
             object aliasListObject = null;
             object deviceListObject = null;
             string sBuffer = "<AMSExportParams Version=\"1\" ClientId=\"GALRAVIO1\" AllBlocks=\"true\"></AMSExportParams>";
-            // When the factory object is not a DeviceParams, deviceListObject stays null and the
+            // When ck is not a DeviceParams, deviceListObject stays null and the
             // ToString call below throws into the catch, so only an error is logged.
-            if (ckFactory is amsgenericexports.DeviceParams)
+            if (ck is amsgenericexports.DeviceParams)
             {
                 deviceListObject = (ck as amsgenericexports.DeviceParams).GetDeviceList(aliasListObject, sBuffer);
             }
