@@ -223,12 +223,13 @@ namespace SOLRELIO.DortaTro.Service
         {
             try
             {
-                // Write errors are swallowed, so the caller gets no sign that the file was not
-                // saved.
+                // Write errors are passed on to the caller, so a file that was not saved is
+                // reported.
                 File.WriteAllText(fileName, this.ToXML());
             }
             catch (Exception )
             { 
+                throw;
             }
         }
 
