@@ -51,7 +51,7 @@ namespace SOLRELIO.DortaTro.Service
         private bool IsZeroChanged = false;
         private bool IsConfigChanged = false;
         private bool Is8XX = false;
-        private int _FFTargetMode;
+        private int _FFTargetMode = 128;
         private System.Globalization.CultureInfo Info = new System.Globalization.CultureInfo("en-US");
 
         public Thread WorkerThread
@@ -221,8 +221,8 @@ namespace SOLRELIO.DortaTro.Service
             string errorMsg = "";
 
             // Nothing is written back when the saved mode was exactly 128, because no change was
-            // made in that case. A saved value of zero is also written back whenever this runs
-            // before SetDiagnosticTargetModeToOOS has read a value.
+            // made in that case. The field starts at 128, so nothing is written back when
+            // SetDiagnosticTargetModeToOOS has not read a value.
             if (_FFTargetMode != 128)
             {
                 StatusCode stts = Device.Write("FFBlockModeTarget", _FFTargetMode);
@@ -389,13 +389,13 @@ namespace SOLRELIO.DortaTro.Service
                 return false;
             }
             // Cores that are not 8XX are accepted only when the attached core reports the 700
-            // device type code. A failed read of this value throws on val.Value.
+            // device type code. A failed read of this value counts as an unsupported core.
             if (Device.IsFeatureEnabled("IsNot8XX"))
             {
                 ItemValueResult val = null;
                 DiagnosticInfo diag = null;
                 Device.Read(new OperationContext(), new Item("DeviceTypeCodeForAttachedCore"), out val, out diag);
-                int core = Convert.ToInt16(val.Value);
+                int core = val == null ? 0 : Convert.ToInt16(val.Value);
                 if (core != (int)AppConstants.Core.Device700)
                 {
                     MVTaskStatusCode = (int)AppConstants.MVStatusCodes.UnSupportedCore;
@@ -649,15 +649,16 @@ namespace SOLRELIO.DortaTro.Service
                 var currentDevice = Device.Identity as AMSDeviceIdentity;
                 bool FF_Diag_Block_SetToOOS = true;
 
-                // The loop exits only through the Passed, Failed, ManualAbort or DeviceAbort
-                // states. There is no timeout, so the loop ends only when the device reports a
-                // terminal result.
+                // The loop exits through the Passed, Failed, ManualAbort or DeviceAbort states,
+                // or from Idle when communication with the device is lost. There is no timeout.
                 while (FF_Diag_Block_SetToOOS)
                 {
                     switch (_MVState)
                     {
                         case MVState.Idle:
                             _MVState = MVState.Started;
+                            if (Device.DataSource.GetCommunicationStatus() == 1)
+                                FF_Diag_Block_SetToOOS = false;
                             break;
                         case MVState.Started:
                             // The loop waits 6 s between progress reads while the device starts
@@ -723,15 +724,17 @@ namespace SOLRELIO.DortaTro.Service
                             break;
                         case MVState.ManualAbort:
                             MVTaskStatusCode = (int)AppConstants.MVStatusCodes.MVAbortedByUser;
+                            SetMVCompletedActions();
                             FF_Diag_Block_SetToOOS = false;
                             string msgManualAbort = Service.ResourceProvider.GetString("MVAborted") + ": " + currentDevice.AMSTag;
                             _AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", msgManualAbort);
                             break;
                         case MVState.DeviceAbort:
-                            // A device abort is stored in the database, but no report is saved and
-                            // the diagnostic block mode is not written back. A manual abort saves
+                            // A device abort is stored in the database, but no report is saved.
+                            // The diagnostic block mode is written back. A manual abort saves
                             // nothing at all.
                             MVTaskStatusCode = (int)AppConstants.MVStatusCodes.MVAbortedByDevice;
+                            SetMVCompletedActions();
 							UpdateDatabase();
                             FF_Diag_Block_SetToOOS = false;
                             break;
@@ -774,6 +777,15 @@ namespace SOLRELIO.DortaTro.Service
             catch (Exception ex)
             {
                 Log.Debug("Exception at StartTask :", ex);
+                try
+                {
+                    if (MVDefinition != null)
+                        SetTaskErrorActions();
+                }
+                catch (Exception cleanupEx)
+                {
+                    Log.Debug("Exception at StartTask :", cleanupEx);
+                }
             }
             finally
             {
@@ -1190,7 +1202,7 @@ namespace SOLRELIO.DortaTro.Service
                 }
             }
 
-            if (IsOnlineMV)
+            if (results1 != null && IsOnlineMV)
             {
                 if (Device.Identity.DeviceTypeCode != (int)AppConstants.COREDEVICETYPE.CORE_RXi && results1.Contains("FCFVDatalog_Status"))
                 {
@@ -1252,7 +1264,7 @@ namespace SOLRELIO.DortaTro.Service
                     }
                 }
             }
-            else
+            else if (results1 != null)
             {
                 int lpoFailCnt = 0;
                 int rpoFailCnt = 0;
