@@ -69,6 +69,7 @@ namespace SOLRELIO.DortaTro.Service
                 // The device is registered under the definition's name only after Initialize has
                 // run on it.
                 Container.RegisterInstance<IDevice>(deviceDef.Name, _Device);
+                result = true;
             }
             return result;
         }
