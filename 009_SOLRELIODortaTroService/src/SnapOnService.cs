@@ -88,6 +88,8 @@ namespace SOLRELIO.DortaTro.Service
                     Log.Debug("ScheduleDeviceTaskInformation.xml exists");
                     schedulerDoc.Load(Global.GetAbsoultePath("ScheduleDeviceTaskInformation.xml"));
                     System.Xml.XmlNode groupTaskDefNodeList = schedulerDoc.SelectSingleNode("/ScheduledInformation/Groups");
+                    List<MeterVerificationGroupTaskDefinition> groupTasks = new List<MeterVerificationGroupTaskDefinition>();
+                    List<MeterVerificationTaskDefinition> deviceTasks = new List<MeterVerificationTaskDefinition>();
 
                     if (groupTaskDefNodeList != null)
                     {
@@ -143,7 +145,7 @@ namespace SOLRELIO.DortaTro.Service
                                 taskDef.DeviceList.Add(mvTaskDef);
                             }
 
-                            _SchedulerService.AddTask(taskDef);
+                            groupTasks.Add(taskDef);
                         }
                     }
                     //convert the device task definistions
@@ -153,9 +155,13 @@ namespace SOLRELIO.DortaTro.Service
                         foreach (XmlNode deviceNode in deviceList.ChildNodes)
                         {
                             MeterVerificationTaskDefinition mvTaskDef = GetMVTaskDefintion(deviceNode);
-                            _SchedulerService.AddTask(mvTaskDef);
+                            deviceTasks.Add(mvTaskDef);
                         }
                     }
+                    foreach (MeterVerificationGroupTaskDefinition groupTask in groupTasks)
+                        _SchedulerService.AddTask(groupTask);
+                    foreach (MeterVerificationTaskDefinition deviceTask in deviceTasks)
+                        _SchedulerService.AddTask(deviceTask);
                     //Rename the file
                     File.Move(Global.GetAbsoultePath("ScheduleDeviceTaskInformation.xml"), Global.GetAbsoultePath("ScheduleDeviceTaskInformation_V2.4.xml"));
                 }
@@ -181,7 +187,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception e)
             {
-                Log.Error("Failed to old xml files");
+                Log.Error("Failed to old xml files " + e.Message);
             }
             // The device list is needed only during migration and is released afterwards.
             if ((_AMSDeviceInfoList != null) && (_AMSDeviceInfoList.Count > 0))
