@@ -88,7 +88,8 @@ namespace SOLRELIO.DortaTro.Service.Task
             finally
             {
                 System.Threading.Monitor.Exit(_taskItems);
-                _triggerTimer.Start();
+                if (_Enabled)
+                    _triggerTimer.Start();
             }
         }
         #endregion
@@ -346,10 +347,22 @@ namespace SOLRELIO.DortaTro.Service.Task
             return retVal;
         }
 
+        private static XmlSerializer _xmlSerializer;
+        private static readonly object _xmlSerializerLock = new object();
+
+        private static XmlSerializer GetSerializer()
+        {
+            lock (_xmlSerializerLock)
+            {
+                if (_xmlSerializer == null)
+                    _xmlSerializer = new XmlSerializer(typeof(TaskScheduler), GetTaskDefinitionTypes());
+                return _xmlSerializer;
+            }
+        }
+
         public string ToXML()
         {
-            Type[] types = GetTaskDefinitionTypes();
-            XmlSerializer xs = new XmlSerializer(typeof(TaskScheduler), types);
+            XmlSerializer xs = GetSerializer();
             TextWriter writer = new StringWriter();
             xs.Serialize(writer, this);
             writer.Close();
