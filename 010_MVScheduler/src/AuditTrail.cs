@@ -174,8 +174,9 @@ namespace MVScheduler
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SOLRELIO.Log.Error("AuditTrail write failed: " + ex.ToString());
             }
         }
         /// <summary>
