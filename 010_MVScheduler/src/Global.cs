@@ -197,8 +197,10 @@ namespace MVScheduler
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                SOLRELIO.Log.Error("UpdateOrCreateTask: Failed to save the task " + e);
+                throw;
             }
         }
 

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using SOLRELIO.DortaTro.WPFCore;
+using SOLRELIO.Windows;
 
 namespace MVScheduler
 {
@@ -72,7 +73,14 @@ namespace MVScheduler
                 // The save runs before Close. Because btnClose is IsCancel, pressing Esc also
                 // comes through this handler and saves. A device of a group is saved with its group.
                 MeterVerificationGroupTaskDefinition group = Global.TaskDefinitionList == null ? null : Global.TaskDefinitionList.OfType<MeterVerificationGroupTaskDefinition>().FirstOrDefault(g => g.DeviceList.Contains(_MVTask));
-                Global.UpdateOrCreateTask(group != null ? group : _MVTask);
+                try
+                {
+                    Global.UpdateOrCreateTask(group != null ? group : _MVTask);
+                }
+                catch (Exception)
+                {
+                    DPIMessageBox.Show(Global.GetString("SchedulerServiceLost"), Global.GetString("MVSchedulerTitle"), DPIMessageBoxButtons.OK, MessageBoxImage.Error);
+                }
             }
 
             this.Close();
