@@ -55,10 +55,12 @@ namespace MVScheduler
                 {
                     try
                     {
+                        abortCodeMvData = null;
                         if (mvData != null && mvData.Count > 0)
                             abortCodeMvData = mvData.Where(I => I.ReportID == report.ID).FirstOrDefault();
                         float LPONormalizedData = GetDataItemValue<float>(report, abortCodeMvData, out statusCode);
 
+                        abortCodeMvData = null;
                         if (mvData1 != null && mvData1.Count > 0)
                             abortCodeMvData = mvData1.Where(I => I.ReportID == report.ID).FirstOrDefault();
                         float RPONormalizedData = GetDataItemValue<float>(report, abortCodeMvData, out statusCode);
