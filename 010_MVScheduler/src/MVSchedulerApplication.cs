@@ -28,7 +28,7 @@ namespace MVScheduler
         public override void InitializeDataSource()
         {
             NamedProperties dictConnectionParameters = new NamedProperties();
-            Protocol = "hart";
+            Protocol = Protocol ?? "hart";
             if (Protocol == "hart")
             {
                 dictConnectionParameters["CONNECTION_TYPE"] = "dpi.SnapOn.Hart";
@@ -101,6 +101,7 @@ namespace MVScheduler
                 _Device.Initialize();
                 // Also registered under the definition's name, after Initialize.
                 Container.RegisterInstance<IDevice>(_DeviceDefinition.Name, _Device);
+                retVal = true;
             }
             return retVal;
         }
