@@ -276,9 +276,9 @@ namespace MVSnapOnDB
                             if (d.Name == "FCFVDatalog_TimeInitiated")
                             {
                                 UInt32.TryParse(d.Value, out fcfvTimeInitiated);
-                                // Converts the device start time into wall-clock time using the
-                                // power-on counter.
-                                report.DateTime = GetSyncTime(fcfvTimeInitiated);
+                                // Converts the device start time into wall-clock time. 8006 devices
+                                // give a Unix start time; others use the power-on counter.
+                                report.DateTime = (_Device.Identity.DeviceTypeCode == 8006) ? FromUnixTime(fcfvTimeInitiated) : GetSyncTime(fcfvTimeInitiated);
                             }
                         }
 
@@ -349,10 +349,9 @@ namespace MVSnapOnDB
 
             uint powerTime = _Device.ReadValue<uint>("PowerOnTime_800CP");
             long currentTimeInUnix = ToUnixTime(DateTime.Now);
-            // Both operands are uint, so the subtraction happens in uint before widening. If
-            // powerTime is less than fcfvTimeInitiated, the result wraps to a large positive value
-            // rather than going negative.
-            long diff = powerTime - fcfvTimeInitiated;
+            // The subtraction is done in long. If powerTime is less than fcfvTimeInitiated, the
+            // result goes negative rather than wrapping to a large positive value.
+            long diff = (long)powerTime - fcfvTimeInitiated;
             return FromUnixTime(currentTimeInUnix - diff);
         }
         /// <summary>
