@@ -250,7 +250,7 @@ namespace MVSnapOnDB
             return null;
         }
 
-        /*This method checks if reports share the same unique ID, sensor serial number and run number; duplicates with the same hour and minute
+        /*This method checks if reports share the same unique ID, sensor serial number and run number; duplicates with the same date, hour and minute
          *  are deleted so that only one record is kept for that time.
          *  This may happen some times since run numbers are assigned on the fly during the test execution.
          * */
@@ -283,11 +283,10 @@ namespace MVSnapOnDB
                                 int hour2 = Convert.ToDateTime(report.DateTime).Hour;
                                 int min1 = Convert.ToDateTime(iReport.DateTime).Minute;
                                 int min2 = Convert.ToDateTime(report.DateTime).Minute;
-                                // Only hour and minute are compared, not the date, so a row from
-                                // another day at the same clock minute also matches. Example:
-                                // 10:42 on one day and 10:42 on the next are treated as the same
-                                // time.
-                                if (hour1 == hour2 && min1 == min2)
+                                // Date, hour and minute are compared, so a row from another day
+                                // at the same clock minute does not match. Example: 10:42 on one
+                                // day and 10:42 on the next are treated as different times.
+                                if (hour1 == hour2 && min1 == min2 && Convert.ToDateTime(iReport.DateTime).Date == Convert.ToDateTime(report.DateTime).Date)
                                 {
                                     _MVSnapOnDBContext.MVReport.DeleteOnSubmit(iReport);
                                     // Each deletion is submitted at once inside the loop, so rows
