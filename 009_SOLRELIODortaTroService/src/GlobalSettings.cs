@@ -56,12 +56,15 @@ namespace SOLRELIO.DortaTro.Service
             this.GlobalSettingsDefinition = globalSettingsDef;
         }
 
+        private static XmlSerializer _XmlSerializer;
+
         public string ToXML()
         {
             // The serializer must be told every derived type named in the configuration section,
             // or it throws on subtypes it does not know.
-            Type[] types = GetTaskDefinitionTypes();
-            XmlSerializer xs = new XmlSerializer(typeof(GlobalSettings), types);
+            if (_XmlSerializer == null)
+                _XmlSerializer = new XmlSerializer(typeof(GlobalSettings), GetTaskDefinitionTypes());
+            XmlSerializer xs = _XmlSerializer;
             TextWriter writer = new StringWriter();
             xs.Serialize(writer, this);
             writer.Close();
