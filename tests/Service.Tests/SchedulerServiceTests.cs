@@ -374,6 +374,42 @@ namespace Service.Tests
             }
         }
 
+        [Fact]
+        public void ARunThatKeepsTheBlockInServiceLeavesItsModeAsItWas()
+        {
+            AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9009");
+            SimulatedDevice simulated = OpcServerSimulator.Instance.GetDevice("/DeviceId/" + device.AMSId);
+            var task = NewTask("FT-9009", DateTime.Now, 1, device);
+            task.MVOutputType = (int)AppConstants.MVOutputState.FreezeOutputAndDA;
+            var executer = new Executer(_Fixture.Scheduler, task);
+            Assert.True((bool)executer.Call("ConnectToService"));
+            Assert.True((bool)executer.Call("StartMeterVerification"));
+            Assert.True((bool)executer.Call("ResetDiagnosticTargetModeToOOS"));
+            Assert.Equal(8, simulated.GetValue("DB/MODE_BLK_TARGET"));
+            executer.Call("Dispose");
+        }
+
+        [Fact]
+        public void ARunIsStoredWhenItsResultsCannotBeReadBack()
+        {
+            AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9010");
+            SimulatedDevice simulated = OpcServerSimulator.Instance.GetDevice("/DeviceId/" + device.AMSId);
+            var executer = new Executer(_Fixture.Scheduler, NewTask("FT-9010", DateTime.Now, 1, device));
+            Assert.True((bool)executer.Call("ConnectToService"));
+            foreach (string name in new[] { "DB/FCF_ABORT_CODE", "DB/FCF_ABORT_STATE", "DB/STIFFNESS_OUT_LPO", "DB/STIFFNESS_OUT_RPO", "DB/FCF_COUNTER" })
+                simulated.SetError(name, AmsResultCodes.CommError);
+            executer.Set("MVTaskStatusCode", TaskResultCodes.MVPassed);
+            Assert.True((bool)executer.Call("UpdateDatabase"));
+            executer.Call("Dispose");
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Global.Path, "Database", "MVSnapOnDB.db") + ";Enlist=False;"))
+            {
+                connection.Open();
+                var command = new SQLiteCommand("SELECT COUNT(*) FROM MVReport WHERE AMSTag = @tag", connection);
+                command.Parameters.AddWithValue("@tag", "FT-9010");
+                Assert.Equal(1L, command.ExecuteScalar());
+            }
+        }
+
         /// <summary>An MV task executer of the service, its private steps called by name.</summary>
         private sealed class Executer
         {
