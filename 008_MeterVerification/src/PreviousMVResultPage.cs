@@ -137,8 +137,11 @@ namespace MeterVerification
                 Source.UriSource = new Uri("/MeterVerification;component/AppData/Images/ErrorIcon.png", UriKind.Relative);
             }
 
-            Source.EndInit();
-            ResultIcon.Source = Source;
+            if (Source.UriSource != null)
+            {
+                Source.EndInit();
+                ResultIcon.Source = Source;
+            }
             PrevLastMVResult.SetLabelText(ResultTxt);
         }
 
