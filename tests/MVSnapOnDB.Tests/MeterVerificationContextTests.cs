@@ -141,6 +141,18 @@ namespace MVSnapOnDB.Tests
         }
 
         [Fact]
+        public void AReportOfTheRunAtTheSameMinuteOfAnotherDayIsKept()
+        {
+            var kept = Add("CP-1", 5, new DateTime(2024, 2, 1, 10, 42, 1));
+            var nextDay = Add("CP-1", 5, new DateTime(2024, 2, 2, 10, 42, 1));
+
+            _Writer.DuplicateMVReportDeleteonExist(kept);
+
+            using (var reader = new Reader())
+                Assert.Equal(new[] { kept.ID, nextDay.ID }.OrderBy(s => s), reader.Context.GetAllMVReports().Select(r => r.ID).OrderBy(s => s));
+        }
+
+        [Fact]
         public void SchedulerHistoryIsStoredOnSave()
         {
             using (var reader = new Reader())
