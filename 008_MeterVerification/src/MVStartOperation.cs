@@ -36,7 +36,7 @@ namespace MeterVerification
          /// The target mode read before OOS was forced, kept so ResetDiagnosticTargetModeToOOS can
          /// write it back.
          /// </summary>
-         private int _FFTargetMode;
+         private int _FFTargetMode = 128;
 
         private string _MsgBoxTitle;
         private IResourceProvider _ResourceProvider;
