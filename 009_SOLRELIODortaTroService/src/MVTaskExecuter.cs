@@ -309,6 +309,8 @@ namespace SOLRELIO.DortaTro.Service
                 _AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", "Failed to start Meter Verification: " + currentDevice.AMSTag);
                 msg = Service.ResourceProvider.GetString("MVFailedToStart") + ": " + currentDevice.AMSTag;
                 _AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", msg);
+                if (isfieldbus)
+                    ResetDiagnosticTargetModeToOOS();
 
                 return false;
             }
