@@ -221,8 +221,9 @@ namespace MeterVerification
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Log.Error("AuditTrail write failed: " + ex.ToString());
             }
         }
     }
