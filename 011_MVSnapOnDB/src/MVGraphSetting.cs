@@ -98,15 +98,15 @@ namespace MVSnapOnDB
                 {
                     try
                     {
+                        dataSetValue = null;
                         if (DataLog1 != null && DataLog1.Count > 0)
                         {
-                            dataSetValue = null;
                             dataSetValue = DataLog1.Where(I => I.ReportID == mvReport.ID).FirstOrDefault();
                         }
                         var tempLead1 = GetDataItemValue<float>(mvReport, dataSetValue, out Status);
+                        dataSetValue = null;
                         if (DataLog2 != null && DataLog2.Count > 0)
                         {
-                            dataSetValue = null;
                             dataSetValue = DataLog2.Where(I => I.ReportID == mvReport.ID).FirstOrDefault();
                         }
                         var tempLead2 = GetDataItemValue<float>(mvReport, dataSetValue, out Status);
