@@ -52,6 +52,27 @@ namespace DortaTro.Tests
         }
     
         /// <summary>
+        /// MsgRead gives up and reports the failure when the device stays silent.
+        /// </summary>
+        [Fact]
+        public void MsgReadReportsACommunicationErrorThatLasts()
+        {
+            AMSDeviceIdentity identity;
+            SimulatedDevices.AddHart("507", out identity);
+            SnapOnTestApplication application = SnapOnTestApplication.Start(identity);
+            OpcServerSimulator.Instance.GetDevice("/DeviceId/507").SetError(OpcServerSimulator.HartFrameItem, unchecked((int)0xC0040007));
+
+            ItemValueResultCollection results = null;
+            DiagnosticInfoCollection diagnostics;
+            StatusCode status = null;
+            Thread read = new Thread(() => status = application.SnapOnDevice.MsgRead(new OperationContext(), new ItemCollection { new Item("DeviceTypeCode") }, out results, out diagnostics)) { IsBackground = true };
+            read.Start();
+
+            Assert.True(read.Join(30000));
+            Assert.False(StatusCode.IsGood(status));
+        }
+    
+        /// <summary>
         /// The Modbus-over-HART commands of 002 and 004: registers by address, coefficients by
         /// time period index (kept in the index cache, sent by a transaction read), the viscosity
         /// range registers and the density offset coil.
