@@ -114,6 +114,22 @@ namespace DortaTro.Tests
         }
     
         /// <summary>
+        /// A coefficient whose register read fails is reported as failed, not as a good read.
+        /// </summary>
+        [Fact]
+        public void CoefficientReadReportsAFailedRegisterRead()
+        {
+            AMSDeviceIdentity identity;
+            SimulatedDevices.AddHart("508", out identity);
+            SnapOnDevice device = SnapOnTestApplication.Start(identity).SnapOnDevice;
+            Assert.True(StatusCode.IsGood(device.Write("FlowCoefficientK1", 1.5f)));
+            OpcServerSimulator.Instance.GetDevice("/DeviceId/508").SetError(OpcServerSimulator.HartFrameItem, unchecked((int)0xC0040007));
+
+            object value;
+            Assert.False(StatusCode.IsGood(device.Read("FlowCoefficientK1", out value)));
+        }
+    
+        /// <summary>
         /// A HART device's features and validity variables, read through HART over AMS; the
         /// simulated device holds no feature key.
         /// </summary>
