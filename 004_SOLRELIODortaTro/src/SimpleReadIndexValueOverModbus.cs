@@ -35,8 +35,10 @@ namespace SOLRELIO.DortaTro
             {
                 ItemResult itemRes = null;
                 DiagnosticInfo diaginostics = new DiagnosticInfo();
-                // Find may give no match for an unknown name; tag is then used unchecked.
+                // Find gives no match for a name outside the request; that item is not read.
                 HartParameterTag tag = this._Tag.Request.Find(tempItem.Name);
+                if (tag == null)
+                    continue;
 
                 // Selects the index before the Modbus request, so the register read below applies
                 // to this tag's index.
