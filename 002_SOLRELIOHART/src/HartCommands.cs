@@ -164,11 +164,17 @@ namespace SOLRELIO.HART
 			ItemResultCollection results = new ItemResultCollection();
 
 			StatusCode retVal = _HartDataSource.Write(context, setTypeAndAddress, out results, out diagnosticInfo);
+			if (retVal.Code != StatusCode.Good.Code)
+			{
+				ItemValueResult failedResult = new ItemValueResult(itemsToRead[0].Name);
+				failedResult.StatusCode = retVal;
+				values.Add(failedResult);
+				return retVal;
+			}
 
 			ItemValueResult itemResult = new ItemValueResult();
 			DiagnosticInfo diagnosticInfo1 = new DiagnosticInfo();
-			// This read follows the same order as the compressibility read, and its status
-			// replaces the status of the write.
+			// This read follows the same order as the compressibility read.
 			retVal = ((DataSource)_HartDataSource).Read(context, new Item("ModbusDataValue"), out itemResult, out diagnosticInfo1);
 			ItemValueResult valueToRead = new ItemValueResult(itemsToRead[0].Name);
 			valueToRead.Value = itemResult.Value;
