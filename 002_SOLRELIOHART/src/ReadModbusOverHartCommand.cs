@@ -41,7 +41,7 @@ namespace SOLRELIO.HART
 
         /// <summary>
         /// Decodes the reply by its ModbusHartDataType parameter, compared as text: "1" gives the
-        /// coil value as received, "2" an Int16, "3" a 32-bit value built from two words, "4" a
+        /// coil value as received, "2" a UInt16, "3" a 32-bit value built from two words, "4" a
         /// Single. Returns null when the type parameter or its value is missing, when the type is
         /// any other text, or when the matching value parameter is absent.
         /// </summary>
@@ -72,9 +72,7 @@ namespace SOLRELIO.HART
                 if (_Response.Parameters.Contains("ModbusUInt16Value"))
                 {
                     var parameter = _Response.Parameters.Find("ModbusUInt16Value");
-                    // Convert.ToInt16 throws OverflowException for a value outside -32768..32767,
-                    // such as 40000.
-                    value = Convert.ToInt16(parameter.Value);
+                    value = Convert.ToUInt16(parameter.Value);
                 }
             }
             if (paramModbusHartDataType.Value != null && paramModbusHartDataType.Value.ToString() == "3")
