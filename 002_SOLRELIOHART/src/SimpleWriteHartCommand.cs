@@ -167,8 +167,8 @@ namespace SOLRELIO.HART
                     _Request.Parameters.Add(param);
                 }
 
-                // All missing parameters are read in one call. If that read is not good, they keep
-                // no value, and the read status is replaced by the command result.
+                // All missing parameters are read in one call. If that read is not good, the
+                // command is not sent and the read status is returned.
                 if (addedItemsToRead.Count > 0)
                 {
                     SOLRELIO.Data.ItemValueResultCollection changedValues = null;
@@ -183,6 +183,8 @@ namespace SOLRELIO.HART
                                 param.Value = changedValues[param.Name].Value;
                         }
                     }
+                    else
+                        return code;
                 }
 
                 /*
