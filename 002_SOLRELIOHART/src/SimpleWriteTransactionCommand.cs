@@ -87,9 +87,8 @@ namespace SOLRELIO.HART
                     _Request.Parameters.Add(parameter);
                 }
             }
-			// All missing values are fetched in one read. If that read fails, those parameters
-			// stay unfilled, the command is still sent, and result is replaced by the command's
-			// status.
+			// All missing values are fetched in one read. If that read fails, the command is not
+			// sent and the read status is returned.
 			if (itemsToReadFirst.Count > 0) {
                 ItemValueResultCollection readValues;
                 DiagnosticInfoCollection readDiagnosticInfo;
@@ -100,6 +99,8 @@ namespace SOLRELIO.HART
                             parameter.Value = readValues[parameter.Name].Value;
                         }
                     }
+                } else {
+                    return result;
                 }
             }
 
