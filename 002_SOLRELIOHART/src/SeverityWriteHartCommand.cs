@@ -104,8 +104,7 @@ namespace SOLRELIO.HART
                 ItemValueResultCollection tmpvalues = null;
                 DiagnosticInfoCollection tmpDiagnosticInfo = null;
                 retVal = _HartDataSource.Read(context, readItems, out tmpvalues, out tmpDiagnosticInfo);
-                // The command executes even when this read fails, and its status then replaces the
-                // read status.
+                // If this read fails, the command is not sent and the read status is returned.
                 if (StatusCode.IsGood(retVal))
                 {
                     foreach (HartParameter hp in _Request.Parameters)
@@ -115,6 +114,10 @@ namespace SOLRELIO.HART
                             hp.Value = tmpvalues[hp.Name].Value;
                         }
                     }
+                }
+                else
+                {
+                    return retVal;
                 }
 
             }
