@@ -179,7 +179,7 @@ namespace SOLRELIO.HART
             }
 
             // One read fills all queued parameters. Only parameters whose name comes back in the
-            // results get a value.
+            // results get a value; if the read fails, the command is not sent.
             if (readItem.Count > 0)
             {
                 ItemValueResultCollection values = null;
@@ -196,6 +196,10 @@ namespace SOLRELIO.HART
                             hartParameter.Value = values[hartParameter.Name].Value;
                         }
                     }
+                }
+                else
+                {
+                    return result;
                 }
             }
 
