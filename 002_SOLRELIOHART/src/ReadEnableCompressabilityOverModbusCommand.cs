@@ -50,9 +50,16 @@ namespace SOLRELIO.HART
                 itemValues.Add(itemValue);
 
                 ItemResultCollection results = new ItemResultCollection();
-                // diagnosticInfo carries this write's diagnostics, but its status is replaced by
-                // the read's, so a failed selection shows only through the read.
+                // diagnosticInfo carries this write's diagnostics, and a failed selection is
+                // reported with its own status without reading the register.
                 StatusCode status = _HartDataSource.Write(context, itemValues, out results, out diagnosticInfo);
+                if (!StatusCode.IsGood(status))
+                {
+                    ItemValueResult failedVal = new ItemValueResult("EnableCompressibilityCalculation");
+                    failedVal.StatusCode = status;
+                    values.Add(failedVal);
+                    return status;
+                }
 
                 // read the data back
                 ItemValueResult readVal = new ItemValueResult();
