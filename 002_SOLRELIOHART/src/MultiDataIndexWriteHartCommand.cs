@@ -47,11 +47,13 @@ namespace SOLRELIO.HART
       if (tag != null)
       {
         // The entry is selected by CMMatrixCurveIndex and CMMatrixDataIndex before the value is written to the
-        // tag.Group item. Each call overwrites result and diagnosticInfo, so only the final
-        // write's remain.
-        _HartDataSource.Write(context, new ItemValue("CMMatrixCurveIndex", tag.Index), out result, out diagnosticInfo);
-        _HartDataSource.Write(context, new ItemValue("CMMatrixDataIndex", tag.Value), out result, out diagnosticInfo);
-        status = _HartDataSource.Write(context, new ItemValue(tag.Group, itemToWrite.Value), out result, out diagnosticInfo);
+        // tag.Group item; a failed selection stops the write. Each call overwrites result and
+        // diagnosticInfo, so only the last write's remain.
+        status = _HartDataSource.Write(context, new ItemValue("CMMatrixCurveIndex", tag.Index), out result, out diagnosticInfo);
+        if (status.Code == StatusCode.Good.Code)
+          status = _HartDataSource.Write(context, new ItemValue("CMMatrixDataIndex", tag.Value), out result, out diagnosticInfo);
+        if (status.Code == StatusCode.Good.Code)
+          status = _HartDataSource.Write(context, new ItemValue(tag.Group, itemToWrite.Value), out result, out diagnosticInfo);
       }
 
       return status;
