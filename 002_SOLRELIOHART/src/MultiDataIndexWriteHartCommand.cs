@@ -78,11 +78,13 @@ namespace SOLRELIO.HART
       var diagInfo = new DiagnosticInfo();
       diagnosticInfo = new DiagnosticInfoCollection();
 
-      // Items are written one by one, and a failure does not stop the loop. resultCollection and
-      // diagnosticInfo come back empty, and the status is the last item's.
+      // Items are written one by one, and a failure does not stop the loop. The status is the
+      // last item's.
       foreach (ItemValue item in itemsToWrite)
       {
         status = Write(context, item, out result, out diagInfo);
+        resultCollection.Add(result);
+        diagnosticInfo.Add(diagInfo);
       }
 
       return status;
