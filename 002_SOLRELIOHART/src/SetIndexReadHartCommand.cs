@@ -54,8 +54,8 @@ namespace SOLRELIO.HART
             {
                 paramTag = _Tag.Request.Find(param.Name);
                 // Tunnelled read: the type code and starting address must be written before
-                // ModbusDataValue is read, because the read uses them. The results of these writes
-                // are not checked.
+                // ModbusDataValue is read, because the read uses them. If either write fails, its
+                // status is returned and nothing is read.
                 if (paramTag != null && paramTag.UseModbusOverHart)
                 {
                     retStatus = StatusCode.Good;
@@ -67,10 +67,13 @@ namespace SOLRELIO.HART
 
                         ItemResult itemResult = null;
                         DiagnosticInfo itemDiagnosticInfo = new DiagnosticInfo(0);
-                        _HartDataSource.Write(context, new ItemValue("ModbusOverHartDataType", GetDataTypeValue(data.DataType)),
+                        retStatus = _HartDataSource.Write(context, new ItemValue("ModbusOverHartDataType", GetDataTypeValue(data.DataType)),
                             out itemResult, out itemDiagnosticInfo);
-                        _HartDataSource.Write(context, new ItemValue("ModbusOverHartStartingAddress", data.Value),
-                            out itemResult, out itemDiagnosticInfo);
+                        if (StatusCode.IsGood(retStatus))
+                            retStatus = _HartDataSource.Write(context, new ItemValue("ModbusOverHartStartingAddress", data.Value),
+                                out itemResult, out itemDiagnosticInfo);
+                        if (!StatusCode.IsGood(retStatus))
+                            return retStatus;
                         //Now issue a read for modbus values
                         ItemValueResult modbusItemValue = null;
                         DiagnosticInfo modbusItemDiagnosticInfo = null;
