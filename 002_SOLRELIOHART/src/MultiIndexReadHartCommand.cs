@@ -181,11 +181,14 @@ namespace SOLRELIO.HART
                   ItemResult writeResults;
                   DiagnosticInfo writeDiagnosticInfo = new DiagnosticInfo( (int)StatusCode.Good);
                   // Data type and starting address are written in that order before
-                  // ModbusDataValue is read. Their write statuses are not checked.
-                  _HartDataSource.Write(context,
+                  // ModbusDataValue is read. If either write fails, its status is returned.
+                  writeStatus = _HartDataSource.Write(context,
                                         new ItemValue( "ModbusOverHartDataType", GetDataTypeValue( configVar.DataType)), out writeResults, out writeDiagnosticInfo);
-                  _HartDataSource.Write(context,
+                  if( StatusCode.IsGood( writeStatus ) )
+                    writeStatus = _HartDataSource.Write(context,
                                         new ItemValue( "ModbusOverHartStartingAddress", configVar.Value), out writeResults, out writeDiagnosticInfo);
+                  if( !StatusCode.IsGood( writeStatus ) )
+                    return writeStatus;
 
                   ItemValueResult readResults = null;
                   DiagnosticInfo readDiagnosticInfo = null;
