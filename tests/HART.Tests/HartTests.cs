@@ -181,6 +181,23 @@ namespace HART.Tests
         }
 
         [Fact]
+        public void ReportsTheExternalTemperatureSourceAndAFailedSwitch()
+        {
+            SimulatedHartDevice device;
+            HartDataSource ds = Connect("external", out device);
+
+            // all four flags off after the switch to the external source: reported as 2
+            device.Set("DEN_PolledVariable_Code4", 55);
+            WriteGood(ds, "TemparatureSourceExt", 2);
+            Assert.Equal(2, Read(ds, "TemparatureSourceExt"));
+
+            // a slot the device will not clear fails the switch
+            device.Set("DEN_PolledVariable_Code4", 55);
+            device.WriteProtectedVariables.Add("DEN_PolledVariable_Code4");
+            Assert.False(StatusCode.IsGood(Write(ds, "TemparatureSourceExt", 2)));
+        }
+
+        [Fact]
         public void DerivesItemsFromConfigurationAndOtherItems()
         {
             SimulatedHartDevice device;
