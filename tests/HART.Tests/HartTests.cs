@@ -198,6 +198,21 @@ namespace HART.Tests
         }
 
         [Fact]
+        public void TunnelsRegisterValuesOutsideTheSignedRange()
+        {
+            SimulatedHartDevice device;
+            HartDataSource ds = Connect("unsigned", out device);
+
+            WriteGood(ds, "ModbusOverHartStartingAddress", 300);
+            WriteGood(ds, "ModbusOverHartDataType", 2);
+            WriteGood(ds, "ModbusDataValue", 40000);
+            Assert.Equal(40000, Convert.ToInt32(Read(ds, "ModbusDataValue")));
+            WriteGood(ds, "ModbusOverHartDataType", 3);
+            WriteGood(ds, "ModbusDataValue", 4000000000L);
+            Assert.Equal(4000000000L, Convert.ToInt64(Read(ds, "ModbusDataValue")));
+        }
+
+        [Fact]
         public void DerivesItemsFromConfigurationAndOtherItems()
         {
             SimulatedHartDevice device;
