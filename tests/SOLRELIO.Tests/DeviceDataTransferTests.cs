@@ -136,5 +136,29 @@ namespace SOLRELIO.Tests
             Assert.Equal(3, destination.Values["Unknown"]);
             Assert.False(destination.Values.ContainsKey("Missing"));
         }
+
+        [Fact]
+        public void TransferStartedAgainCopiesEveryItem()
+        {
+            Source source = new Source();
+            source.Values["Density"] = 997.5f;
+            source.Values["Temperature"] = 21.5f;
+            Destination destination = new Destination();
+            DeviceDataTransfer transfer = new DeviceDataTransfer(source, destination);
+            ItemValueCollection items = new ItemValueCollection();
+            items.Add(new ItemValue("Density"));
+            items.Add(new ItemValue("Temperature"));
+            transfer.SetCollection(items);
+            AutoResetEvent completed = new AutoResetEvent(false);
+            transfer.DataTransferCompleted += e => completed.Set();
+
+            transfer.Start();
+            Assert.True(completed.WaitOne(10000));
+            destination.Values.Clear();
+            transfer.Start();
+            Assert.True(completed.WaitOne(10000));
+
+            Assert.Equal(2, destination.Values.Count);
+        }
     }
 }
