@@ -222,8 +222,8 @@ namespace SOLRELIO.Modbus
         {
             Expression greaterthanExpr = null;
             if (!IsValidExpression(greaterThanExprn)) return greaterthanExpr;
-            // Chaining past two children compares a bool with a double. Expression.GreaterThan
-            // throws in that case, so in practice only two operands work.
+            // Extra children chain from left to right, each requiring the previous operand to be
+            // greater than the next one.
             greaterthanExpr = Expression.GreaterThan(
                 BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(0) as ExpressionDefinition),
                 BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(1) as ExpressionDefinition));
@@ -232,7 +232,7 @@ namespace SOLRELIO.Modbus
             {
                 for (int index = 2; index < greaterThanExprn.Children.Count; index++)
                 {
-                    greaterthanExpr = Expression.GreaterThan(greaterthanExpr, BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(index) as ExpressionDefinition));
+                    greaterthanExpr = Expression.AndAlso(greaterthanExpr, Expression.GreaterThan(BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(index - 1) as ExpressionDefinition), BuildExpression(greaterThanExprn.Children.ElementAtOrDefault(index) as ExpressionDefinition)));
                 }
             }
             return greaterthanExpr;
@@ -249,8 +249,8 @@ namespace SOLRELIO.Modbus
             Expression greaterthanorequalExpr = null;
             if (!IsValidExpression(greaterThanorEqualtoExprn)) return greaterthanorequalExpr;
 
-            // Chaining past two children compares a bool with a double, and
-            // Expression.GreaterThanOrEqual throws in that case.
+            // Extra children chain from left to right, each requiring the previous operand to be
+            // greater than or equal to the next one.
             greaterthanorequalExpr = Expression.GreaterThanOrEqual(
                         BuildExpression(greaterThanorEqualtoExprn.Children.ElementAtOrDefault(0) as ExpressionDefinition),
                         BuildExpression(greaterThanorEqualtoExprn.Children.ElementAtOrDefault(1) as ExpressionDefinition));
@@ -259,7 +259,7 @@ namespace SOLRELIO.Modbus
             {
                 for (int index = 2; index < greaterThanorEqualtoExprn.Children.Count; index++)
                 {
-                    greaterthanorequalExpr = Expression.GreaterThanOrEqual(greaterthanorequalExpr, BuildExpression(greaterThanorEqualtoExprn.Children.ElementAtOrDefault(index) as ExpressionDefinition));
+                    greaterthanorequalExpr = Expression.AndAlso(greaterthanorequalExpr, Expression.GreaterThanOrEqual(BuildExpression(greaterThanorEqualtoExprn.Children.ElementAtOrDefault(index - 1) as ExpressionDefinition), BuildExpression(greaterThanorEqualtoExprn.Children.ElementAtOrDefault(index) as ExpressionDefinition)));
                 }
             }
             return greaterthanorequalExpr;
