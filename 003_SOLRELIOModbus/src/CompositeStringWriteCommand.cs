@@ -84,6 +84,10 @@ namespace SOLRELIO.Modbus
                     ModbusItemResult itemResult = null;
                     statusCode = _DataSource.Write(context, new ModbusItemValue(register.Tag, value), out itemResult, out diagnosticInfo);
                     result.StatusCode = itemResult.StatusCode;
+                    if (!StatusCode.IsGood(statusCode))
+                    {
+                        break;
+                    }
                 }
             }
             catch (ConfigurationException configurationException)
