@@ -142,7 +142,7 @@ namespace SOLRELIO.Modbus
 			valueResult.ClientHandle = itemToRead.ClientHandle;
 			valueResult.ServerHandle = itemToRead.ServerHandle;
 
-			foreach (BitItemDefinition bitItemDefn in compintDataItemDefinition.GetChildren())
+			foreach (BitItemDefinition bitItemDefn in compintDataItemDefinition.GetChildren().OfType<BitItemDefinition>())
 			{
 				try
 				{
