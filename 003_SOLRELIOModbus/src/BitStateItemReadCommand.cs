@@ -68,9 +68,8 @@ namespace SOLRELIO.Modbus
         public override StatusCode Read(OperationContext context, SOLRELIO.Data.ItemCollection itemsToRead,
             out SOLRELIO.Data.ItemValueResultCollection values, out SOLRELIO.Common.DiagnosticInfoCollection diagnosticInfoCollection)
         {
-            // The returned status stays Bad whatever the per-item results; callers should use the
-            // per-item status codes.
-            StatusCode statusCode = StatusCode.Bad;
+            // The returned status is Good unless some item's diagnostic is not Good.
+            StatusCode statusCode = StatusCode.Good;
             values = new ItemValueResultCollection();
             diagnosticInfoCollection = new DiagnosticInfoCollection(itemsToRead.Count);
 
@@ -129,6 +128,8 @@ namespace SOLRELIO.Modbus
                    // collections aligned with itemsToRead.
                    diagnosticInfoCollection.Add(diagnosticInfo);
                    values.Add(value);
+                   if (diagnosticInfo == null || !StatusCode.IsGood(diagnosticInfo.StatusCode))
+                       statusCode = StatusCode.Bad;
 
                 }
             }
