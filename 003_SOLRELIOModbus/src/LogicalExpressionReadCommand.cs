@@ -69,9 +69,8 @@ namespace SOLRELIO.Modbus
         /// <returns></returns>
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out DataItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
-            // Never changed, so this overload always returns Bad; callers have to check each
-            // item's diagnostic.
-            StatusCode statusCode = StatusCode.Bad;
+            // The returned status is Good unless some item's diagnostic is not Good.
+            StatusCode statusCode = StatusCode.Good;
             
             values = new DataItemValueResultCollection();
             diagnosticInfoCollection = new DiagnosticInfoCollection(itemsToRead.Count);
@@ -104,6 +103,8 @@ namespace SOLRELIO.Modbus
                     // lists aligned.
                     values.Add(tempItemValueResult);
                     diagnosticInfoCollection.Add(diagInfo);
+                    if (diagInfo == null || !StatusCode.IsGood(diagInfo.StatusCode))
+                        statusCode = StatusCode.Bad;
                 }    
             }
             return statusCode;
