@@ -55,9 +55,8 @@ namespace SOLRELIO.Modbus
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
 
-            // Always returned Bad; the outcome of each item is in its own result and diagnostic
-            // entry.
-            StatusCode statusCode = StatusCode.Bad;
+            // The returned status is Good unless some item's diagnostic is not Good.
+            StatusCode statusCode = StatusCode.Good;
             values = new ItemValueResultCollection();
             diagnosticInfoCollection = new DiagnosticInfoCollection(itemsToRead.Count);
 
@@ -114,6 +113,8 @@ namespace SOLRELIO.Modbus
                 {
                     diagnosticInfoCollection.Add(diagnosticInfo);
                     values.Add(itemResult);
+                    if (diagnosticInfo == null || !StatusCode.IsGood(diagnosticInfo.StatusCode))
+                        statusCode = StatusCode.Bad;
                 }
             }
             return statusCode;
