@@ -120,6 +120,7 @@ namespace SOLRELIO.Modbus
 			{
 				Log.Error("Exception Captured:", configurationException);
 				result.StatusCode = configurationException.StatusCode;
+				statusCode = configurationException.StatusCode;
 				diagnosticInfo = configurationException.DiagnosticInfo;
 			}
 			return statusCode;
