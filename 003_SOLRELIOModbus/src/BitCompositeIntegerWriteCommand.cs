@@ -116,6 +116,7 @@ namespace SOLRELIO.Modbus
             {
                 Log.Error("BitCompositeIntegerWriteCommand::Write Item {0} is failed" + itemToWrite.Name, ce);
                 result.StatusCode = ce.StatusCode;
+                statusCode = ce.StatusCode;
                 diagnosticInfo = ce.DiagnosticInfo;
             }
 
