@@ -587,9 +587,13 @@ namespace SOLRELIO.Modbus
             {
                 Log.Error("Exception while writing ", e);
                 // Any exception, including a null response frame when the lower write fails, marks
-                // the item result Bad while the returned status stays whatever the lower write
-                // last gave.
+                // the item result Bad; the returned status keeps the lower write's failure, and is
+                // Bad when the exception came before any.
                 result.StatusCode = (StatusCode)StatusCode.Bad.Code;
+                if (StatusCode.IsGood(statusCode))
+                {
+                    statusCode = StatusCode.Bad;
+                }
             }
 
             return statusCode;
