@@ -316,6 +316,18 @@ namespace Modbus.Tests
         }
 
         [Fact]
+        public void DecodesANegativeInt24AndAllEightBytesOfADouble()
+        {
+            _Slave.SetHoldingRegisters(100, 0xFFFF, 0xFE00);                  // -2 in three bytes, then a pad byte
+            _Slave.SetHoldingRegisters(110, 0x3FB9, 0x9999, 0x9999, 0x999A);  // 0.1, high byte first
+            var dataSource = new GenericDataSource(Tcp(), _Application) { ConfigurationPath = "TestConfiguration.xml" };
+            dataSource.Initialize();
+
+            Assert.Equal(-2, Read(dataSource, "Offset"));
+            Assert.Equal(0.1, Read(dataSource, "Density"));
+        }
+
+        [Fact]
         public void ReadsTheCommunicationStatus()
         {
             ModbusDataSource dataSource = Connect(Tcp());
