@@ -328,6 +328,21 @@ namespace Modbus.Tests
         }
 
         [Fact]
+        public void ABitCompositeWithAnUnreadableBitIsBadNotShifted()
+        {
+            _Slave.SetHoldingRegisters(51, 0x0001);
+            var dataSource = new GenericDataSource(Tcp(), _Application) { ConfigurationPath = "TestConfiguration.xml" };
+            dataSource.Initialize();
+            ItemValueResult[] values;
+            DiagnosticInfo[] infos;
+
+            dataSource.Read(new OperationContext(), new ItemCollection { new Item("SplitAlarms") }, out values, out infos);
+
+            Assert.False(StatusCode.IsGood(values[0].StatusCode));
+            Assert.Null(values[0].Value);
+        }
+
+        [Fact]
         public void ReadsTheCommunicationStatus()
         {
             ModbusDataSource dataSource = Connect(Tcp());
