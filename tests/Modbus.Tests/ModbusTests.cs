@@ -343,6 +343,21 @@ namespace Modbus.Tests
         }
 
         [Fact]
+        public void AGoodReadOfADerivedItemReturnsGood()
+        {
+            _Slave.SetHoldingRegisters(50, 0x0001);
+            _Slave.SetHoldingRegisters(51, 0x0008);
+            ModbusDataSource dataSource = Connect(Tcp());
+
+            foreach (string name in new[] { "HighAlarm", "PumpState", "AnyAlarm", "CounterState" })
+            {
+                ItemValueResult[] values;
+                DiagnosticInfo[] infos;
+                Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), new ItemCollection { new Item(name) }, out values, out infos)), name);
+            }
+        }
+
+        [Fact]
         public void ReadsTheCommunicationStatus()
         {
             ModbusDataSource dataSource = Connect(Tcp());
