@@ -390,6 +390,19 @@ namespace Service.Tests
         }
 
         [Fact]
+        public void AFailedStartPutsTheBlockBackInItsMode()
+        {
+            AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9011");
+            SimulatedDevice simulated = OpcServerSimulator.Instance.GetDevice("/DeviceId/" + device.AMSId);
+            var executer = new Executer(_Fixture.Scheduler, NewTask("FT-9011", DateTime.Now, 1, device));
+            Assert.True((bool)executer.Call("ConnectToService"));
+            simulated.SetError("DB/FCF_VERIFY_ENABLE", AmsResultCodes.CommError);
+            Assert.False((bool)executer.Call("StartMeterVerification"));
+            Assert.Equal(8, simulated.GetValue("DB/MODE_BLK_TARGET"));
+            executer.Call("Dispose");
+        }
+
+        [Fact]
         public void ARunIsStoredWhenItsResultsCannotBeReadBack()
         {
             AMSDeviceInfo device = ServiceFixture.AddFieldbusDevice("9010");
