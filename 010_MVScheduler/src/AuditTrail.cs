@@ -42,53 +42,53 @@ namespace MVScheduler
 
                 // The object is created from its ProgID; a ProgID that is not registered throws
                 // before any item is set.
-                object o1 = Interaction.CreateObject(ProgID_EventWriteIter);
-                IIterByName iBN;
-                IData temptestnamebstr;
+                object comObject = Interaction.CreateObject(ProgID_EventWriteIter);
+                IIterByName eventIter;
+                IData eventData;
 
-                iBN = (IIterByName)o1;
+                eventIter = (IIterByName)comObject;
                 // This is the same COM object seen through IData. The broker receives this
-                // interface, so the items set through iBN are the event it logs.
-                temptestnamebstr = (IData)iBN;
+                // interface, so the items set through eventIter are the event it logs.
+                eventData = (IData)eventIter;
 
                 // A failed item is only logged and does not stop the write. The broker is still
                 // called with whatever items were accepted.
-                returnCode = iBN.SetItemByName("EventCategoryProgID", cateogory);
+                returnCode = eventIter.SetItemByName("EventCategoryProgID", cateogory);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
                     SOLRELIO.Log.Error(logMessage);
                 }
 
-                returnCode = iBN.SetItemByName("AmsUserName", amsusername);
+                returnCode = eventIter.SetItemByName("AmsUserName", amsusername);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
                     SOLRELIO.Log.Error(logMessage);
                 }
 
-                returnCode = iBN.SetItemByName("EventSourceApplication", "Meter Verification Scheduler");
+                returnCode = eventIter.SetItemByName("EventSourceApplication", "Meter Verification Scheduler");
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
                     SOLRELIO.Log.Error(logMessage);
                 }
 
-                returnCode = iBN.SetItemByName("EventReason", auditReason);
+                returnCode = eventIter.SetItemByName("EventReason", auditReason);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
                     SOLRELIO.Log.Error(logMessage);
                 }
 
-                returnCode = iBN.SetItemByName("EventGroupProgID", group);
+                returnCode = eventIter.SetItemByName("EventGroupProgID", group);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
                     SOLRELIO.Log.Error(logMessage);
                 }
 
-                returnCode = iBN.SetItemByName("950E42B3-FC4F-11d4-A746-006008AF8F0C", m_ErrorMessage);
+                returnCode = eventIter.SetItemByName("950E42B3-FC4F-11d4-A746-006008AF8F0C", m_ErrorMessage);
                 if (returnCode != AMSErrorCode)
                 {
                     logMessage = string.Format("AuditTrail EventCat failed with error code = {0}", returnCode);
@@ -98,20 +98,20 @@ namespace MVScheduler
 
                 // Now work on the broker
                 //
-                o1 = null;
-                o1 = Interaction.CreateObject(ProgID_EventWriteBrokerProxy);
+                comObject = null;
+                comObject = Interaction.CreateObject(ProgID_EventWriteBrokerProxy);
                 IEventWriteBrokerProxy eventWriteBrokerProxy;
 
 
 
-                eventWriteBrokerProxy = (IEventWriteBrokerProxy)o1;
+                eventWriteBrokerProxy = (IEventWriteBrokerProxy)comObject;
 
                 
                 // Reset to the success code, since the broker's result is compared against the
                 // same value.
                 AMSErrorCode = 5000;
                 short brokerReturnCode = AMSErrorCode;
-                brokerReturnCode = eventWriteBrokerProxy.LogEvent(temptestnamebstr);
+                brokerReturnCode = eventWriteBrokerProxy.LogEvent(eventData);
                 if (brokerReturnCode != AMSErrorCode)
                 {
                     // Known codes get a fixed message. Any other code is logged with its number in
