@@ -75,12 +75,12 @@ namespace MeterVerification
                     tag = Identity.AMSTag;
                 }
 
-                object objectX;
+                object comObject;
                 // The object is created from its ProgID so the component is bound late. A ProgID
                 // that is not registered throws, which ends the method through the catch below.
-                objectX = Interaction.CreateObject("AmsAtInter.EvtWriteIter");
+                comObject = Interaction.CreateObject("AmsAtInter.EvtWriteIter");
 
-                IIterByName eventIter = (IIterByName)objectX;
+                IIterByName eventIter = (IIterByName)comObject;
 
                 // The same COM object is used through two interfaces. Fields set through the
                 // iterator are what LogEvent later receives as event data.
@@ -134,10 +134,10 @@ namespace MeterVerification
 
                 // The broker proxy is created the same way. A failure here means the event is
                 // never sent, even though all its fields were set.
-                objectX = null;
-                objectX = Interaction.CreateObject("AmsAtInter.EvtWriteBrokerProxy");
+                comObject = null;
+                comObject = Interaction.CreateObject("AmsAtInter.EvtWriteBrokerProxy");
 
-                IEventWriteBrokerProxy eventWriter = (IEventWriteBrokerProxy)objectX;
+                IEventWriteBrokerProxy eventWriter = (IEventWriteBrokerProxy)comObject;
 
                 // Local constants are needed because switch case labels must be compile-time
                 // constants. Keep them in step with the enum above.
