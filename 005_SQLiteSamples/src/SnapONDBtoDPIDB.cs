@@ -338,7 +338,7 @@ namespace SQLiteSamples
                 // All inserts share a single transaction, so no rows are written until the commit
                 // after the last Access record is read. If an exception occurs midway, none of the
                 // rows reach the file.
-                SQLiteTransaction mysnapIntrerval = MVconn.BeginTransaction();
+                SQLiteTransaction transaction = MVconn.BeginTransaction();
 
                 // MVData gets one name and value row for each mapped column of each Access record,
                 // all tied to that record's report GUID.
@@ -513,7 +513,7 @@ namespace SQLiteSamples
 
                 // The commit happens only after every Access row has been processed. The Access
                 // reader and connection are never closed here.
-                mysnapIntrerval.Commit();
+                transaction.Commit();
                 //the below two lines clear the connection pool.
                 MVconn.Close();
                 MVconn.Dispose();
