@@ -43,10 +43,10 @@ namespace SOLRELIO.HART
                 ItemValueCollection itemValues = new ItemValueCollection();
                 // Data type 1 and address 442 match WriteEnableCompressabilityOverModbusCommand,
                 // so the two commands must change together.
-                ItemValue itemValue = new ItemValue("ModbusOverHartDataType", (int)1); // 0 for ReadCoils, 1 for ReadDiscretes, 2 for ReadRegisters, 3 for ReadRegistersFloat, 4 for WriteCoils, or 5 for WriteRegisters
+                ItemValue itemValue = new ItemValue("ModbusOverHartDataType", 1); // 0 for ReadCoils, 1 for ReadDiscretes, 2 for ReadRegisters, 3 for ReadRegistersFloat, 4 for WriteCoils, or 5 for WriteRegisters
                 itemValues.Add(itemValue);
 
-                itemValue = new ItemValue("ModbusOverHartStartingAddress", (int)442); //NOTE: Written after further decrementing, use 441 unadjusted for CompressibilityType 0 calculation, or 442 unadjusted for CompressibilityType 1 Calculation
+                itemValue = new ItemValue("ModbusOverHartStartingAddress", 442); //NOTE: Written after further decrementing, use 441 unadjusted for CompressibilityType 0 calculation, or 442 unadjusted for CompressibilityType 1 Calculation
                 itemValues.Add(itemValue);
 
                 ItemResultCollection results = new ItemResultCollection();

@@ -44,10 +44,10 @@ namespace SOLRELIO.HART
                 // The selection write must come before the read of ModbusDataValue, or the read
                 // returns whatever register was selected last.
                 ItemValueCollection itemValues = new ItemValueCollection();
-                ItemValue itemValue = new ItemValue("ModbusOverHartDataType", (int)2); // 0 for ReadCoils, 1 for ReadDiscretes, 2 for ReadRegisters, 3 for ReadRegistersFloat, 4 for WriteCoils, or 5 for WriteRegisters
+                ItemValue itemValue = new ItemValue("ModbusOverHartDataType", 2); // 0 for ReadCoils, 1 for ReadDiscretes, 2 for ReadRegisters, 3 for ReadRegistersFloat, 4 for WriteCoils, or 5 for WriteRegisters
                 itemValues.Add(itemValue);
 
-                itemValue = new ItemValue("ModbusOverHartStartingAddress", (int)2601); // 0 for ReadCoils, 40 for ReadDiscretes, 40 for ReadRegisters, 40 for WriteCoils, or 40 for WriteRegisters
+                itemValue = new ItemValue("ModbusOverHartStartingAddress", 2601); // 0 for ReadCoils, 40 for ReadDiscretes, 40 for ReadRegisters, 40 for WriteCoils, or 40 for WriteRegisters
                 itemValues.Add(itemValue);
 
                 ItemResultCollection results = new ItemResultCollection();
