@@ -155,7 +155,7 @@ namespace SOLRELIO.HART
 					{
 					  int statusByte = Convert.ToInt32(hartParam.Value);
 					  //0xC0 = binary 11000000 first 2 bits of status byte
-					  statusByte = statusByte & (int)0xC0;
+					  statusByte = statusByte & 0xC0;
 					  //move bits so we go 11000000 -> 00000011 = 3
 					  statusByte = statusByte >> 6;
 					  //assign value
