@@ -32,7 +32,7 @@ namespace SOLRELIO.Modbus
 
             // The CRC covers every byte written so far, so it has to be computed after all header
             // fields are in place.
-            int tempCRC_Value = ModbusHelper.ModbusComputeRTUCRC(memStream.ToArray(), (int)0, (int)memStream.Length);
+            int tempCRC_Value = ModbusHelper.ModbusComputeRTUCRC(memStream.ToArray(), 0, (int)memStream.Length);
             tempCRC_Value &= 0xFFFF;
 	        // The CRC is appended high byte first, so the byte order depends on what
 	        // ModbusComputeRTUCRC returns.

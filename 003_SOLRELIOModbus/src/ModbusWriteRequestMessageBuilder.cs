@@ -55,7 +55,7 @@ namespace SOLRELIO.Modbus
 
             // The CRC is taken over the full frame including the data, so it has to follow the
             // switch.
-            int tempCRC_Value = ModbusHelper.ModbusComputeRTUCRC(memStream.ToArray(), (int)0, (int)memStream.Length);
+            int tempCRC_Value = ModbusHelper.ModbusComputeRTUCRC(memStream.ToArray(), 0, (int)memStream.Length);
             tempCRC_Value &= 0xFFFF;
             memStream.WriteByte((byte)(tempCRC_Value >> 8));
             memStream.WriteByte((byte)(tempCRC_Value & 0xFF));
