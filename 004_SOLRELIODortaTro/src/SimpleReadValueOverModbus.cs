@@ -44,7 +44,7 @@ namespace SOLRELIO.DortaTro
                 VariableDefinition variable = Hartconfig.GetDataItemDefinition(tag.Name);
                 ItemValueCollection itmValCol = new ItemValueCollection();
                 ItemValue itemValTemp;
-                itemValTemp = new ItemValue("ModbusOverHartDataType", (int)GetDataTypeValue(variable.DataType));
+                itemValTemp = new ItemValue("ModbusOverHartDataType", GetDataTypeValue(variable.DataType));
                 itmValCol.Add(itemValTemp);
                 itemValTemp = new ItemValue("ModbusOverHartStartingAddress", variable.Value);
                 itmValCol.Add(itemValTemp);

@@ -61,7 +61,7 @@ namespace SOLRELIO.DortaTro
                     // tag's index.
                     status = this._HartDataSource.Write(context, new ItemValue("TimePeriodCoeffIndex", tag.Index), out itemRes, out diaginostics);
                     ItemValue itemValTemp;
-                    itemValTemp = new ItemValue("ModbusOverHartDataType", (int)GetDataTypeValue(variable.DataType));
+                    itemValTemp = new ItemValue("ModbusOverHartDataType", GetDataTypeValue(variable.DataType));
                     itmValCol.Add(itemValTemp);
                     itemValTemp = new ItemValue("ModbusOverHartStartingAddress", variable.Value);
                     itmValCol.Add(itemValTemp);

@@ -63,7 +63,7 @@ namespace SOLRELIO.DortaTro
                     diagnosticInfo = new DiagnosticInfoCollection();
                     ItemValue itemValTemp;
                     
-                    itemValTemp = new ItemValue("ModbusOverHartDataType", (int)GetDataTypeValue(variable.DataType));
+                    itemValTemp = new ItemValue("ModbusOverHartDataType", GetDataTypeValue(variable.DataType));
                     itmValCol.Add(itemValTemp);
                     itemValTemp = new ItemValue("ModbusOverHartStartingAddress", variable.Value);
                     itmValCol.Add(itemValTemp);
