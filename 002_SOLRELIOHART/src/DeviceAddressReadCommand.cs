@@ -29,7 +29,6 @@ namespace SOLRELIO.HART
 
             StatusCode stat = StatusCode.Good;
             values = new ItemValueResultCollection();
-            ItemValueResultCollection respReutnr = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfoCollection();
 
             // One value and one diagnostic are added per item, so both collections stay

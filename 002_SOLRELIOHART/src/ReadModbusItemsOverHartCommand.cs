@@ -61,9 +61,6 @@ namespace SOLRELIO.HART
                 resultCollection.Add(item);
             }
 
-            // create the request collection to send to the server
-            ItemCollection sampleItemsToWrite = new ItemCollection();
-
             // iterate through each define request parameter defined in the command tag
             foreach (HartParameterTag tag in _Tag.Request)
             {
