@@ -16,7 +16,6 @@ namespace SOLRELIO.Modbus
 
             // ASCII encoding turns characters outside 0-127 into '?'.
             Byte[] retBytes = encoding.GetBytes(System.Convert.ToString(modbusItem.Value));
-            int length      = modbusItem.Tag.Length;
 
             memStream.Write(retBytes, 0, retBytes.Length);
 
