@@ -182,7 +182,6 @@ namespace SOLRELIO.Core
                     // Every 3 bytes yield 4 characters; Length should be a multiple of 3.
                     int noOfChars = (Length * 4) / 3;
                     char[] unPack = new char[noOfChars];
-                    int valueLength = Length;
                     Array.Copy(dataBuffer, 0, value, 0, value.Length);
                     int indVal = 0;
                     int indOrg = 0;
