@@ -377,8 +377,7 @@ namespace SOLRELIO.HART
             frame.Data = parameterData;
 
             // Master type goes both onto the frame and into Pack.
-            byte[] commandBuffer = frame.Pack(_HartDataSource.MasterType);
-            return commandBuffer;
+            return frame.Pack(_HartDataSource.MasterType);
         }
 
         /// <summary>

@@ -89,8 +89,7 @@ namespace SOLRELIO.HART
             base.IsConnected = false;
             base._IsInProgress = true;
             base._TimeRemaining = 13000;
-            DiagnosticInfo diag = ConnectDevice();
-            return diag;
+            return ConnectDevice();
         }
 
         /// <summary>
