@@ -124,8 +124,7 @@ namespace SOLRELIO.DortaTro
         }
         public StatusCode MsgWrite(string FDAName, object value)
         {
-            StatusCode status = base.Write(FDAName, value);
-            return status;
+            return base.Write(FDAName, value);
         }
         /// <summary>
         /// Preparing the ItemCollection for reading the group for Showdevice report
