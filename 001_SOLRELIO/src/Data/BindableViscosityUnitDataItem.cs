@@ -231,8 +231,7 @@ namespace SOLRELIO.Data
                     {
                         string unit = result.ToString();
                         unit = unit.Replace("\0", "");
-                        string formatedText = unit.Trim();
-                        return formatedText;
+                        return unit.Trim();
                     }
                 }
                 else
