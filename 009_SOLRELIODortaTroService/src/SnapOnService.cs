@@ -395,13 +395,13 @@ namespace SOLRELIO.DortaTro.Service
             int min = Convert.ToInt16(nextRunTime[1]);
             DateTime scheduledTime = new DateTime(currentDate.Year, currentDate.Month, currentDate.Day, hour, min, 0);
 
-            if ((frequency == 0) || (frequency == (int)TaskMVFrequency.Twice_A_Day))
+            if ((frequency == (int)TaskMVFrequency.Once_A_Day) || (frequency == (int)TaskMVFrequency.Twice_A_Day))
             {
                 TriggerSettingsDaily daySettings = new TriggerSettingsDaily();
                 daySettings.TriggerTime = scheduledTime;
                 // Frequency 0 means every day (interval 1). Twice a day is stored with interval
                 // -1.
-                daySettings.Interval = ((frequency == 0) ? 1 : -1);
+                daySettings.Interval = ((frequency == (int)TaskMVFrequency.Once_A_Day) ? 1 : -1);
                 daySettings.Enabled = true;
                 triggerSettings = daySettings;
             }
