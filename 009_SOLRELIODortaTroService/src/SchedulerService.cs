@@ -1132,7 +1132,7 @@ namespace SOLRELIO.DortaTro.Service
                 }
 
                 // based on notification type it will send the Email
-                if (emailAccountInfo.NotificationType == (int)MVExtensions.MVEmailNotificationType.OnlyWhenFail && resultCode == 1)
+                if (emailAccountInfo.NotificationType == (int)MVExtensions.MVEmailNotificationType.OnlyWhenFail && resultCode == TaskResultCodes.MVPassed)
                 {
                     return;
                 }
