@@ -108,9 +108,9 @@ namespace SOLRELIO.DortaTro
             }
             if (!StatusCode.IsGood(status))
             {
-                // Code 5101 is treated as a communication fault: the read is repeated, a second
+                // DeviceCommError is treated as a communication fault: the read is repeated, a second
                 // apart, until it returns a good status or CommunicationRetries reads have failed.
-                if (status.Code == 5101)
+                if (status.Code == DataSourceDiagnosticCodes.DeviceCommError)
                 {
                     Log.Error("Communication error Occured!!");
                     for (int retry = 0; retry < CommunicationRetries && !StatusCode.IsGood(status); retry++)
