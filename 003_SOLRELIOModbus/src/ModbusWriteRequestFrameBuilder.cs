@@ -23,7 +23,7 @@ namespace SOLRELIO.Modbus {
                 // More than one register cannot use the single-write codes, so switch to write
                 // multiple registers (0x10) or write multiple coils (0x0F).
                 if (modbusFrame.Quantity > 1) {
-                    modbusFrame.FunctionCode = item.Tag.LocationType == LocationType.HoldingRegister ? (byte)0x10 : (byte)0x0f;
+                    modbusFrame.FunctionCode = item.Tag.LocationType == LocationType.HoldingRegister ? ModbusFunctionCode.WriteMultipleRegisters : ModbusFunctionCode.WriteMultipleCoils;
                 }
                 
                 IHostToDeviceConverter writer = _DataSource.GetHostToDeviceConvertor(item.Tag.HostToDeviceConverter);
@@ -51,7 +51,7 @@ namespace SOLRELIO.Modbus {
             modbusFrame.Address = (short)(tag.Tag.Address & 0xffff);
             MemoryStream dataStream = new MemoryStream();
             if (tag.Tag.LocationType == LocationType.HoldingRegister) {
-                modbusFrame.FunctionCode = 0x10;
+                modbusFrame.FunctionCode = ModbusFunctionCode.WriteMultipleRegisters;
                 foreach (var item in itemCollection) {
                     modbusFrame.Quantity += (Int16)((item.Tag.Length+1) / 2);
                     IHostToDeviceConverter writer = _DataSource.GetHostToDeviceConvertor(item.Tag.HostToDeviceConverter);
@@ -59,7 +59,7 @@ namespace SOLRELIO.Modbus {
                 }
             }
             else {
-                modbusFrame.FunctionCode = 0x0F;
+                modbusFrame.FunctionCode = ModbusFunctionCode.WriteMultipleCoils;
                 // Coils pack eight per byte, rounding up: 10 coils need 10/8 = 1 plus 1 for the
                 // remainder, giving 2 bytes.
                 short byteCount = (short)(itemCollection.Count / 8);
