@@ -13,16 +13,16 @@ namespace SOLRELIO.Modbus {
         public FrameBuilderBase(IModbusDataSource dataSource) {
             _DataSource = dataSource;
 
-            LocationReadFunctionCodeMap[LocationType.Coil] = 0x01;
-            LocationReadFunctionCodeMap[LocationType.HoldingRegister] = 0x03;
+            LocationReadFunctionCodeMap[LocationType.Coil] = ModbusFunctionCode.ReadCoils;
+            LocationReadFunctionCodeMap[LocationType.HoldingRegister] = ModbusFunctionCode.ReadHoldingRegisters;
             // Input bits are read with Read Discrete Inputs (0x02).
-            LocationReadFunctionCodeMap[LocationType.InputBit] = 0x02;
-            LocationReadFunctionCodeMap[LocationType.InputRegister] = 0x04;
+            LocationReadFunctionCodeMap[LocationType.InputBit] = ModbusFunctionCode.ReadDiscreteInputs;
+            LocationReadFunctionCodeMap[LocationType.InputRegister] = ModbusFunctionCode.ReadInputRegisters;
 
             // Only coils and holding registers have write codes; other location types make the
             // write builder's dictionary lookup fail.
-            LocationWriteFunctionCodeMap[LocationType.Coil] = 0x05;
-            LocationWriteFunctionCodeMap[LocationType.HoldingRegister] = 0x06;
+            LocationWriteFunctionCodeMap[LocationType.Coil] = ModbusFunctionCode.WriteSingleCoil;
+            LocationWriteFunctionCodeMap[LocationType.HoldingRegister] = ModbusFunctionCode.WriteSingleRegister;
         }
     }
 }
