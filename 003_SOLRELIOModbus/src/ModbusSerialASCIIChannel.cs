@@ -94,7 +94,7 @@ namespace SOLRELIO.Modbus {
                         _ProcessCursorPosition += 2;
                         // Single coil and single register write replies carry no byte count field,
                         // so the data length is fixed at 2.
-                        if (_ResponseFrame.FunctionCode == 0x05 || _ResponseFrame.FunctionCode == 0x06) {
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister) {
                             _ResponseFrame.DataCount = 2;
                         }
                         _FrameEnum = ModbusFrameStateMap.GetEnumerator(functionCode);

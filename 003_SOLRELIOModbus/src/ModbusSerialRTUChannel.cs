@@ -77,8 +77,8 @@ namespace SOLRELIO.Modbus
                             return FrameProcessStatus.Error;
                         }
                         // write single coil and write single register always results in the two bytes of each
-                        if (_ResponseFrame.FunctionCode == 5 ||
-                            _ResponseFrame.FunctionCode == 6 )
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil ||
+                            _ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister )
                         {
                             _ResponseFrame.DataCount = 2;
                         }

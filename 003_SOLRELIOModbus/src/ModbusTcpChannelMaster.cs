@@ -535,7 +535,7 @@ namespace SOLRELIO.Modbus
                             }
                             // Write single coil and write single register replies echo a 2-byte
                             // value, so the data length is fixed at 2.
-                            if (_ResponseFrame.FunctionCode == 0x05 || _ResponseFrame.FunctionCode == 0x06)
+                            if (_ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister)
                             {
                                 _ResponseFrame.DataCount = 2;
                             }
