@@ -261,7 +261,7 @@ namespace SOLRELIO.Modbus
                                 else
                                 {
                                     this._SendState = ModbusMasterRequestState.Completed;
-                                    _ErrorCode = (StatusCode)5106;
+                                    _ErrorCode = (StatusCode)(int)ModbusStatusCode.Timeout;
                                 }
                                 break;
                             }
