@@ -662,7 +662,7 @@ namespace SOLRELIO.Modbus
                         Log.Error("Device returned insufficient data during write Response length : "+response.Data.Length);
                         // A short write reply uses 5109 here, unlike the read path, which uses
                         // 5100 for the same case.
-                        result = new StatusCode(5109);
+                        result = new StatusCode((int)ModbusStatusCode.InvalidLength);
                     }
                     else
                     {
