@@ -86,10 +86,6 @@ namespace SOLRELIO.HART
                             // returns no value for the group, the group is left out of dataDic
                             // and the bit change is dropped.
                             result = this._HartDataSource.Read(context, itemsToRead, out values, out diagnostics);
-                            if (!StatusCode.IsGood(result))
-                            {
-                                return result;
-                            }
                             if (StatusCode.IsGood(result))
                             {
                                 if (values.Contains(groupTag.Name))
@@ -108,6 +104,10 @@ namespace SOLRELIO.HART
                                         dataDic.Add(groupTag.Name, Convert.ToInt64(values[groupTag.Name].Value) | writeValue);
                                     }
                                 }
+                            }
+                            else
+                            {
+                                return result;
                             }
                         }
                         else

@@ -81,8 +81,6 @@ namespace SOLRELIO.HART
                     holdStatus = _HartDataSource.Write(context, new V("EnableExternalTemperatureforGasCalc", false), out holdResult, out diagnosticInfo);
                 }
 
-                result.StatusCode = holdStatus;
-
                 if (StatusCode.IsGood(holdStatus))
                 {
                     holdResult = null;

@@ -115,10 +115,6 @@ namespace SOLRELIO.HART
                 DiagnosticInfoCollection diagnostics = null;
                 // If this read is not good, the command is not sent and the read status is returned.
                 result = _HartDataSource.Read(context, itemsToRead, out values, out diagnostics);
-                if (!StatusCode.IsGood(result))
-                {
-                    return result;
-                }
 
                 if (StatusCode.IsGood(result))
                 {
@@ -129,6 +125,10 @@ namespace SOLRELIO.HART
                             requestParameter.Value = values[requestParameter.Name].Value;
                         }
                     }
+                }
+                else
+                {
+                    return result;
                 }
             }
 
