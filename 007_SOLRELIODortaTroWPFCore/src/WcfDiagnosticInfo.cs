@@ -162,11 +162,6 @@ namespace SOLRELIO.DortaTro.WPFCore
         {
             Guard.StringNotNullOrEmpty(format, "format");
 
-            if (format == null)
-            {
-                throw new FormatException("Invalid format string");
-            }
-
             return string.Format("{0}:{1}", AdditionalInfo, InnerDiagnosticInfo);
         }
 
