@@ -88,8 +88,7 @@ namespace SOLRELIO.DortaTro.Service
                     Log.Debug("ScheduleDeviceTaskInformation.xml exists");
                     schedulerDoc.Load(Global.GetAbsoultePath("ScheduleDeviceTaskInformation.xml"));
                     System.Xml.XmlNode groupTaskDefNodeList = schedulerDoc.SelectSingleNode("/ScheduledInformation/Groups");
-                    List<MeterVerificationGroupTaskDefinition> groupTasks = new List<MeterVerificationGroupTaskDefinition>();
-                    List<MeterVerificationTaskDefinition> deviceTasks = new List<MeterVerificationTaskDefinition>();
+                    List<SnapOnTaskDefinition> migratedTasks = new List<SnapOnTaskDefinition>();
 
                     if (groupTaskDefNodeList != null)
                     {
@@ -145,7 +144,7 @@ namespace SOLRELIO.DortaTro.Service
                                 taskDef.DeviceList.Add(mvTaskDef);
                             }
 
-                            groupTasks.Add(taskDef);
+                            migratedTasks.Add(taskDef);
                         }
                     }
                     //convert the device task definistions
@@ -155,13 +154,11 @@ namespace SOLRELIO.DortaTro.Service
                         foreach (XmlNode deviceNode in deviceList.ChildNodes)
                         {
                             MeterVerificationTaskDefinition mvTaskDef = GetMVTaskDefintion(deviceNode);
-                            deviceTasks.Add(mvTaskDef);
+                            migratedTasks.Add(mvTaskDef);
                         }
                     }
-                    foreach (MeterVerificationGroupTaskDefinition groupTask in groupTasks)
-                        _SchedulerService.AddTask(groupTask);
-                    foreach (MeterVerificationTaskDefinition deviceTask in deviceTasks)
-                        _SchedulerService.AddTask(deviceTask);
+                    foreach (SnapOnTaskDefinition migratedTask in migratedTasks)
+                        _SchedulerService.AddTask(migratedTask);
                     //Rename the file
                     File.Move(Global.GetAbsoultePath("ScheduleDeviceTaskInformation.xml"), Global.GetAbsoultePath("ScheduleDeviceTaskInformation_V2.4.xml"));
                 }
