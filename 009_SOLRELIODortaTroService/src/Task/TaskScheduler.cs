@@ -396,11 +396,10 @@ namespace SOLRELIO.DortaTro.Service.Task
         /// </summary>
         public static TaskScheduler FromXMLFile(string xmlFileName)
         {
-            Type[] types = GetTaskDefinitionTypes();
             TaskScheduler jobService;
             try
             {
-                XmlSerializer xs = new XmlSerializer(typeof(TaskScheduler), types);
+                XmlSerializer xs = GetSerializer();
                 TextReader reader = new StringReader(File.ReadAllText(xmlFileName));
                 jobService = (TaskScheduler)xs.Deserialize(reader);
                 reader.Close();
