@@ -103,8 +103,9 @@ namespace SOLRELIO.HART
             }
             catch (Exception ex)
             {
-                // The exception is logged and not rethrown, so result stays StatusCode.Good.
+                // The exception is logged and not rethrown; the write is reported Bad.
                 Log.Error("Exception Captured", ex);
+                result = StatusCode.Bad;
             }
 
             return result;

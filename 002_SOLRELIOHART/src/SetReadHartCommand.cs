@@ -148,6 +148,7 @@ namespace SOLRELIO.HART
             }
             catch (Exception)
             { 
+                result = StatusCode.Bad;
             }
             return result;
         }
