@@ -115,12 +115,12 @@ namespace SOLRELIO.DortaTro
                     ItemValueResultCollection tempValues ;
                     DiagnosticInfoCollection diagnosticInfo= null;
                     statusCode = ddCommand.Read(context, itemsToRead, out tempValues, out diagnosticInfo);
+                    StatusCode readStatus = statusCode;
                     if (tempValues != null)
                     {
                         foreach (ItemValueResult value in tempValues)
                         {
-                            // A bad item status is kept in statusCode, so every item handled after
-                            // it is stamped with that bad code as well.
+                            // A bad item status is kept in statusCode, which Read returns.
                             if (!StatusCode.IsGood(value.StatusCode))
                             {
                                 statusCode = value.StatusCode;
@@ -135,7 +135,8 @@ namespace SOLRELIO.DortaTro
                                 values[index] = value;
                                 // Set the Status Code Explicity if the value returned by the read Operation is not Good.
                                 // This is because the Read Operation tries to get multiple Register Values and assign one combined Value.
-                                values[index].StatusCode = statusCode;
+                                if (!StatusCode.IsGood(readStatus))
+                                    values[index].StatusCode = readStatus;
                             }
                         }
                     }

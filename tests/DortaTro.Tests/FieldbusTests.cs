@@ -10,7 +10,8 @@ namespace DortaTro.Tests
     {
         /// <summary>
         /// DD items through AMSDataSource over the AMS OPC server: the values the device holds,
-        /// the indexed ones after their index is written, and each item's own status.
+        /// the indexed ones after their index is written, and each item's own status in both read
+        /// forms.
         /// </summary>
         [Fact]
         public void ReadsDDItemsIncludingIndexedOnes()
@@ -30,6 +31,12 @@ namespace DortaTro.Tests
             Assert.Equal(11.5f, results["CalFactor1"].Value);
             Assert.Equal(22.5f, results["CalFactor2"].Value);
             Assert.False(StatusCode.IsGood(results["Temperature"].StatusCode));
+
+            ItemValueResult[] array;
+            DiagnosticInfo[] arrayDiagnostics;
+            application.DataSource.Read(new OperationContext(), new ItemCollection { new Item("Temperature"), new Item("CalFactor1") }, out array, out arrayDiagnostics);
+            Assert.False(StatusCode.IsGood(array[0].StatusCode));
+            Assert.True(StatusCode.IsGood(array[1].StatusCode));
         }
 
         /// <summary>
