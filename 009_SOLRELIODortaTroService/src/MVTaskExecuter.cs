@@ -966,8 +966,16 @@ namespace SOLRELIO.DortaTro.Service
 
             this.Service.MVProgressUpdate(MVDefinition, TaskResultCodes.GetResult(MVTaskStatusCode), -1, 0);
             UpdateTaskStatus();
-            // On error paths only the task history is saved, and no report row is created.
-            MeterVerificationContext.Save();
+            // On error paths only the task history is saved, and no report row is created. A
+            // failed save is logged and the error actions go on.
+            try
+            {
+                MeterVerificationContext.Save();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Failed to save Data to DB", ex);
+            }
 
             SendMail();
 

@@ -520,13 +520,13 @@ namespace MVSnapOnDB
             try
             {
                 // ContinueOnConflict asks SubmitChanges to try all pending changes rather than
-                // stop at the first conflict; any exception is only logged at debug level and the
-                // caller is not told the save failed.
+                // stop at the first conflict; an exception is logged and passed on to the caller.
                 _MVSnapOnDBContext.SubmitChanges(System.Data.Linq.ConflictMode.ContinueOnConflict);
             }
             catch (Exception ex)
             {
                 Log.Debug("Error while saving data to database", ex);
+                throw;
             }
         }
 

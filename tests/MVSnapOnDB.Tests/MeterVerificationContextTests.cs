@@ -153,6 +153,17 @@ namespace MVSnapOnDB.Tests
         }
 
         [Fact]
+        public void ASaveTheDatabaseRefusesIsReported()
+        {
+            MVReport stored = Add("CP-1", 4, new DateTime(2024, 3, 1, 10, 42, 0));
+            using (var reader = new Reader())
+            {
+                reader.Context.AddReport(new MVReport { ID = stored.ID, AMSTag = "FT-101" });
+                Assert.ThrowsAny<Exception>(() => reader.Context.Save());
+            }
+        }
+
+        [Fact]
         public void SchedulerHistoryIsStoredOnSave()
         {
             using (var reader = new Reader())
