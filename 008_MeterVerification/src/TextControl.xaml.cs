@@ -295,6 +295,10 @@ namespace MeterVerification
                 case ControlStyle.Plain:
                     controlDefinition = new SOLRELIO.Common.TextDefinition();
                     break;
+
+                case ControlStyle.Unit:
+                    controlDefinition = new SOLRELIO.Common.ControlDefinition();
+                    break;
             }
             controlDefinition.Name = this.ControlName;
             controlDefinition.Label = this.ControlLabel;
