@@ -1101,8 +1101,8 @@ namespace MVScheduler
                     {
                         mvDeviceInfo = deviceInfoDataList.Where(I => I.ReportID == report.ID).FirstOrDefault();
                     }
-                    string lstrModelName = mvDeviceInfo.TransmitterModel;
-                    string lstrSensorModel = mvDeviceInfo.SensorModel;
+                    string lstrModelName = mvDeviceInfo == null ? string.Empty : mvDeviceInfo.TransmitterModel;
+                    string lstrSensorModel = mvDeviceInfo == null ? string.Empty : mvDeviceInfo.SensorModel;
                     SOLRELIO.Common.StatusCode statusCode = StatusCode.Good;
                     // The first field is the report's own run number. The second comes from the
                     // status data item, matching the FCFStatus header.
@@ -1454,7 +1454,7 @@ namespace MVScheduler
             catch (Exception ex)
             { 
                 SOLRELIO.Log.Info(ex.Message);
-                saveReport.TestingStatus = true;
+                saveReport.TestingStatus = false;
             }
         }
 
