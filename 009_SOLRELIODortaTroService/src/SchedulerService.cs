@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.DortaTro.Service.Task;
@@ -80,13 +81,13 @@ namespace SOLRELIO.DortaTro.Service
         /// <summary>
         /// A collection of device applications.
         /// </summary>
-        public Dictionary<string, SOLRELIOServiceApplication> _SOLRELIOApplications =
-            new Dictionary<string, SOLRELIOServiceApplication>();
+        public ConcurrentDictionary<string, SOLRELIOServiceApplication> _SOLRELIOApplications =
+            new ConcurrentDictionary<string, SOLRELIOServiceApplication>();
 
         /// <summary>
         /// Client callback list
         /// </summary>
-        private List<ICallbacks> CallbackList = new List<ICallbacks>();
+        private SynchronizedCollection<ICallbacks> CallbackList = new SynchronizedCollection<ICallbacks>();
         
         private static readonly NLog.Logger _Log = LogManager.GetLogger("SchedulerService");
 
@@ -584,7 +585,7 @@ namespace SOLRELIO.DortaTro.Service
             SOLRELIOServiceApplication application = _SOLRELIOApplications[connectionId];
             if (application.ReferenceCount == 1)
             {
-                _SOLRELIOApplications.Remove(connectionId);
+                _SOLRELIOApplications.TryRemove(connectionId, out application);
             }
             //Stop the background thread
             application.Device.Stop();
