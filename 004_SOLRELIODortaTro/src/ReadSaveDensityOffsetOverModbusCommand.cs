@@ -7,8 +7,8 @@ using SOLRELIO.Util;
 namespace SOLRELIO.DortaTro
 {
     /// <summary>
-    /// Reads a fixed register at address 441 with data type 1 and returns it as
-    /// UserDefinedCompressibility, whatever item names were requested.
+    /// Reads a fixed register at address 441 with data type 1 and returns it under the first
+    /// requested item name.
     /// </summary>
     public class ReadSaveDensityOffsetOverModbusCommand : HartCommand
     {
@@ -50,7 +50,7 @@ namespace SOLRELIO.DortaTro
             {
                 return status;
             }
-            ItemValueResult valRes = new ItemValueResult("UserDefinedCompressibility");
+            ItemValueResult valRes = new ItemValueResult(itemsToRead[0].Name);
             valRes.Value = result.Value;
             values.Add(valRes);
 
