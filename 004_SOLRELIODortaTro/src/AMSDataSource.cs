@@ -155,7 +155,7 @@ namespace SOLRELIO.DortaTro
 		
 /// <summary>
 /// Collection form of Read. The values and their status are copied into the pre-built results;
-/// the returned status is whatever the last returned item carried.
+/// the returned status is the command's, or a bad status of a returned item.
 /// </summary>
 public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
         {
@@ -198,9 +198,9 @@ public override StatusCode Read(OperationContext context, ItemCollection itemsTo
                                     newValue.Value = value.Value;
                                     newValue.StatusCode = value.StatusCode;
                                 }
-                                // This is overwritten on each pass, so the last item's status
-                                // decides the result, even after an earlier bad one.
-                                statusCode = value.StatusCode;
+                                // A bad item status is kept in statusCode, which Read returns.
+                                if (!StatusCode.IsGood(value.StatusCode))
+                                    statusCode = value.StatusCode;
                             }
                         }
                     }

@@ -24,8 +24,9 @@ namespace DortaTro.Tests
             ItemCollection items = new ItemCollection { new Item("Density"), new Item("CalFactor1"), new Item("CalFactor2"), new Item("Temperature") };
             ItemValueResultCollection results;
             DiagnosticInfoCollection diagnostics;
-            application.DataSource.Read(new OperationContext(), items, out results, out diagnostics);
+            StatusCode status = application.DataSource.Read(new OperationContext(), items, out results, out diagnostics);
 
+            Assert.False(StatusCode.IsGood(status));
             Assert.Equal(0.9982f, results["Density"].Value);
             Assert.True(StatusCode.IsGood(results["Density"].StatusCode));
             Assert.Equal(11.5f, results["CalFactor1"].Value);
