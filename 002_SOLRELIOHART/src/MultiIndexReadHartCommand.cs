@@ -193,8 +193,9 @@ namespace SOLRELIO.HART
                   ItemValueResult readResults = null;
                   DiagnosticInfo readDiagnosticInfo = null;
                   writeStatus = _HartDataSource.Read( context, new Item( "ModbusDataValue" ), out readResults, out readDiagnosticInfo );
-                  // A null read result, or a value outside Int16 range, throws into the catch
-                  // below.
+                  if( !StatusCode.IsGood( writeStatus ) )
+                    return writeStatus;
+                  // A value outside Int16 range throws into the catch below.
                   replyItem.Value = Convert.ToInt16( readResults.Value );
 
                 }
@@ -209,8 +210,7 @@ namespace SOLRELIO.HART
 
             status = ExecuteCommand();
 
-            // A failed pass adds nothing, and the loop still continues. The returned status is the
-            // last pass's.
+            // A failed pass adds nothing and ends the loop, and its status is returned.
             if (StatusCode.IsGood(status))
             {
               foreach (HartParameter parameter in _Response.Parameters)
@@ -244,6 +244,10 @@ namespace SOLRELIO.HART
                 }
               }
             }
+            else
+            {
+              break;
+            }
 
             build = false;
             
@@ -255,9 +259,9 @@ namespace SOLRELIO.HART
         }
         catch (Exception ex)
         {
-          // After an exception, the values read so far are returned. Status still holds its last
-          // assigned value.
+          // After an exception, the values read so far are returned with a Bad status.
           Log.Error("Exception while reading data", ex);
+          status = StatusCode.Bad;
         }
         return status;
       }
