@@ -167,18 +167,21 @@ namespace SOLRELIO.HART
                     hartRequest_HartDataType_Address.Add(itemValueAddress);
 
                     ItemResultCollection resultCollection = null;
-                    // result is overwritten per item, so Read returns the write status of the last
-                    // handled item. Write sets diagnosticInfo to null, replacing the collection
+                    // A failed write or read ends Read with its status; the values read before it
+                    // are returned. Write sets diagnosticInfo to null, replacing the collection
                     // created above.
                     result = this.Write(context, hartRequest_HartDataType_Address, out resultCollection, out diagnosticInfo);
+                    if (!StatusCode.IsGood(result))
+                        return result;
 
                     // Go get the addressed value and place it in a result.
                     // 1. Go to the real DataSource 
                     ItemValueResult resultModbus = null;
                     DiagnosticInfo diag = null;
                     DataSource hartDataSource = (DataSource)this._HartDataSource;
-                    // The status returned by this read is not kept.
-                    hartDataSource.Read(context, new SOLRELIO.Data.Item("ModbusDataValue"), out resultModbus, out diag);
+                    result = hartDataSource.Read(context, new SOLRELIO.Data.Item("ModbusDataValue"), out resultModbus, out diag);
+                    if (!StatusCode.IsGood(result))
+                        return result;
 
                     // 2. get the value
                     ItemValueResult itemvalue = new ItemValueResult(new ItemIdentifier(item.Name));
