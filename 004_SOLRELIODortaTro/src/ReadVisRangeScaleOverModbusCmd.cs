@@ -48,12 +48,12 @@ namespace SOLRELIO.DortaTro
             }
             ItemValueResult result = new ItemValueResult();
             DiagnosticInfo diagnosticData = new DiagnosticInfo();
-            this._HartDataSource.Read(context, new Item("ModbusFloatValue"), out result, out diagnosticData);
+            status = this._HartDataSource.Read(context, new Item("ModbusFloatValue"), out result, out diagnosticData);
             ItemValueResult valRes = new ItemValueResult("DEN_ViscRangeScale_Hart");
             valRes.Value = result.Value;
             values.Add(valRes);
 
-            // Good once the request is staged; a failed read still shows only through result.Value.
+            // The read's status is returned.
             return status;
         }
     }

@@ -46,12 +46,12 @@ namespace SOLRELIO.DortaTro
             }
             ItemValueResult result = new ItemValueResult();
             DiagnosticInfo diagnosticData = new DiagnosticInfo();
-            this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
+            status = this._HartDataSource.Read(context, new Item("ModbusDataValue"), out result, out diagnosticData);
             ItemValueResult valRes = new ItemValueResult("MBUS_ViscRangeSelIndex_Hart");
             valRes.Value = result.Value;
             values.Add(valRes);
 
-            // Good once the write succeeded; errors from the read are not propagated.
+            // The read's status is returned.
             return status;
         }
     }

@@ -114,7 +114,8 @@ namespace DortaTro.Tests
         }
     
         /// <summary>
-        /// A coefficient whose register read fails is reported as failed, not as a good read.
+        /// A coefficient, or a viscosity range selection or scale, whose register read fails is
+        /// reported as failed, not as a good read.
         /// </summary>
         [Fact]
         public void CoefficientReadReportsAFailedRegisterRead()
@@ -127,6 +128,8 @@ namespace DortaTro.Tests
 
             object value;
             Assert.False(StatusCode.IsGood(device.Read("FlowCoefficientK1", out value)));
+            Assert.False(StatusCode.IsGood(device.Read("MBUS_ViscRangeSelIndex_Hart", out value)));
+            Assert.False(StatusCode.IsGood(device.Read("DEN_ViscRangeScale_Hart", out value)));
         }
     
         /// <summary>
