@@ -186,8 +186,10 @@ public override StatusCode Read(OperationContext context, ItemCollection itemsTo
                         {
                             foreach (ItemValueResult value in tempValues)
                             {
+                                // A bad item status is kept in statusCode, which Read returns.
                                 if (!StatusCode.IsGood(value.StatusCode))
                                 {
+                                    statusCode = value.StatusCode;
                                     Log.Error("Error while reading the item" + value.Name);
                                 }
                                 // Values whose names were not requested are skipped.
@@ -198,9 +200,6 @@ public override StatusCode Read(OperationContext context, ItemCollection itemsTo
                                     newValue.Value = value.Value;
                                     newValue.StatusCode = value.StatusCode;
                                 }
-                                // A bad item status is kept in statusCode, which Read returns.
-                                if (!StatusCode.IsGood(value.StatusCode))
-                                    statusCode = value.StatusCode;
                             }
                         }
                     }
